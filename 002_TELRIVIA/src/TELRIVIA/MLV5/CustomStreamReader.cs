@@ -200,7 +200,7 @@ namespace TELRIVIA.MLV5
                             }
                             if (oTargetData.Length > 0)
                             {
-                                oTargetData.Append(Environment.NewLine);
+                                oTargetData.Append("\r\n");
                             }
                             oTargetData.Append(NonProcessedData.Dequeue());
                         }
@@ -297,7 +297,7 @@ namespace TELRIVIA.MLV5
                 // pending record they are kept as empty lines of the field.
                 if (oBuffer.Length > 0)
                 {
-                    oBuffer.Append(Environment.NewLine);
+                    oBuffer.Append("\r\n");
                 }
                 oBuffer.Append(NonProcessedData.Dequeue());
 

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.ExceptionServices;
-using System.Windows.Forms;
 
 namespace Telrivia.Designer.Drawing
 {

@@ -109,6 +109,8 @@ namespace TELRIVIA.MLV5.Common.Print
                 {
                     m_oFileStream.Dispose();
                 }
+                m_oStreamWriter = null;
+                m_oFileStream = null;
             }
         }
 
