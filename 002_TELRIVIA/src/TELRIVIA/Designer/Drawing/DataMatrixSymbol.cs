@@ -8,7 +8,7 @@ namespace Telrivia.Designer.Drawing
     /// <summary>
     /// DataMatrix 2次元シンボル
     /// </summary>
-    public class DataMatrixSymbol
+    public partial class DataMatrixSymbol
     {
         /// <summary>
         /// 記号種別

@@ -6,7 +6,7 @@ using System.Runtime.ExceptionServices;
 
 namespace Telrivia.Designer.Drawing
 {
-	public class GS1CompositeSymbol
+	public partial class GS1CompositeSymbol
 	{
 		private SymbolTypes mSymbolType;
 		private int mSegment;

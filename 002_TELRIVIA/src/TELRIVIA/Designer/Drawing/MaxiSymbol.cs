@@ -8,7 +8,7 @@ namespace Telrivia.Designer.Drawing
     /// <summary>
     /// MaxiCode 2次元シンボル
     /// </summary>
-    public class MaxiSymbol
+    public partial class MaxiSymbol
     {
         /// <summary>
         /// モードタイプ

@@ -8,7 +8,7 @@ namespace Telrivia.Designer.Drawing
     /// <summary>
     /// PDF417 2次元シンボル
     /// </summary>
-    public class Pdf417Symbol
+    public partial class Pdf417Symbol
     {
         /// <summary>
         /// 記号種別

@@ -11,7 +11,7 @@ namespace Telrivia.Designer.Drawing
     /// Encodes QR data through a native library and caches the result as a black-on-white 24bpp
     /// bitmap at the current cell size.
     /// </summary>
-    public class QRSymbol
+    public partial class QRSymbol
     {
         #region コード定数
         /// <summary>
@@ -27,6 +27,8 @@ namespace Telrivia.Designer.Drawing
             QR2 = 1,
             SecurityQR = 2,
             MicroQR = 3,
+            GS1QR = 4,
+            RMQR = 5,
         }
 
         public enum ErrorCorrectionLevelTypes
@@ -416,6 +418,14 @@ namespace Telrivia.Designer.Drawing
                     break;
                 case SymbolTypes.MicroQR:
                     qr.Modle = 3;
+                    qr.SQRMode = 0;
+                    break;
+                case SymbolTypes.GS1QR:
+                    qr.Modle = 4;
+                    qr.SQRMode = 0;
+                    break;
+                case SymbolTypes.RMQR:
+                    qr.Modle = 5;
                     qr.SQRMode = 0;
                     break;
                 default:

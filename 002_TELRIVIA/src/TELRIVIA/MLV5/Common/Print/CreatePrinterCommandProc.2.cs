@@ -22,7 +22,7 @@ using TELRIVIA.MLV5.Common.Print.Data;
 using TELRIVIA.MLV5.Common.App;
 using TelriviaPrintUtilities;
 using TelriviaPrintUtilities.Data;
-using TelriviaPrintUtilities.Designer.Drawing;
+using Telrivia.Designer.Drawing;
 
 namespace TELRIVIA.MLV5.Common.Print
 {
@@ -813,8 +813,8 @@ namespace TELRIVIA.MLV5.Common.Print
                             int nBarHeight = 1;
                             switch (oGS1CompositeSymbol.SymbolType)
                             {
-                                case GS1CompositeSymbol.SymbolTypes.DataBarExpanded:
-                                case GS1CompositeSymbol.SymbolTypes.DataBarExpandedStack:
+                                case GS1CompositeSymbol.SymbolTypes.GS1DatabarExpanded:
+                                case GS1CompositeSymbol.SymbolTypes.GS1DatabarExpandedStacked:
                                     // The Expanded types use CompositeHeight directly. The others
                                     // divide it by Magnification, so a height of 30 at
                                     // magnification 3 gives 10, and the result is never below 1.
