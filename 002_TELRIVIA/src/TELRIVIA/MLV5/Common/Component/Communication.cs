@@ -122,6 +122,7 @@ namespace TELRIVIA.MLV5.Common.Component
         {
             Status3,
             Status4,
+            QRZP,
         }
 
         #endregion

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Runtime.InteropServices;
 using static TELRIVIA.MLV5.Win32APIs.WinSpool;
+using static FoundationIF.ExceptionBase;
 
 namespace TELRIVIA.MLV5.Common.Component
 {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using static FoundationIF.ExceptionBase;
 
 namespace TELRIVIA.MLV5.Common.Component
 {

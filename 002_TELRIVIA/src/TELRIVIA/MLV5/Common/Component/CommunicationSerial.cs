@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO.Ports;
 using System.Threading;
+using static FoundationIF.ExceptionBase;
 
 namespace TELRIVIA.MLV5.Common.Component
 {
@@ -461,7 +462,7 @@ namespace TELRIVIA.MLV5.Common.Component
             int result = (int)ErrorCode.NON;
             // The expected payload is 9 bytes for Status and 25 for Status4; any other protocol
             // still allocates 25 but never gets a match below.
-            if (Communication.Protocols.Status == Protocol)
+            if (Communication.Protocols.Status3 == Protocol)
             {
                 status = new Byte[9];
             }
@@ -531,7 +532,7 @@ namespace TELRIVIA.MLV5.Common.Component
             {
                 statusList.CopyTo(status);
             }
-            else if ((Communication.Protocols.Status == Protocol) && (9 == statusList.Count))
+            else if ((Communication.Protocols.Status3 == Protocol) && (9 == statusList.Count))
             {
                 statusList.CopyTo(status);
             }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
+using static FoundationIF.ExceptionBase;
 
 namespace TELRIVIA.MLV5.Common.Component
 {
@@ -495,7 +496,7 @@ namespace TELRIVIA.MLV5.Common.Component
             {
                 inputCommands = new Byte[inputCount];
                 // Duplex Status4 JP
-                if ((Protocol == Protocols.Status) || ((Protocol == Protocols.Status4) && IsOnePortNotDefaultValue))
+                if ((Protocol == Protocols.Status3) || ((Protocol == Protocols.Status4) && IsOnePortNotDefaultValue))
                 {
                     // Read may return fewer bytes than requested, and the count is not checked, so
                     // trailing bytes can stay zero.
@@ -517,7 +518,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     inputCommands = new Byte[length];
                 }
                 // Duplex Status4 JP
-                if ((Protocol == Protocols.Status) || ((Protocol == Protocols.Status4) && IsOnePortNotDefaultValue))
+                if ((Protocol == Protocols.Status3) || ((Protocol == Protocols.Status4) && IsOnePortNotDefaultValue))
                 {
                     outputNetworkStream.Read(inputCommands, 0, inputCommands.Length);
                 }
@@ -535,7 +536,7 @@ namespace TELRIVIA.MLV5.Common.Component
         public override int GetInputCount()
         {
             // Duplex Status4 JP
-            if ((Protocol == Protocols.Status) || ((Protocol == Protocols.Status4) && IsOnePortNotDefaultValue))
+            if ((Protocol == Protocols.Status3) || ((Protocol == Protocols.Status4) && IsOnePortNotDefaultValue))
             {
                 return (outputTcpClient.Available);
             }
@@ -682,7 +683,7 @@ namespace TELRIVIA.MLV5.Common.Component
 
             // The reply source and size follow the protocol: 9 bytes on the output connection for
             // Status, 25 on output or input for Status4.
-            if (Protocol == Protocols.Status)
+            if (Protocol == Protocols.Status3)
             {
                 networkStream = outputNetworkStream;
                 tcpClient = outputTcpClient;
@@ -785,7 +786,7 @@ namespace TELRIVIA.MLV5.Common.Component
             {
                 statusList.CopyTo(status);
             }
-            else if ((Protocols.Status == Protocol) && (9 == statusList.Count))
+            else if ((Protocols.Status3 == Protocol) && (9 == statusList.Count))
             {
                 statusList.CopyTo(status);
             }
