@@ -303,12 +303,12 @@ namespace TELRIVIA.MLV5.Common.Component
             }
             catch (IOException ex)
             {
-                // A send timeout arrives as an IOException wrapping SocketException 10060 and is
-                // reported as -20; other socket failures give INVALID_ENDCHANNEL.
+                // A send timeout arrives as an IOException wrapping SocketException 10060 (WouldBlock
+                // 10035 under Mono) and is reported as -20; other socket failures give INVALID_ENDCHANNEL.
                 System.Net.Sockets.SocketException ex2 = ex.InnerException as System.Net.Sockets.SocketException;
                 if (ex2 != null)
                 {
-                    if (ex2.ErrorCode == 10060)
+                    if ((ex2.ErrorCode == 10060) || (ex2.SocketErrorCode == SocketError.WouldBlock))
                     {
                         return (-20);
                     }
@@ -447,7 +447,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 System.Net.Sockets.SocketException ex2 = ex.InnerException as System.Net.Sockets.SocketException;
                 if (ex2 != null)
                 {
-                    if (ex2.ErrorCode == 10060)
+                    if ((ex2.ErrorCode == 10060) || (ex2.SocketErrorCode == SocketError.WouldBlock))
                     {
                         status = new Byte[1];
 
@@ -631,7 +631,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 System.Net.Sockets.SocketException ex2 = ex.InnerException as System.Net.Sockets.SocketException;
                 if (ex2 != null)
                 {
-                    if (ex2.ErrorCode == 10060)
+                    if ((ex2.ErrorCode == 10060) || (ex2.SocketErrorCode == SocketError.WouldBlock))
                     {
                         return (-4);
                     }
@@ -739,7 +739,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     System.Net.Sockets.SocketException ex2 = ex.InnerException as System.Net.Sockets.SocketException;
                     if (ex2 != null)
                     {
-                        if (ex2.ErrorCode == 10060)
+                        if ((ex2.ErrorCode == 10060) || (ex2.SocketErrorCode == SocketError.WouldBlock))
                         {
                             return (-4);
                         }

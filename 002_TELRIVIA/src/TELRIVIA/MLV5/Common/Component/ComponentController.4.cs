@@ -812,7 +812,7 @@ namespace TELRIVIA.MLV5.Common.Component
         /// <para>プリンタードライバー	Drv:[プリンタードライバー名]</para>
         /// <para>Bulettoothドライバー	DRVX:[prtminiport]</para>
         /// <para>USBドライバー	DRVX:[prtminiport]</para>
-        /// <para>FILE	FILE:[ファイル名] , [0(Append)|1(Recreate)]</para>
+        /// <para>FILE	FILE:[ファイル名] , [0(Overwrite)|1(Append)]</para>
         /// <para>USB	USB:[DeviceName] ※V4.54.2以前の対応。物理デバイス名＋Serial No</para>
         /// <para>USB	USB:[DeviceName,SN] ※V4.55.0以降の対応。物理デバイス名＋Serial No</para>
         /// <para>BT		BT:[デバイスアドレス]</para></param>
