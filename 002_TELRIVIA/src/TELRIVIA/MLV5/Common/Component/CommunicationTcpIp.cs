@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
+using static FoundationIF.ExceptionBase;
 
 namespace TELRIVIA.MLV5.Common.Component
 {
@@ -302,12 +303,12 @@ namespace TELRIVIA.MLV5.Common.Component
             }
             catch (IOException ex)
             {
-                // A send timeout arrives as an IOException wrapping SocketException 10060 and is
-                // reported as -20; other socket failures give INVALID_ENDCHANNEL.
+                // A send timeout arrives as an IOException wrapping SocketException 10060 (WouldBlock
+                // 10035 under Mono) and is reported as -20; other socket failures give INVALID_ENDCHANNEL.
                 System.Net.Sockets.SocketException ex2 = ex.InnerException as System.Net.Sockets.SocketException;
                 if (ex2 != null)
                 {
-                    if (ex2.ErrorCode == 10060)
+                    if ((ex2.ErrorCode == 10060) || (ex2.SocketErrorCode == SocketError.WouldBlock))
                     {
                         return (-20);
                     }
@@ -446,7 +447,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 System.Net.Sockets.SocketException ex2 = ex.InnerException as System.Net.Sockets.SocketException;
                 if (ex2 != null)
                 {
-                    if (ex2.ErrorCode == 10060)
+                    if ((ex2.ErrorCode == 10060) || (ex2.SocketErrorCode == SocketError.WouldBlock))
                     {
                         status = new Byte[1];
 
@@ -495,7 +496,7 @@ namespace TELRIVIA.MLV5.Common.Component
             {
                 inputCommands = new Byte[inputCount];
                 // Duplex Status4 JP
-                if ((Protocol == Protocols.Status) || ((Protocol == Protocols.Status4) && IsOnePortNotDefaultValue))
+                if ((Protocol == Protocols.Status3) || ((Protocol == Protocols.Status4) && IsOnePortNotDefaultValue))
                 {
                     // Read may return fewer bytes than requested, and the count is not checked, so
                     // trailing bytes can stay zero.
@@ -517,7 +518,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     inputCommands = new Byte[length];
                 }
                 // Duplex Status4 JP
-                if ((Protocol == Protocols.Status) || ((Protocol == Protocols.Status4) && IsOnePortNotDefaultValue))
+                if ((Protocol == Protocols.Status3) || ((Protocol == Protocols.Status4) && IsOnePortNotDefaultValue))
                 {
                     outputNetworkStream.Read(inputCommands, 0, inputCommands.Length);
                 }
@@ -535,7 +536,7 @@ namespace TELRIVIA.MLV5.Common.Component
         public override int GetInputCount()
         {
             // Duplex Status4 JP
-            if ((Protocol == Protocols.Status) || ((Protocol == Protocols.Status4) && IsOnePortNotDefaultValue))
+            if ((Protocol == Protocols.Status3) || ((Protocol == Protocols.Status4) && IsOnePortNotDefaultValue))
             {
                 return (outputTcpClient.Available);
             }
@@ -630,7 +631,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 System.Net.Sockets.SocketException ex2 = ex.InnerException as System.Net.Sockets.SocketException;
                 if (ex2 != null)
                 {
-                    if (ex2.ErrorCode == 10060)
+                    if ((ex2.ErrorCode == 10060) || (ex2.SocketErrorCode == SocketError.WouldBlock))
                     {
                         return (-4);
                     }
@@ -682,7 +683,7 @@ namespace TELRIVIA.MLV5.Common.Component
 
             // The reply source and size follow the protocol: 9 bytes on the output connection for
             // Status, 25 on output or input for Status4.
-            if (Protocol == Protocols.Status)
+            if (Protocol == Protocols.Status3)
             {
                 networkStream = outputNetworkStream;
                 tcpClient = outputTcpClient;
@@ -738,7 +739,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     System.Net.Sockets.SocketException ex2 = ex.InnerException as System.Net.Sockets.SocketException;
                     if (ex2 != null)
                     {
-                        if (ex2.ErrorCode == 10060)
+                        if ((ex2.ErrorCode == 10060) || (ex2.SocketErrorCode == SocketError.WouldBlock))
                         {
                             return (-4);
                         }
@@ -785,7 +786,7 @@ namespace TELRIVIA.MLV5.Common.Component
             {
                 statusList.CopyTo(status);
             }
-            else if ((Protocols.Status == Protocol) && (9 == statusList.Count))
+            else if ((Protocols.Status3 == Protocol) && (9 == statusList.Count))
             {
                 statusList.CopyTo(status);
             }
