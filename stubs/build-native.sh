@@ -1,0 +1,9 @@
+#!/usr/bin/env bash
+# Builds the native stand-ins (README, "Stand-ins") with gcc; the build copies them beside the assemblies.
+set -euo pipefail
+cd "$(dirname "$0")"
+
+# BCD32.dll, the 2D encoder, over libzint.
+gcc -shared -fPIC -O2 -o Bcd32/libBcd32.so Bcd32/bcd32.c -lzint
+# The pty shim for the serial line.
+gcc -shared -fPIC -o serial/libptyshim.so serial/ptyshim.c -ldl
