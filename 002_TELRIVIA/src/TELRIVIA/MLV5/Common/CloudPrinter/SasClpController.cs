@@ -66,7 +66,7 @@ namespace TELRIVIA.MLV5.Common.CloudPrinter
             _cacheAccessFinish = false;
             if (SASPrinterListInfo.IsFileExists() && bUpdate == false)
             {
-                SasGetPrintersFromCache();
+                GetPrintersFromCache();
             }
             CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
             CancellationToken cancellationToken = cancellationTokenSource.Token;

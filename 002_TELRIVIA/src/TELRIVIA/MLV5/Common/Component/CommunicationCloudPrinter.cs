@@ -1,6 +1,5 @@
 using TELRIVIA.MLV5.Common.CloudPrinter;
 using TELRIVIA.MLV5.Common.File;
-using TELRIVIA.MLV5.Common.Print.OutputCommand;
 using TELRIVIA.MLV5.Common.Transfer.Sas;
 using TELRIVIA.MLV5.Common.Transfer.SasClp;
 using System;
@@ -102,7 +101,7 @@ namespace TELRIVIA.MLV5.Common.Component
             {
                 // The completion request is sent before the account check, so the service is
                 // notified even when the printer lookup fails.
-                sasMan.PrintRequestComplete(m_sThreadId, m_oULCompleteData.PrintReqId, m_nPageNumber, false);
+                sasMan.PrintRequestComplete(m_sThreadId, m_oULCompleteData.PrintReqId, m_nPageNumber - 1, false);
 
                 if (!m_bAccountFound)
                 {
@@ -503,7 +502,7 @@ namespace TELRIVIA.MLV5.Common.Component
 
                 do
                 {
-                    sasMan.PrintRequestComplete(m_sThreadId, m_oULCompleteData.PrintReqId, m_nPageNumber, false);
+                    sasMan.PrintRequestComplete(m_sThreadId, m_oULCompleteData.PrintReqId, m_nPageNumber - 1, false);
 
                     switch ((int)sasMan.Data.PrintRequestCompleteResponse.Status)
                     {

@@ -41,5 +41,24 @@ namespace TELRIVIA.MLV5.Common.File
                 return false;
             }
         }
+
+        /// <summary>
+        /// 一時フォルダの下に新しいフォルダのパスを返します（作成はしません）。
+        /// </summary>
+        public static string GetNewTempFolder()
+        {
+            return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        }
+
+        /// <summary>
+        /// フォルダを中身ごと削除します（無ければ何もしません）。
+        /// </summary>
+        public static void DeleteFolder(string sFolderPath)
+        {
+            if (Directory.Exists(sFolderPath))
+            {
+                Directory.Delete(sFolderPath, true);
+            }
+        }
     }
 }

@@ -299,7 +299,7 @@ namespace TELRIVIA.MLV5.Common.Transfer
 
                 // The settings file is read again on every log call, so changes to it take effect
                 // on the next line without a restart.
-                if (File.Exists(settingsXmlFile))
+                if (System.IO.File.Exists(settingsXmlFile))
                 {
                     using (Stream stream = new FileStream(settingsXmlFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, FileShare.Read))
                     {
@@ -644,7 +644,7 @@ namespace TELRIVIA.MLV5.Common.Transfer
             if (m_oWriter == null)
             {
                 // Append mode means a file left by an earlier run is continued, not truncated.
-                m_oWriter = File.AppendText(DoGetLogFilePath(LogFolder, m_nCurrentFileNo));
+                m_oWriter = System.IO.File.AppendText(DoGetLogFilePath(LogFolder, m_nCurrentFileNo));
             }
         }
 
@@ -694,7 +694,7 @@ namespace TELRIVIA.MLV5.Common.Transfer
         /// </summary>
         private static void ReadLogIniFile()
         {
-            if (File.Exists(LogIniFile))
+            if (System.IO.File.Exists(LogIniFile))
             {
                 // The values read from the ini replace the defaults and are not range-checked
                 // here. Zero or a negative number disables writing.
