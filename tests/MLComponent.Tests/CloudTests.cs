@@ -39,6 +39,20 @@ namespace TELRIVIA.MLComponent.Tests
             }
         }
 
+        /// <summary>
+        /// Sets the account on the controller and a new thread id with its software name.
+        /// </summary>
+        public string SignIn(string sCompanyId = "C100", string sLoginId = "alice", string sPassword = "secret")
+        {
+            SasClpController oSas = SasClpController.GetInstance;
+            oSas.SetTransferSettings(
+                new SASConnectionSettings { Address = SasAddress, SasCompanyId = sCompanyId, LoginId = sLoginId, Password = sPassword, DeviceId = "-1" },
+                new ProxyInfoSettings { ProxyType = ProxyTypes.None });
+            string sThreadId = oSas.GetSasThreadIdRandomCharacter();
+            oSas.SetSoftwareInfo(sThreadId, "MLCMP_" + sThreadId, "MLCMP1.0");
+            return sThreadId;
+        }
+
         public void Dispose()
         {
             Service.Dispose();
@@ -63,16 +77,6 @@ namespace TELRIVIA.MLComponent.Tests
             m_oCloud = oCloud;
         }
 
-        string SignIn(string sCompanyId = "C100", string sLoginId = "alice", string sPassword = "secret")
-        {
-            m_oSas.SetTransferSettings(
-                new SASConnectionSettings { Address = m_oCloud.SasAddress, SasCompanyId = sCompanyId, LoginId = sLoginId, Password = sPassword, DeviceId = "-1" },
-                new ProxyInfoSettings { ProxyType = ProxyTypes.None });
-            string sThreadId = m_oSas.GetSasThreadIdRandomCharacter();
-            m_oSas.SetSoftwareInfo(sThreadId, "MLCMP_" + sThreadId, "MLCMP1.0");
-            return sThreadId;
-        }
-
         string Upload(string sThreadId, string sFileName, byte[] byData)
         {
             PrintRequestResponse oRequest = m_oSas.Data.PrintRequestResponse;
@@ -87,7 +91,7 @@ namespace TELRIVIA.MLComponent.Tests
         [Fact]
         public void SignIn_GivesTheEditionAndListsTheSoftware()
         {
-            string sThreadId = SignIn();
+            string sThreadId = m_oCloud.SignIn();
 
             AuthenticateResponse oResponse = m_oSas.Autenticate(sThreadId);
 
@@ -102,17 +106,17 @@ namespace TELRIVIA.MLComponent.Tests
         [Fact]
         public void SignIn_RefusesAWrongPasswordAndReportsAnotherEdition()
         {
-            SasException oEx = Assert.Throws<SasException>(() => m_oSas.Autenticate(SignIn(sPassword: "wrong")));
+            SasException oEx = Assert.Throws<SasException>(() => m_oSas.Autenticate(m_oCloud.SignIn(sPassword: "wrong")));
             Assert.Equal(401, oEx.ErrorResponse.Status);
             Assert.NotEmpty(oEx.DetailMessage);
 
-            Assert.NotEqual((int)EnumMLClpAuthAccServiceEditionCode.ProPlus, m_oSas.Autenticate(SignIn("C200", "bob")).edition);
+            Assert.NotEqual((int)EnumMLClpAuthAccServiceEditionCode.ProPlus, m_oSas.Autenticate(m_oCloud.SignIn("C200", "bob")).edition);
         }
 
         [Fact]
         public void PrinterList_HasGroupPathsAndDropsOlderDuplicateLogins()
         {
-            m_oSas.GetPrintersOnlyPrinterList(SignIn(), true);
+            m_oSas.GetPrintersOnlyPrinterList(m_oCloud.SignIn(), true);
 
             Assert.Equal(new[] { "HQ/P1", "HQ/Line1/P2" }, m_oSas.Data.Printers.OrderBy(p => p.DeviceId).Select(p => p.GroupName + "/" + p.PrinterName));
             Assert.Equal(new[] { 101, 201 }, m_oSas.Data.SasClpDataDeviceIdAndAccountList.Select(a => a.DeviceId).OrderBy(n => n));
@@ -121,7 +125,7 @@ namespace TELRIVIA.MLComponent.Tests
         [Fact]
         public void PrintRequest_WithTwoPagesUploaded_IsQueuedWithTwoFilesOnClose()
         {
-            string sThreadId = SignIn();
+            string sThreadId = m_oCloud.SignIn();
             m_oSas.PrintRequest(sThreadId, 1, 201, "label doc.txt");
             int nPrintReqId = m_oSas.Data.PrintRequestResponse.print_req_id;
 
@@ -142,7 +146,7 @@ namespace TELRIVIA.MLComponent.Tests
         [Fact]
         public void UploadComplete_AfterAnMd5Mismatch_NamesTheFileAndTakesItAgain()
         {
-            string sThreadId = SignIn();
+            string sThreadId = m_oCloud.SignIn();
             m_oSas.PrintRequest(sThreadId, 1, 101, "retry.txt");
             m_oCloud.Service.CorruptNextPut = true;
 
@@ -157,7 +161,7 @@ namespace TELRIVIA.MLComponent.Tests
         [Fact]
         public void PauseAndResume_SwitchThePrinter()
         {
-            string sThreadId = SignIn();
+            string sThreadId = m_oCloud.SignIn();
 
             m_oSas.PrintPause(sThreadId, 101);
             Assert.Equal((int)HttpStatusCodeClp.NORMAL, m_oSas.Data.PrintPauseResponse.Status);
@@ -173,7 +177,7 @@ namespace TELRIVIA.MLComponent.Tests
         [Fact]
         public void Cancel_TakesTheJobOffThePrinter()
         {
-            string sThreadId = SignIn();
+            string sThreadId = m_oCloud.SignIn();
             m_oSas.PrintRequest(sThreadId, 1, 101, "cancel.txt");
             int nPrintReqId = m_oSas.Data.PrintRequestResponse.print_req_id;
             m_oSas.GetPrinterJobs(sThreadId, 101);
@@ -189,7 +193,7 @@ namespace TELRIVIA.MLComponent.Tests
         [Fact]
         public void StaleSession_FailsWith401ThenSignsInAgain()
         {
-            string sThreadId = SignIn();
+            string sThreadId = m_oCloud.SignIn();
             m_oSas.GetPrinterJobs(sThreadId, 101);
             m_oCloud.Service.ExpireSessions();
 
