@@ -14,6 +14,9 @@ namespace TELRIVIA.MLComponent
 
         public struct Error
         {
+            /// <summary>正常終了</summary>
+            public const int SUCCEED = 0;
+
             #region 通信系エラー
 
             /// <summary>通信設定を読み込めません</summary>
@@ -197,6 +200,17 @@ namespace TELRIVIA.MLComponent
             /// <summary>プリンタへのアクセスに失敗した場合</summary>
             public const int CODE_PRINTER_ACCESS_FAILED = 912;
             #endregion
+        }
+
+        /// <summary>
+        /// 印字中断種別（GetPrinterSpoolStatus の PauseStatus と同じ値）
+        /// </summary>
+        public struct SpoolPauseType
+        {
+            /// <summary>再開</summary>
+            public const int Resume = 0;
+            /// <summary>一時停止</summary>
+            public const int Pause = 1;
         }
 
         #endregion

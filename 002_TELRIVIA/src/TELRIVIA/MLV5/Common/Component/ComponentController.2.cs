@@ -368,7 +368,7 @@ namespace TELRIVIA.MLV5.Common.Component
 
 						// ドライバ印刷以外の場合は、ドライバ印刷としている場合でも重ロック管理をしない（ドライバー印刷のみ運用中に重ロック管理を行う。
 						EnumAuthenticateResult eAuthenticateResult = m_oLicenseInformation.DoValidate (bIsMLWebDRVX);
-						if (eAuthenticateResult != EnumAuthenticateResult.Success)
+						if (eAuthenticateResult != EnumAuthenticateResult.OK)
 						{
 							//認証エラー
 							nReturn = ConvertAuthenticateResult (eAuthenticateResult);

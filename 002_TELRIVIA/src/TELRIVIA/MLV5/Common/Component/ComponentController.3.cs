@@ -80,7 +80,7 @@ namespace TELRIVIA.MLV5.Common.Component
 						// 通信管理クラスチェック
 						if (m_oCommunication == null)
 						{
-							nRet = (int)MLComponentResultCode.ErrorComType;
+							nRet = (int)Const.Error.COMMUNICATION_UNOPEN;
 							return nRet;
 						}
 						ComponentController.OutputParam oParam = this.CreateOutputParam();
@@ -151,7 +151,7 @@ namespace TELRIVIA.MLV5.Common.Component
 						// 通信管理クラスチェック
 						if (m_oCommunication == null)
 						{
-							nRet = (int)MLComponentResultCode.ErrorComType;
+							nRet = (int)Const.Error.COMMUNICATION_UNOPEN;
 							return nRet;
 						}
 						if (m_bSync)
@@ -315,7 +315,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (oMLFile == null)
 					{
 						HeadLayout = string.Empty;
-						return (int)MLComponentResultCode.ParameterError;
+						return (int)Const.Error.CODE_LOAD_LAYOUT;
 					}
 
 					// A layout without header output returns ParameterError, the same code as a
@@ -323,7 +323,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (!oMLFile.InputSettings.PrintOperationSettings.HeaderTailSettings.HasHeaderOutput)
 					{
 						HeadLayout = string.Empty;
-						return (int)MLComponentResultCode.ParameterError;
+						return (int)Const.Error.CODE_LOAD_LAYOUT;
 					}
 					EnumMLFileFormat fileType = EnumMLFileFormat.MLV5;
 					Enum.TryParse<EnumMLFileFormat>(oMLFile.CreatorProductName, out fileType);
@@ -338,7 +338,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (oAppFileVersion < oFileVersion && m_oMLComponentSettings.IsFileForwardCompatibleError)
 					{
 						HeadLayout = string.Empty;
-						return (int)MLComponentResultCode.NotMatchTelriviaLayoutFile;
+						return (int)Const.Error.CODE_INVALID_FILEVER;
 					}
 
 					try
@@ -353,12 +353,12 @@ namespace TELRIVIA.MLV5.Common.Component
 						}
 
 						HeadLayout = sHeadLayout;
-						return (int)MLComponentResultCode.Normal;
+						return (int)Const.Error.SUCCEED;
 					}
 					catch
 					{
 						HeadLayout = string.Empty;
-						return (int)MLComponentResultCode.ParameterError;
+						return (int)Const.Error.CODE_LOAD_LAYOUT;
 					}
 				}
 				finally
@@ -389,13 +389,13 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (oMLFile == null)
 					{
 						TailLayout = string.Empty;
-						return (int)MLComponentResultCode.ParameterError;
+						return (int)Const.Error.CODE_LOAD_LAYOUT;
 					}
 
 					if (!oMLFile.InputSettings.PrintOperationSettings.HeaderTailSettings.HasTailOutput)
 					{
 						TailLayout = string.Empty;
-						return (int)MLComponentResultCode.ParameterError;
+						return (int)Const.Error.CODE_LOAD_LAYOUT;
 					}
 					EnumMLFileFormat fileType = EnumMLFileFormat.MLV5;
 					Enum.TryParse<EnumMLFileFormat>(oMLFile.CreatorProductName, out fileType);
@@ -410,7 +410,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (oAppFileVersion < oFileVersion && m_oMLComponentSettings.IsFileForwardCompatibleError)
 					{
 						TailLayout = string.Empty;
-						return (int)MLComponentResultCode.NotMatchTelriviaLayoutFile;
+						return (int)Const.Error.CODE_INVALID_FILEVER;
 					}
 
 					try
@@ -425,12 +425,12 @@ namespace TELRIVIA.MLV5.Common.Component
 						}
 
 						TailLayout = sTailLayout;
-						return (int)MLComponentResultCode.Normal;
+						return (int)Const.Error.SUCCEED;
 					}
 					catch
 					{
 						TailLayout = string.Empty;
-						return (int)MLComponentResultCode.ParameterError;
+						return (int)Const.Error.CODE_LOAD_LAYOUT;
 					}
 				}
 				finally
@@ -472,7 +472,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					// レイアウトファイルクラスチェック
 					if (oMLFile == null)
 					{
-						return (int)MLComponentResultCode.ParameterError;
+						return (int)Const.Error.CODE_LOAD_LAYOUT;
 					}
 					EnumMLFileFormat fileType = EnumMLFileFormat.MLV5;
 					Enum.TryParse<EnumMLFileFormat>(oMLFile.CreatorProductName, out fileType);
@@ -486,7 +486,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					}
 					if (oAppFileVersion < oFileVersion && m_oMLComponentSettings.IsFileForwardCompatibleError)
 					{
-						return (int)MLComponentResultCode.NotMatchTelriviaLayoutFile;
+						return (int)Const.Error.CODE_INVALID_FILEVER;
 					}
 					// Only plain input objects are listed, ordered by InputOrder, so the index of
 					// each entry matches the order in which the user enters data.
@@ -496,7 +496,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					}
 					InputCount = oList.Count;
 					InputStatus = oList.ToArray();
-					return (int)MLComponentResultCode.Normal;
+					return (int)Const.Error.SUCCEED;
 				}
 				finally
 				{
@@ -527,7 +527,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					// レイアウトファイルクラスチェック
 					if (oMLFile == null)
 					{
-						return (int)MLComponentResultCode.ParameterError;
+						return (int)Const.Error.CODE_LOAD_LAYOUT;
 					}
 					EnumMLFileFormat fileType = EnumMLFileFormat.MLV5;
 					Enum.TryParse<EnumMLFileFormat>(oMLFile.CreatorProductName, out fileType);
@@ -541,7 +541,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					}
 					if (oAppFileVersion < oFileVersion && m_oMLComponentSettings.IsFileForwardCompatibleError)
 					{
-						return (int)MLComponentResultCode.NotMatchTelriviaLayoutFile;
+						return (int)Const.Error.CODE_INVALID_FILEVER;
 					}
 					PrintFieldInfos oPrintFieldInfos = PrintFieldInfos.Create(oMLFile.InputSettings.InputObjects);
 
@@ -553,14 +553,14 @@ namespace TELRIVIA.MLV5.Common.Component
 						.FirstOrDefault();
 					if (oInput == null)
 					{
-						return (int)MLComponentResultCode.ParameterError;
+						return (int)Const.Error.CODE_LOAD_LAYOUT;
 					}
 					int oLineNo = 0;
 					// An input that has no print line assigned is rejected, since there is no line
 					// to write the data to.
 					if (!oPrintFieldInfos.Fields.ContainsKey(oInput.ObjectID))
 					{
-						return (int)MLComponentResultCode.ParameterError;
+						return (int)Const.Error.CODE_LOAD_LAYOUT;
 					}
 					oLineNo = oPrintFieldInfos.Fields[oInput.ObjectID];
 
@@ -606,7 +606,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					// Setting field data invalidates any array supplied through SetPrnDataArray,
 					// so the two sources are never both active.
 					m_oPrnDataArray = null;
-					return (int)MLComponentResultCode.Normal;
+					return (int)Const.Error.SUCCEED;
 				}
 				finally
 				{
@@ -683,7 +683,7 @@ namespace TELRIVIA.MLV5.Common.Component
 						m_oCultureController.RestoreCurrentThreadCulture();
 					}
 				}
-				return (int)MLComponentResultCode.Normal;
+				return (int)Const.Error.SUCCEED;
 			}
 		}
 
@@ -818,7 +818,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (m_oCommunication != null)
 					{
 						// 通信管理クラスが使用中の場合
-						return (int)MLComponentResultCode.ErrorCommunicationConflict;
+						return (int)Const.Error.COMMUNICATION_OPENED;
 					}
 
 					nRet = CommunicationBluetooth.Authenticate(Address, PIN, Timeout);
@@ -853,7 +853,7 @@ namespace TELRIVIA.MLV5.Common.Component
 		/// </returns>
 		public int GetDriverNameList(int PrinterDriverType, ref string DriverNameList)
 		{
-			int nRet = (int)MLComponentResultCode.Normal;
+			int nRet = (int)Const.Error.SUCCEED;
 
 			lock (m_oLock)
 			{
@@ -867,7 +867,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (PrinterDriverType < 0 || 2 < PrinterDriverType)
 					{
 						//印刷ドライバータイプ エラー
-						nRet = (int)MLComponentResultCode.ErrorParam_PrinterDriverType;
+						nRet = (int)Const.Error.CODE_PRINTER_INVALID_DRIVERTYPE;
 						return nRet;
 					}
 
@@ -891,7 +891,7 @@ namespace TELRIVIA.MLV5.Common.Component
 						catch (Exception)
 						{
 							//管理オブジェクト エラー
-							nRet = (int)MLComponentResultCode.ErrorPrinterNotEnumerated;
+							nRet = (int)Const.Error.CODE_INVALID_GETDRVNAMELIST;
 							return nRet;
 						}
 					}
@@ -900,7 +900,7 @@ namespace TELRIVIA.MLV5.Common.Component
 						try
 						{
 							nRet = SetSasClpManager();
-							if (nRet != (int)MLComponentResultCode.Normal)
+							if (nRet != (int)Const.Error.SUCCEED)
 							{
 								return nRet;
 							}
@@ -911,7 +911,7 @@ namespace TELRIVIA.MLV5.Common.Component
 							}
 							catch (TimeoutException)
 							{
-								nRet = (int)MLComponentResultCode.CloudErrorTimeOut;
+								nRet = (int)Const.Error.CODE_SAS_TIMEOUT;
 								return nRet;
 							}
 							finally
@@ -945,19 +945,19 @@ namespace TELRIVIA.MLV5.Common.Component
 							if (oSasEx != null)
 							{
 								// CloudPrinter通信エラー
-								nRet = (int)MLComponentResultCode.ErrorCloudFromCloudPrinter;
+								nRet = (int)Const.Error.CODE_SAS_ERROR;
 								SetCloudAPIResult(oSasEx.ErrorResponse.Status.ToString(), oSasEx.DetailMessage, false);
 							}
 							else if (oEx is WebException)
 							{
 								// CloudPrinterアクセスエラー
-								nRet = (int)MLComponentResultCode.ErrorCloudNotAccess;
+								nRet = (int)Const.Error.CODE_SAS_EXCEPTION;
 								SetCloudAPIResult(string.Empty, string.Empty, true);
 							}
 							else
 							{
 								//その他の例外
-								nRet = (int)MLComponentResultCode.Error;
+								nRet = (int)Const.Error.CODE_UNKNOWN_ERROR1;
 								MLComponent.EventLog.TryWriteEntry(this.LastError, System.Diagnostics.EventLogEntryType.Warning);
 							}
 							return nRet;
@@ -1005,7 +1005,7 @@ namespace TELRIVIA.MLV5.Common.Component
 		/// </returns>
 		public int GetPrinterSpoolStatus(int PrinterDriverType, string PrinterDriverName, ref string PrinterSpoolStatus)
 		{
-			int nRet = (int)MLComponentResultCode.Normal;
+			int nRet = (int)Const.Error.SUCCEED;
 
 			lock (m_oLock)
 			{
@@ -1017,13 +1017,13 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (PrinterDriverType < 0 || 2 < PrinterDriverType)
 					{
 						//印刷ドライバータイプ エラー
-						nRet = (int)MLComponentResultCode.ErrorParam_PrinterDriverType;
+						nRet = (int)Const.Error.CODE_PRINTER_INVALID_DRIVERTYPE;
 						return nRet;
 					}
 					if (string.IsNullOrWhiteSpace(PrinterDriverName))
 					{
 						//印刷ドライバー名 エラー
-						nRet = (int)MLComponentResultCode.ErrorParam_PrinterName;
+						nRet = (int)Const.Error.CODE_PRINTER_UNSPECIFIED_DRIVERNAME;
 						return nRet;
 					}
 
@@ -1037,13 +1037,13 @@ namespace TELRIVIA.MLV5.Common.Component
 						{
 							// A null queue with a Normal code means the name did not match any
 							// queue; any other code comes from the lookup itself.
-							nRet = (nQueueRet == (int)MLComponentResultCode.Normal) ? (int)MLComponentResultCode.ErrorParam_UndefinedPrinterName : nQueueRet;
+							nRet = (nQueueRet == (int)Const.Error.SUCCEED) ? (int)Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME : nQueueRet;
 							return nRet;
 						}
 						else if (PrinterDriverType == 0 && !m_oPrinterManager.IsTelriviaPrinterDriver(oPrintQueue.QueueDriver.Name))
 						{
 							//プリンタドライバー 自社ドライバー以外 エラー
-							nRet = (int)MLComponentResultCode.ErrorParam_NotTelriviaPrinterDriverName;
+							nRet = (int)Const.Error.CODE_PRINTER_SPECIFIEDDRIVERNAME_NOT_SATOPRINTER;
 							return nRet;
 						}
 						// The queue is refreshed before the jobs are read, so status and job list
@@ -1081,14 +1081,14 @@ namespace TELRIVIA.MLV5.Common.Component
 						if (!this.AnalyzeCloudPrinterDriverName(PrinterDriverName, out sClpPrinterName, out sClpGroupName, out nDeviceId))
 						{
 							// 指定されたドライバーの形式が正しくない
-							nRet = (int)MLComponentResultCode.ErrorParam_CloudPrinterName;
+							nRet = (int)Const.Error.CODE_PRINTER_INVALID_DRIVERNAME;
 							return nRet;
 						}
 
 						try
 						{
 							nRet = SetSasClpManager();
-							if (nRet != (int)MLComponentResultCode.Normal)
+							if (nRet != (int)Const.Error.SUCCEED)
 							{
 								return nRet;
 							}
@@ -1098,7 +1098,7 @@ namespace TELRIVIA.MLV5.Common.Component
 							}
 							catch (TimeoutException)
 							{
-								nRet = (int)MLComponentResultCode.CloudErrorTimeOut;
+								nRet = (int)Const.Error.CODE_SAS_TIMEOUT;
 								return nRet;
 							}
 							finally
@@ -1153,7 +1153,7 @@ namespace TELRIVIA.MLV5.Common.Component
 									var oSelectPrinters = oPrinters.Where(p => string.Equals(sClpPrinterName, p.PrinterName ?? ""));
 									if (oSelectPrinters.Count() == 0)
 									{
-										nRet = (int)MLComponentResultCode.ErrorParam_UndefinedPrinterName;
+										nRet = (int)Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
 										return nRet;
 									}
 									if (!string.IsNullOrWhiteSpace(sClpGroupName))
@@ -1185,7 +1185,7 @@ namespace TELRIVIA.MLV5.Common.Component
 									}
 									catch (TimeoutException)
 									{
-										nRet = (int)MLComponentResultCode.CloudErrorTimeOut;
+										nRet = (int)Const.Error.CODE_SAS_TIMEOUT;
 										return nRet;
 									}
 									finally
@@ -1253,7 +1253,7 @@ namespace TELRIVIA.MLV5.Common.Component
 								}
 								else
 								{
-									nRet = (int)MLComponentResultCode.ErrorParam_UndefinedPrinterName;
+									nRet = (int)Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
 									return nRet;
 								}
 							}
@@ -1264,12 +1264,12 @@ namespace TELRIVIA.MLV5.Common.Component
 							if (oEx is WebException)
 							{
 								// CloudPrinter通信エラー
-								nRet = oEx is SasException ? (int)MLComponentResultCode.ErrorCloudFromCloudPrinter : (int)MLComponentResultCode.ErrorCloudNotAccess;
+								nRet = oEx is SasException ? (int)Const.Error.CODE_SAS_ERROR : (int)Const.Error.CODE_SAS_EXCEPTION;
 							}
 							else
 							{
 								//その他の例外
-								nRet = (int)MLComponentResultCode.Error;
+								nRet = (int)Const.Error.CODE_UNKNOWN_ERROR1;
 								MLComponent.EventLog.TryWriteEntry(this.LastError, System.Diagnostics.EventLogEntryType.Warning);
 							}
 							return nRet;

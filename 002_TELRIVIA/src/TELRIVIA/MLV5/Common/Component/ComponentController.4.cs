@@ -56,7 +56,7 @@ namespace TELRIVIA.MLV5.Common.Component
         /// <returns>実行結果</returns>
         public int PrinterSpoolPause( int PrinterDriverType , string PrinterDriverName , int PauseType ) {
 
-            int nRet = Constant.MLComponent.Result.OK;
+            int nRet = Const.Error.SUCCEED;
 
             lock( m_oLock ) {
 
@@ -68,17 +68,17 @@ namespace TELRIVIA.MLV5.Common.Component
                     bIsChangeCurrentThreadCulture = m_oCultureController.ChangeCurrentThreadCultureToMLCulture();
 
                     if ( PrinterDriverType < 0 || PrinterDriverType > 2 ) {
-                        nRet = Constant.MLComponent.Result.Error_900; return nRet;
+                        nRet = Const.Error.CODE_PRINTER_INVALID_DRIVERTYPE; return nRet;
                     }
 
                     if ( string.IsNullOrWhiteSpace(PrinterDriverName) ) {
-                        nRet = Constant.MLComponent.Result.Error_901; return nRet;
+                        nRet = Const.Error.CODE_PRINTER_UNSPECIFIED_DRIVERNAME; return nRet;
                     }
 
-                    if ( PauseType != Constant.MLComponent.SpoolPauseType.Pause &&
-                        PauseType != Constant.MLComponent.SpoolPauseType.Resume
+                    if ( PauseType != Const.SpoolPauseType.Pause &&
+                        PauseType != Const.SpoolPauseType.Resume
                     ) {
-                        nRet = Constant.MLComponent.Result.Error_905; return nRet;
+                        nRet = Const.Error.CODE_PRINTER_INVALID_PAUSETYPE; return nRet;
                     }
 
                     // PCドライバー・Bluetoothドライバー/USBドライバー時
@@ -96,7 +96,7 @@ namespace TELRIVIA.MLV5.Common.Component
                             // GetPrintQueue reports its own failure code through the out
                             // parameter; zero means it gave none, so the queue is treated as
                             // simply not found.
-                            nRet = nResultCode == 0 ? Constant.MLComponent.Result.Error_903 : nResultCode;
+                            nRet = nResultCode == 0 ? Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME : nResultCode;
                             return nRet;
                         }
 
@@ -104,7 +104,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         // type (Bluetooth/USB driver) may use any queue whose name resolves.
                         if ( PrinterDriverType == (int)EnumPrinterType.PDRV ) {
                             if ( !m_oPrinterManager.IsTelriviaPrinterDriver( oPrinterQueue.QueueDriver.Name ) ) {
-                                nRet = Constant.MLComponent.Result.Error_904; return nRet;
+                                nRet = Const.Error.CODE_PRINTER_SPECIFIEDDRIVERNAME_NOT_SATOPRINTER; return nRet;
                             }
                         }
 
@@ -113,14 +113,14 @@ namespace TELRIVIA.MLV5.Common.Component
                         // when the queue object was created.
                         oPrinterQueue.Refresh();
 
-                        if ( PauseType == Constant.MLComponent.SpoolPauseType.Pause ) {
+                        if ( PauseType == Const.SpoolPauseType.Pause ) {
                             // A failure to pause is folded into Error_906 and does not reach the
                             // outer catch, so it is not written to LastError or the event log.
                             try {
                                 oPrinterQueue.Pause();
                             }
                             catch ( Exception ex ) {
-                                nRet = Constant.MLComponent.Result.Error_906;
+                                nRet = Const.Error.CODE_PRINTER_PAUSE_FAILED;
                             }
                         }
                         else {
@@ -130,7 +130,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                 oPrinterQueue.Resume();
                             }
                             catch ( Exception ex ) {
-                                nRet = Constant.MLComponent.Result.Error_907;
+                                nRet = Const.Error.CODE_PRINTER_RESUME_FAILED;
                             }
                         }
                     }
@@ -144,7 +144,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         int nDeviceId;
 
                         if ( !AnalyzeCloudPrinterDriverName( PrinterDriverName, out sClpPrinterName, out sClpGroupName, out nDeviceId ) ) {
-                            nRet = Constant.MLComponent.Result.Error_902;
+                            nRet = Const.Error.CODE_PRINTER_INVALID_DRIVERNAME;
                             return nRet;
                         }
 
@@ -152,7 +152,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         // non-OK code it returns is passed back to the caller unchanged.
                         nRet = SetSasClpManager();
 
-                        if ( nRet != Constant.MLComponent.Result.OK ) {
+                        if ( nRet != Const.Error.SUCCEED ) {
                             return nRet;
                         }
 
@@ -166,7 +166,7 @@ namespace TELRIVIA.MLV5.Common.Component
                             oCloudClp.GetPrintersOnlyPrinterList( sThreadId, true, false );
                         }
                         catch ( TimeoutException ) {
-                            nRet = ( int )Constant.MLComponent.Result.Error_221;
+                            nRet = ( int )Const.Error.CODE_SAS_TIMEOUT;
                             return nRet;
                         }
                         finally {
@@ -225,21 +225,21 @@ namespace TELRIVIA.MLV5.Common.Component
                                 int nClpResultStatus = 0;
                                 string sClpCode = string.Empty;
 
-                                if ( PauseType == Constant.MLComponent.SpoolPauseType.Pause ) {
+                                if ( PauseType == Const.SpoolPauseType.Pause ) {
                                     try {
                                         oCloudClp.PrintPause( sThreadId, clpDataPrinter.DeviceId , false );
                                         // A missing response is read as status 0, which is treated
                                         // as a failure, so a null response also yields Error_906.
                                         nClpResultStatus = oCloudClp.Data.PrintPauseResponse?.Status ?? 0;
                                         if ( nClpResultStatus != (int)HttpStatusCodeClp.NORMAL ) {
-                                            nRet = Constant.MLComponent.Result.Error_906;
+                                            nRet = Const.Error.CODE_PRINTER_PAUSE_FAILED;
                                         }
                                     }
                                     catch ( TimeoutException ) {
                                         // On timeout the method returns at once, skipping the
                                         // SetCloudAPIResult call after this block, so the status
                                         // from the list request is the one left recorded.
-                                        nRet = (int)Constant.MLComponent.Result.Error_221;
+                                        nRet = (int)Const.Error.CODE_SAS_TIMEOUT;
                                         return nRet;
                                     }
                                     catch (Exception) {
@@ -257,11 +257,11 @@ namespace TELRIVIA.MLV5.Common.Component
                                         // status 0 and yields Error_907.
                                         nClpResultStatus = oCloudClp.Data.PrintResumeResponse?.Status ?? 0;
                                         if ( nClpResultStatus != (int)HttpStatusCodeClp.NORMAL ) {
-                                            nRet = Constant.MLComponent.Result.Error_907;
+                                            nRet = Const.Error.CODE_PRINTER_RESUME_FAILED;
                                         }
                                     }
                                     catch ( TimeoutException ) {
-                                        nRet = ( int )Constant.MLComponent.Result.Error_221;
+                                        nRet = ( int )Const.Error.CODE_SAS_TIMEOUT;
                                         return nRet;
                                     }
                                     catch ( Exception ) {
@@ -275,7 +275,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                 SetCloudAPIResult( nClpResultStatus.ToString(), sClpCode, false );
                             }
                             else {
-                                nRet = Constant.MLComponent.Result.Error_903;
+                                nRet = Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
                             }
 
                         }
@@ -293,7 +293,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         // as cast yields null otherwise.
                         SasException sasException = ex as SasException;
                         if ( sasException != null ) {
-                            nRet = Constant.MLComponent.Result.Error_220;
+                            nRet = Const.Error.CODE_SAS_ERROR;
                             SetCloudAPIResult( sasException.ErrorResponse.Status.ToString() , sasException.DetailMessage, false );
                             return nRet;
                         }
@@ -301,13 +301,13 @@ namespace TELRIVIA.MLV5.Common.Component
                         else {
                             // A WebException that is not a SasException is treated as an
                             // authentication failure and flagged as unauthorized.
-                            nRet = Constant.MLComponent.Result.Error_219;
+                            nRet = Const.Error.CODE_SAS_EXCEPTION;
                             SetCloudAPIResult( string.Empty, string.Empty, true );
                             return nRet;
                         }
                     }
                     else {
-                        nRet = Constant.MLComponent.Result.Error_201;
+                        nRet = Const.Error.CODE_UNKNOWN_ERROR1;
                         // Only exceptions that are not web errors are written to the event log, as
                         // warnings.
                         TELRIVIA.MLComponent.EventLog.TryWriteEntry( LastError, EventLogEntryType.Warning );
@@ -349,7 +349,7 @@ namespace TELRIVIA.MLV5.Common.Component
         /// <returns>実行結果</returns>
         public int ClearPrintJob ( int PrinterDriverType, string PrinterDriverName, string DocumentName="" ) {
 
-            int nRet = Constant.MLComponent.Result.OK;
+            int nRet = Const.Error.SUCCEED;
 
             lock ( m_oLock ) {
 
@@ -363,11 +363,11 @@ namespace TELRIVIA.MLV5.Common.Component
                    // Validation order matches PrinterSpoolPause: type first, then name. There is
                    // no third argument to check because DocumentName may be empty.
                    if ( PrinterDriverType < 0 || PrinterDriverType > 2 ) {
-                        nRet = Constant.MLComponent.Result.Error_900; return nRet;
+                        nRet = Const.Error.CODE_PRINTER_INVALID_DRIVERTYPE; return nRet;
                     }
 
                     if ( string.IsNullOrWhiteSpace( PrinterDriverName ) ) {
-                        nRet = Constant.MLComponent.Result.Error_901; return nRet;
+                        nRet = Const.Error.CODE_PRINTER_UNSPECIFIED_DRIVERNAME; return nRet;
                     }
 
                     // PCドライバー・Bluetoothドライバー/USBドライバー時
@@ -379,14 +379,14 @@ namespace TELRIVIA.MLV5.Common.Component
 
                         PrintQueue oPrinterQueue = GetPrintQueue( PrinterDriverName , out nResultCode );
                         if ( oPrinterQueue == null ) {
-                            nRet = nResultCode == 0 ? Constant.MLComponent.Result.Error_903 : nResultCode;
+                            nRet = nResultCode == 0 ? Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME : nResultCode;
                             return nRet;
                         }
 
 
                         if ( PrinterDriverType == (int)EnumPrinterType.PDRV ) {
                             if ( !m_oPrinterManager.IsTelriviaPrinterDriver( oPrinterQueue.QueueDriver.Name ) ) {
-                                nRet = Constant.MLComponent.Result.Error_904; return nRet;
+                                nRet = Const.Error.CODE_PRINTER_SPECIFIEDDRIVERNAME_NOT_SATOPRINTER; return nRet;
                             }
                         }
 
@@ -408,7 +408,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                     oJobInfo.Cancel();
                                 }
                                 catch ( Exception ex ) {
-                                    nRet = Constant.MLComponent.Result.Error_909;
+                                    nRet = Const.Error.CODE_PRINTER_JOB_CLEAR_PARTIALLY_FAILED;
                                 }
                             }
                         }
@@ -431,13 +431,13 @@ namespace TELRIVIA.MLV5.Common.Component
                                     }
                                 }
                                 catch ( Exception ex ) {
-                                    nRet = Constant.MLComponent.Result.Error_908;
+                                    nRet = Const.Error.CODE_PRINTER_SPECIFIED_JOB_CLEAR_FAILED;
                                 }
                             }
                             else {
                                 // Error_910 means the document name was given but no job in the
                                 // queue carries it.
-                                nRet = Constant.MLComponent.Result.Error_910;
+                                nRet = Const.Error.CODE_PRINTER_DOCUMENTNAME_NOT_FOUND;
                             }
                         }
                     }
@@ -450,7 +450,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         int nDeviceId;
 
                         if ( !AnalyzeCloudPrinterDriverName( PrinterDriverName, out sClpPrinterName, out sClpGroupName, out nDeviceId ) ) {
-                            nRet = Constant.MLComponent.Result.Error_902; return nRet;
+                            nRet = Const.Error.CODE_PRINTER_INVALID_DRIVERNAME; return nRet;
                         }
 
                         // This try covers the whole cloud path, so exceptions are mapped by the
@@ -459,7 +459,7 @@ namespace TELRIVIA.MLV5.Common.Component
 
                             nRet = SetSasClpManager();
 
-                            if ( nRet != Constant.MLComponent.Result.OK ) {
+                            if ( nRet != Const.Error.SUCCEED ) {
                                 return nRet;
                             }
 
@@ -479,7 +479,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                 sClpCode = string.Empty;
                                 SetCloudAPIResult( sClpResultStatus, sClpCode, false );
 
-                                nRet = ( int )Constant.MLComponent.Result.Error_221;
+                                nRet = ( int )Const.Error.CODE_SAS_TIMEOUT;
                                 return nRet;
                             }
 
@@ -531,7 +531,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                         sClpCode = string.Empty;
                                         SetCloudAPIResult( sClpResultStatus, sClpCode, false );
 
-                                        nRet = ( int )Constant.MLComponent.Result.Error_221;
+                                        nRet = ( int )Const.Error.CODE_SAS_TIMEOUT;
                                         return nRet;
                                     }
 
@@ -567,7 +567,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                                     sClpResultStatus = cancel.Status.ToString();
                                                 }
                                                 else {
-                                                    nRet = (int)Constant.MLComponent.Result.Error_909;
+                                                    nRet = (int)Const.Error.CODE_PRINTER_JOB_CLEAR_PARTIALLY_FAILED;
                                                     sClpResultStatus = cancel.Status.ToString();
                                                     break;
                                                 }
@@ -578,7 +578,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                             sClpCode = string.Empty;
                                             SetCloudAPIResult( sClpResultStatus, sClpCode, false );
 
-                                            nRet = ( int )Constant.MLComponent.Result.Error_221;
+                                            nRet = ( int )Const.Error.CODE_SAS_TIMEOUT;
                                             return nRet;
                                         }
                                     }
@@ -605,7 +605,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                                         sClpResultStatus = cancel.Status.ToString();
                                                     }
                                                     else {
-                                                        nRet = (int)Constant.MLComponent.Result.Error_908;
+                                                        nRet = (int)Const.Error.CODE_PRINTER_SPECIFIED_JOB_CLEAR_FAILED;
                                                         sClpResultStatus = cancel.Status.ToString();
                                                         break;
                                                     }
@@ -617,14 +617,14 @@ namespace TELRIVIA.MLV5.Common.Component
                                                 sClpCode = string.Empty;
                                                 SetCloudAPIResult( sClpResultStatus, sClpCode, false );
 
-                                                nRet = ( int )Constant.MLComponent.Result.Error_221;
+                                                nRet = ( int )Const.Error.CODE_SAS_TIMEOUT;
                                                 return nRet;
                                             }
                                         }
                                         else {
                                             // As on the driver path, Error_910 means no request
                                             // carried the given document name.
-                                            nRet = Constant.MLComponent.Result.Error_910;
+                                            nRet = Const.Error.CODE_PRINTER_DOCUMENTNAME_NOT_FOUND;
                                             sClpResultStatus = string.Empty;
                                             sClpCode = string.Empty;
                                         }
@@ -633,7 +633,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                 else {
                                     // The setting named a printer or device id that is not in the
                                     // cloud printer list.
-                                    nRet = Constant.MLComponent.Result.Error_903;
+                                    nRet = Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
                                     sClpResultStatus = string.Empty;
                                     sClpCode = string.Empty;
                                 }
@@ -653,7 +653,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                 SasException sasException = ex as SasException;
                                 sClpResultStatus = sasException.ErrorResponse.Status.ToString();
                                 sClpCode = sasException.DetailMessage;
-                                nRet = Constant.MLComponent.Result.Error_220;
+                                nRet = Const.Error.CODE_SAS_ERROR;
                             }
                             // 認証エラー
                             else if ( ex is WebException ) {
@@ -667,7 +667,7 @@ namespace TELRIVIA.MLV5.Common.Component
 
                                 sClpCode = string.Empty;
                                 bUnAuthorizede = true;
-                                nRet = Constant.MLComponent.Result.Error_219;
+                                nRet = Const.Error.CODE_SAS_EXCEPTION;
                             }
                             else {
                                 sClpResultStatus = string.Empty;
@@ -676,7 +676,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                 // on this path; SAS and web errors do not.
                                 LastError = ex;
                                 TELRIVIA.MLComponent.EventLog.TryWriteEntry( LastError, EventLogEntryType.Warning );
-                                nRet = Constant.MLComponent.Result.Error_201;
+                                nRet = Const.Error.CODE_UNKNOWN_ERROR1;
                             }
 
                             SetCloudAPIResult( sClpResultStatus, sClpCode, bUnAuthorizede );

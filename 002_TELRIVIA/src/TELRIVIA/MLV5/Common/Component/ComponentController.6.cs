@@ -578,21 +578,21 @@ namespace TELRIVIA.MLV5.Common.Component
             // Returns an empty string for any result without a message here, including success.
             switch (nResult)
             {
-                case (int)MLComponent.EnumMLComponentResult.NotPortOpen:
+                case (int)Const.Error.COMMUNICATION_UNOPEN:
                     return "Port is not open.";
-                case (int)MLComponent.EnumMLComponentResult.SendError:
+                case (int)Const.Error.COMMUNICATION_SEND:
                     return "An error occurred while sending command.";
-                case (int)MLComponent.EnumMLComponentResult.SendTimeOutError:
+                case (int)Const.Error.COMMUNICATION_SENDTIMEOUT:
                     return "An timeout occurred while sending command.";
-                case (int)MLComponent.EnumMLComponentResult.ReceiveError:
+                case (int)Const.Error.COMMUNICATION_RECV:
                     return "An error occurred while receiving response.";
-                case (int)MLComponent.EnumMLComponentResult.ReceiveTimeOutError:
+                case (int)Const.Error.COMMUNICATION_RECVTIMEOUT:
                     return "An timeout occurred while receiving response.";
-                case (int)MLComponent.EnumMLComponentResult.NoneCommand:
+                case (int)Const.Error.CODE_COMMAND_EMPTY:
                     return "Command is empty.";
-                case (int)MLComponent.EnumMLComponentResult.NotSupported:
+                case (int)Const.Error.CODE_DONOT_SUPORT:
                     return "Not Support.";
-                case (int)MLComponent.EnumMLComponentResult.InvalidCommandByte:
+                case (int)Const.Error.CODE_INVALID_ARRAY:
                     return "Command is invalid array.";
             }
 
@@ -607,40 +607,40 @@ namespace TELRIVIA.MLV5.Common.Component
         private int ConvertAuthenticateResult(EnumAuthenticateResult eAuthResult)
         {
             // Authentication results not listed below, including success, map to SUCCEED.
-            int nRs = (int)MLComponent.EnumMLComponentResult.SUCCEED;
+            int nRs = (int)Const.Error.SUCCEED;
 
             switch (eAuthResult)
             {
                 case EnumAuthenticateResult.NotExistFile:
-                    nRs = (int)MLComponent.EnumMLComponentResult.NotExistFile;
+                    nRs = (int)Const.Error.AUTHENTICATE_NOTEXISTFILE;
                     break;
 
                 case EnumAuthenticateResult.IoError:
-                    nRs = (int)MLComponent.EnumMLComponentResult.IoError;
+                    nRs = (int)Const.Error.AUTHENTICATE_IOERROR;
                     break;
 
                 case EnumAuthenticateResult.InvalidFormat:
-                    nRs = (int)MLComponent.EnumMLComponentResult.InvalidFormat;
+                    nRs = (int)Const.Error.AUTHENTICATE_INVALIDFORMAT;
                     break;
 
                 case EnumAuthenticateResult.Falsificated:
-                    nRs = (int)MLComponent.EnumMLComponentResult.Falsificated;
+                    nRs = (int)Const.Error.AUTHENTICATE_FALSIFICATED;
                     break;
 
                 case EnumAuthenticateResult.Expired:
-                    nRs = (int)MLComponent.EnumMLComponentResult.Expired;
+                    nRs = (int)Const.Error.AUTHENTICATE_EXPIRED;
                     break;
 
                 case EnumAuthenticateResult.MismatchedKey:
-                    nRs = (int)MLComponent.EnumMLComponentResult.MismatchedKey;
+                    nRs = (int)Const.Error.AUTHENTICATE_MISMATCHEDKEY;
                     break;
 
                 case EnumAuthenticateResult.MismatchedApplication:
-                    nRs = (int)MLComponent.EnumMLComponentResult.MismatchedApplication;
+                    nRs = (int)Const.Error.AUTHENTICATE_MISMATCHEDAPLICATION;
                     break;
 
                 case EnumAuthenticateResult.NotAllowColorLayout:
-                    nRs = (int)MLComponent.EnumMLComponentResult.NotAllowColorLayout;
+                    nRs = (int)Const.Error.AUTHENTICATE_NOTALLOWCOLORLAYOUT;
                     break;
             }
 
@@ -711,7 +711,7 @@ namespace TELRIVIA.MLV5.Common.Component
         /// <returns>プリントキュー</returns>
         private PrintQueue GetPrintQueue(string PrinterDriverName, out int nResult)
         {
-            nResult = (int)MLComponent.EnumMLComponentResult.SUCCEED;
+            nResult = (int)Const.Error.SUCCEED;
             LocalPrintServer oLocalPrinterServer = null;
             oLocalPrinterServer = new LocalPrintServer();
 
@@ -736,12 +736,12 @@ namespace TELRIVIA.MLV5.Common.Component
                     if ((uint)ePr.HResult == 0x80070005)
                     {
                         // アクセス権限エラー
-                        nResult = (int)MLComponent.EnumMLComponentResult.InvalidPrivileges;
+                        nResult = (int)Const.Error.CODE_PRINTER_ACCESS_FAILED;
                     }
                     else
                     {
                         // ドライバ名取得失敗
-                        nResult = (int)MLComponent.EnumMLComponentResult.CouldNotGetWindowsPrinterName;
+                        nResult = (int)Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
                     }
                 }
             }
@@ -758,7 +758,7 @@ namespace TELRIVIA.MLV5.Common.Component
             #region クラウド認証設定情報変換
             if (!AnalyzeCloudAuthSettings(m_sCloudAuthSettings))
             {
-                return (int)MLComponent.EnumMLComponentResult.CloudAuthSettingsError;
+                return (int)Const.Error.COMMUNICATION_CLOUDAUTHSETTING;
             }
             #endregion
 
@@ -770,7 +770,7 @@ namespace TELRIVIA.MLV5.Common.Component
             string sPassword;
             if (!AnalyzeCloudAuthProxySettings(m_sCloudAuthProxy, out nProxyType, out sAddress, out nPortNumber, out sUserId, out sPassword))
             {
-                return (int)MLComponent.EnumMLComponentResult.CloudAuthProxyError;
+                return (int)Const.Error.COMMUNICATION_CLOUDAUTHPROXY;
             }
             #endregion
 
@@ -787,7 +787,7 @@ namespace TELRIVIA.MLV5.Common.Component
             // 認証済みの場合は成功を返す
             if (m_bCloudAuthSuccess)
             {
-                return (int)MLComponent.EnumMLComponentResult.SUCCEED;
+                return (int)Const.Error.SUCCEED;
             }
             // 認証処理が通信中の場合は終了を待つ
             while (m_bIsClpAuthentication)
@@ -1236,9 +1236,9 @@ namespace TELRIVIA.MLV5.Common.Component
                         // callers.
                         int nRs = this.ExOutputPrc(oOutParam.ByteCommand);
                         //エラー(NoneCommand)のリターンコードをInvalidCommandByteに置き換え
-                        if (nRs == (int)MLComponent.EnumMLComponentResult.NoneCommand)
+                        if (nRs == (int)Const.Error.CODE_COMMAND_EMPTY)
                         {
-                            nRs = (int)MLComponent.EnumMLComponentResult.InvalidCommandByte;
+                            nRs = (int)Const.Error.CODE_INVALID_ARRAY;
                         }
 
                         //ログファイルを書き出す
@@ -1277,9 +1277,9 @@ namespace TELRIVIA.MLV5.Common.Component
                         // raw byte sends.
                         int nRs = this.SendDataPrc(oOutParam.ByteCommand, oOutParam.Length, oOutParam.EndChar, out bSendData);
                         //エラー(NoneCommand)のリターンコードをInvalidCommandByteに置き換え
-                        if (nRs == (int)MLComponent.EnumMLComponentResult.NoneCommand)
+                        if (nRs == (int)Const.Error.CODE_COMMAND_EMPTY)
                         {
-                            nRs = (int)MLComponent.EnumMLComponentResult.InvalidCommandByte;
+                            nRs = (int)Const.Error.CODE_INVALID_ARRAY;
                         }
 
                         //ログファイルを書き出す

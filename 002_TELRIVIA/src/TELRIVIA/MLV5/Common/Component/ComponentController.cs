@@ -135,9 +135,9 @@ namespace TELRIVIA.MLV5.Common.Component
 						{
 							throw new System.InvalidOperationException("The value of Protocol property cannot be changed when the port is opened.");
 						}
-						// Only MLLanguage and Status4 are accepted. Any other enum member, or an
+						// Only Status3 and Status4 are accepted. Any other enum member, or an
 						// integer cast to the enum, throws.
-						if (value != Protocols.MLLanguage && value != Protocols.Status4)
+						if (value != Protocols.Status3 && value != Protocols.Status4)
 						{
 							throw new System.ArgumentOutOfRangeException("Protocol", "The value of Protocol property is invalid.");
 						}
@@ -472,9 +472,9 @@ namespace TELRIVIA.MLV5.Common.Component
 					try
 					{
 						blnChange = m_oCultureController.ChangeCurrentThreadCultureToMLCulture();
-						// Only Multi, Csv and Prn are accepted. Undefined enum values cast from
+						// Only Tsv, Csv and Prn are accepted. Undefined enum values cast from
 						// integers throw.
-						if (value != PrnDataTypes.Multi && value != PrnDataTypes.Csv && value != PrnDataTypes.Prn)
+						if (value != PrnDataTypes.Tsv && value != PrnDataTypes.Csv && value != PrnDataTypes.Prn)
 						{
 							throw new System.ArgumentOutOfRangeException("PrnDataType", "The value of PrnDataType property is invalid.");
 						}
