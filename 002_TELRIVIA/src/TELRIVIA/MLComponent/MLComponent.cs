@@ -758,7 +758,7 @@ namespace TELRIVIA.MLComponent
 
         private void m_oComponentController_OutputStatus(int StatusID, string JobName, int Result)
         {
-            OutputStatus(StatusID, JobName, Result);
+            OutputStatus?.Invoke(StatusID, JobName, Result);
         }
 
         #endregion
@@ -767,7 +767,7 @@ namespace TELRIVIA.MLComponent
 
         private void m_oComponentController_ExOutputStatus(int Result)
         {
-            ExOutputStatus(Result);
+            ExOutputStatus?.Invoke(Result);
         }
 
         #endregion
@@ -776,7 +776,7 @@ namespace TELRIVIA.MLComponent
 
         private void m_oComponentController_SendDataStatus(int Result, object InputData)
         {
-            SendDataStatus(Result, InputData);
+            SendDataStatus?.Invoke(Result, InputData);
         }
 
         #endregion
@@ -785,7 +785,7 @@ namespace TELRIVIA.MLComponent
 
         private void m_oComponentController_RecvStatus(string Status, int Result)
         {
-            RecvStatus(Status, Result);
+            RecvStatus?.Invoke(Status, Result);
         }
 
         #endregion
@@ -794,7 +794,7 @@ namespace TELRIVIA.MLComponent
 
         private void m_oComponentController_CutStatus(int Result)
         {
-            CutStatus(Result);
+            CutStatus?.Invoke(Result);
         }
 
         #endregion
@@ -803,7 +803,7 @@ namespace TELRIVIA.MLComponent
 
         private void m_oComponentController_CancelStatus(int Result)
         {
-            CancelStatus(Result);
+            CancelStatus?.Invoke(Result);
         }
 
         #endregion

@@ -32,7 +32,7 @@ namespace TELRIVIA.MLV5.Common.Authenticate
             bool bInvalidData = true;
 
             // ファイル存在確認
-            if (!File.Exists(FilePath))
+            if (!System.IO.File.Exists(FilePath))
             {
                 // A missing file returns early, with Data left null.
                 return App.Authenticate.EnumAuthenticateResult.NotExistFile;

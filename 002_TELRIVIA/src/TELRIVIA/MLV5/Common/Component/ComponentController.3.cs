@@ -11,22 +11,13 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using TELRIVIA.MLV5.Common.App;
 using TELRIVIA.MLV5.Common.App.Authenticate;
-using TELRIVIA.MLV5.Common.App.System;
 using TELRIVIA.MLV5.Common.Authenticate;
 using TELRIVIA.MLV5.Common.CloudPrinter;
 using TELRIVIA.MLV5.Common.Data;
 using TELRIVIA.MLV5.Common.Design;
 using TELRIVIA.MLV5.Common.File.Data;
-using TELRIVIA.MLV5.Common.HexEditor;
-using TELRIVIA.MLV5.Common.Import;
-using TELRIVIA.MLV5.Common.Import.File;
 using TELRIVIA.MLV5.Common.Input;
 using TELRIVIA.MLV5.Common.Input.Data;
-using TELRIVIA.MLV5.Common.InputSetting;
-using TELRIVIA.MLV5.Common.Layout.Data;
-using TELRIVIA.MLV5.Common.LayoutArrangement;
-using TELRIVIA.MLV5.Common.Line.Data;
-using TELRIVIA.MLV5.Common.Parts.Data;
 using TELRIVIA.MLV5.Common.Print;
 using TELRIVIA.MLV5.Common.Printer;
 using TELRIVIA.MLV5.Common.Transfer.Sas;
@@ -54,7 +45,7 @@ namespace TELRIVIA.MLV5.Common.Component
 				// A non-zero result is passed to the exception handler rather than returned; the
 				// caller only ever receives the status string, which stays empty when the lookup
 				// fails.
-				m_oComponentException.ExceptionExecute(nRet, this.ConvertMLComponentExceptionMessage(nRet));
+				m_oComponentException.ExceptionExecute(nRet, ConvertMLComponentExceptionMessage(nRet));
 			}
 
 			return sStatus;

@@ -9,36 +9,17 @@ using System.Diagnostics;
 using System.Drawing.Imaging;
 using System.Resources;
 using System.Windows;
-using System.Windows.Documents;
-using System.Windows.Controls;
 using System.Printing;
 using System.Management;
 using System.Runtime.InteropServices;
 using System.Net;
 using System.IO.Ports;
 
-using TELRIVIA.LCDC;
-using TELRIVIA.LCDC.PrintDirect;
-using TELRIVIA.LCDC.PrintDirect.Settings;
-using TELRIVIA.LCDC.Packet;
-using TELRIVIA.LCDC.Helper;
-using TELRIVIA.LCDC.Driver;
 using TELRIVIA.MLV5.Common.Transfer.Sas;
 using TELRIVIA.MLV5.Common.Transfer.SasClp;
-using TELRIVIA.MLV5.Common.Data.Settings;
-using TELRIVIA.MLV5.Common.Layout;
 using TELRIVIA.MLV5.Common.App.Data;
 using TELRIVIA.MLV5.Common.Printer;
 using TELRIVIA.MLV5.Common.CloudPrinter;
-using TELRIVIA.MLV5.Common.Transfer.Sas.cast_response_models;
-using TELRIVIA.MLV5.Common.Transfer.Sas.respons_models;
-using TELRIVIA.MLV5.Common.Transfer.Sas.request_models;
-using TELRIVIA.MLV5.Optional.AttacheImageFile;
-using TELRIVIA.MLV5.Common.License;
-using TELRIVIA.MLV5.Optional;
-using TELRIVIA.MLV5.Optional.DataFormat322;
-using TELRIVIA.MLV5.Optional.DataFormat325;
-using TELRIVIA.MLV5.Common.Resources;
 
 namespace TELRIVIA.MLV5.Common.Component
 {

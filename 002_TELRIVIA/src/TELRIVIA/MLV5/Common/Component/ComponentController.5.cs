@@ -33,7 +33,6 @@ using System.Net.NetworkInformation;
 using System.IO.MemoryMappedFiles;
 using System.Windows.Interop;
 using System.Diagnostics;
-using System.Printing.Interop;
 using TELRIVIA.MLV5.Common.Help.MainMenu;
 using System.Runtime.CompilerServices;
 using TELRIVIA.MLV5.Common.Studio.Graphic.Details;
@@ -42,7 +41,6 @@ using TELRIVIA.MLV5.Common.Log;
 using System.IO.Packaging;
 using TELRIVIA.MLV5.Common.Research.Customize;
 using System.Drawing.Printing;
-using System.Printing.IndexedProperties;
 using TELRIVIA.MLV5.Common.Security;
 using TELRIVIA.MLV5.Common.Define;
 using TELRIVIA.MLV5.Common.Extension;
@@ -794,7 +792,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                 totalQtyCaption: (oOutputParam.TotalQtyCaption == 0) ? nTotalQty : oOutputParam.TotalQtyCaption,
                                 taxRate: oOutputParam.TaxRate,
                                 outCut: (oOutputParam.OutCutType == OutCutTypes.Unselected) ? 0 : (oOutputParam.OutCutType == TELRIVIA.MLComponent.OutCutTypes.On) ? 1 : 2,
-                                commonSettings: this.CommonSettings,
+                                commonSettings: ComponentController.CommonSettings,
                                 portType: this.m_sPortType,
                                 alternativeFont: this.m_oMLComponentSettings.AlternativeFont,
                                 isFileForwardCompatibleError: this.m_oMLComponentSettings.IsFileForwardCompatibleError,

@@ -1,27 +1,11 @@
 using TELRIVIA.MLV5.Common.Component;
-using TELRIVIA.MLV5.Common.ImageLib;
 using TELRIVIA.MLV5.Common.Input;
 using TELRIVIA.MLV5.Common.Transfer.Sas;
 using TELRIVIA.MLV5.Common.App.Authenticate;
 using TELRIVIA.MLV5.Common.Input.Data;
-using TELRIVIA.MLV5.Common.Input.Library;
-using TELRIVIA.MLV5.Common.Layout.Library;
-using TELRIVIA.MLV5.Common.OUT;
-using TELRIVIA.MLV5.Common.Port;
 using TELRIVIA.MLV5.Common.Print;
-using TELRIVIA.MLV5.Common.Print.Library;
-using TELRIVIA.MLV5.Common.Print.PostPrintService.Library;
 using TELRIVIA.MLV5.Common.Transfer;
-using TELRIVIA.MLV5.Common.Transfer.EditCloudPrinter;
-using TELRIVIA.MLV5.Common.Transfer.Http;
-using MLCMPControls.Util;
 using TELRIVIA.MLV5.Common;
-using TELRIVIA.MLV5.Image.Data;
-using TELRIVIA.MLV5.Image.Library;
-using TELRIVIA.MLV5.JpegDecoder;
-using TELRIVIA.MLV5.Preview;
-using TELRIVIA.MLV5.Preview.Data;
-using TELRIVIA.MLV5.WaitDialogExLib;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -36,21 +20,10 @@ using System.Threading;
 using System.Windows;
 using TELRIVIA.MLV5.Common.App;
 using TELRIVIA.MLV5.Common.CloudPrinter;
-using TELRIVIA.MLV5.Common.CloudPrinter.EditCloudPrinter;
-using TELRIVIA.MLV5.Common.Print.Library.Layout;
-using TELRIVIA.MLV5.Common.Print.Library.Port;
-using TELRIVIA.MLV5.Common.Transfer.EditCloudPrinter.Data;
-using TELRIVIA.MLV5.Common.Layout.Data.PrinterConcept;
-using TELRIVIA.MLV5.FormOverlay;
-using TELRIVIA.MLV5.Common.Transfer.Printer;
 using System.Printing;
 using TELRIVIA.MLV5.Common.App.Data;
-using TELRIVIA.MLV5.Common.OUT.Data;
-using TELRIVIA.MLV5.Foundation.Logger;
 using System.Net.NetworkInformation;
 using System.Net.Http.Headers;
-using TELRIVIA.MLV5.Common.Layout.Data;
-using TELRIVIA.MLV5.Common.Area;
 using System.ComponentModel.Design;
 
 namespace TELRIVIA.MLV5.Common.Component
@@ -414,7 +387,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     {
                         // The file is reopened in append mode on every call and closed in finally,
                         // so each line is flushed to disk and no handle stays open between writes.
-                        m_oLogWriter = File.AppendText(sLogFile);
+                        m_oLogWriter = System.IO.File.AppendText(sLogFile);
                     }
                     catch
                     {

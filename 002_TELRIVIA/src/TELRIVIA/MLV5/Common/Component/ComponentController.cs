@@ -11,7 +11,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Windows;
-using System.Windows.Xps.Packaging;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
 using System.Management;
@@ -19,7 +18,6 @@ using TELRIVIA.MLComponent;
 using TELRIVIA.MLV5.Common.CloudPrinter;
 using TELRIVIA.MLV5.Common.Data;
 using TELRIVIA.MLV5.Common.Print;
-using TELRIVIA.MLV5.Common.Security;
 
 namespace TELRIVIA.MLV5.Common.Component
 {
