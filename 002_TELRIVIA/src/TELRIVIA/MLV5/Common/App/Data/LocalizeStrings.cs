@@ -1,4 +1,4 @@
-namespace TELRIVIA.MLV5.Common.File.Data
+namespace TELRIVIA.MLV5.Common.App.Data
 {
     /// <summary>
     /// 共通設定のローカライズ文字列（埋め込みリソース ja/CommonSettingsLanguage.xml、XmlSerializer 形式）。

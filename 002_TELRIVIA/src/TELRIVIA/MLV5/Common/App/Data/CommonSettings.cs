@@ -1,6 +1,6 @@
 using System;
 
-namespace TELRIVIA.MLV5.Common.File.Data
+namespace TELRIVIA.MLV5.Common.App.Data
 {
     /// <summary>
     /// 共通設定（埋め込みリソース CommonSettings.bin、BinaryFormatter 形式）
