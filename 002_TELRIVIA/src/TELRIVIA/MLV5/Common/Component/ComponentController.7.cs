@@ -2,26 +2,19 @@ using System.ComponentModel;
 using System.Data;
 using System.Drawing.Text;
 using System.Text;
-using ExcelDataReader;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TELRIVIA.MLComponent;
-using TELRIVIA.MLComponent.UsingMLDriver;
 using TELRIVIA.MLSoft.Component.Utility;
 using TELRIVIA.MLV5.Common.App.Data;
-using TELRIVIA.MLV5.Common.Command.Data;
 using TELRIVIA.MLV5.Common.Component;
-using TELRIVIA.MLV5.Common.Component.Management;
 using TELRIVIA.MLV5.Common.Design;
 using TELRIVIA.MLV5.Common.File;
 using TELRIVIA.MLV5.Common.File.Data;
 using TELRIVIA.MLV5.Common.Input;
 using TELRIVIA.MLV5.Common.Input.Data;
-using TELRIVIA.MLV5.Common.MLDriver;
-using TELRIVIA.MLV5.Common.Plugin;
 using TELRIVIA.MLV5.Common.Print;
 using TELRIVIA.MLV5.Common.Printer;
-using TELRIVIA.MLV5.Common.Utility;
 namespace TELRIVIA.MLV5.Common.Component
 {
 	internal partial class ComponentController : ComponentControllerBase

@@ -14,10 +14,8 @@ using TELRIVIA.MLV5.Common.Design;
 using TELRIVIA.MLV5.Common.File;
 using TELRIVIA.MLV5.Common.File.Data;
 using TELRIVIA.MLV5.Common.Input;
-using TELRIVIA.MLV5.Common.Plugin;
 using TELRIVIA.MLV5.Common.Print;
 using TELRIVIA.MLV5.Common.Printer;
-using TELRIVIA.MLV5.Common.Utility;
 using EnumComponentType = TELRIVIA.MLComponent.EnumComponentType;
 namespace TELRIVIA.MLV5.Common.Component
 {
