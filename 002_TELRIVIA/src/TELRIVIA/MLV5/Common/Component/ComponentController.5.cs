@@ -421,7 +421,7 @@ namespace TELRIVIA.MLV5.Common.Component
             // The split rule comes from the PrnDataType property, not from the ePrnDataType
             // argument. Tab splits on '\t', Prn splits on spaces, and any other type goes through
             // the delimited-text parser.
-            if (this.PrnDataType == TELRIVIA.MLComponent.PrnDataTypes.Tab)
+            if (this.PrnDataType == TELRIVIA.MLComponent.PrnDataTypes.Tsv)
             {
                 return sPrnData.Split('\t');
             }
@@ -768,11 +768,11 @@ namespace TELRIVIA.MLV5.Common.Component
                                 sortMark: oOutputParam.SortMark,
                                 ejectCut: oOutputParam.EjectCut,
                                 headerTailCommands: (this.m_oCommunication is CommunicationDriver || this.m_oCommunication is CommunicationDocument) ? oOutputParam.HeaderTailSetting : false,
-                                formoverlayType: (oOutputParam.Formoverlay == TELRIVIA.MLComponent.FormoverlayTypes.Off) ? 0 : (oOutputParam.Formoverlay == TELRIVIA.MLComponent.FormoverlayTypes.Save) ? 1 : (oOutputParam.Formoverlay == TELRIVIA.MLComponent.FormoverlayTypes.Load) ? 2 : 3,
+                                formoverlayType: (oOutputParam.Formoverlay == TELRIVIA.MLComponent.FormoverlayTypes.None) ? 0 : (oOutputParam.Formoverlay == TELRIVIA.MLComponent.FormoverlayTypes.Save) ? 1 : (oOutputParam.Formoverlay == TELRIVIA.MLComponent.FormoverlayTypes.Load) ? 2 : 3,
                                 layoutNameCaption: oOutputParam.LayoutNameCaption,
                                 totalQtyCaption: (oOutputParam.TotalQtyCaption == 0) ? nTotalQty : oOutputParam.TotalQtyCaption,
                                 taxRate: oOutputParam.TaxRate,
-                                outCut: (oOutputParam.OutCutType == OutCutTypes.Unselected) ? 0 : (oOutputParam.OutCutType == TELRIVIA.MLComponent.OutCutTypes.On) ? 1 : 2,
+                                outCut: (oOutputParam.OutCutType == OutCutTypes.Off) ? 0 : (oOutputParam.OutCutType == TELRIVIA.MLComponent.OutCutTypes.On) ? 1 : 2,
                                 commonSettings: ComponentController.CommonSettings,
                                 portType: this.m_sPortType,
                                 alternativeFont: this.m_oMLComponentSettings.AlternativeFont,

@@ -1064,7 +1064,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     }
 
                     // 実行結果を戻す
-                    oWorker.ReportProgress((int)EnumCallbackStatus.Cancel, nResult);
+                    oWorker.ReportProgress((int)Const.Event.CancelStatus, nResult);
                 }
 
                 /*******************************
@@ -1085,7 +1085,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 if (oOutParam != null)
                 {
                     // レイアウトファイルの出力処理を行う場合
-                    if (oOutParam.MethodType == MethodTypes.OutputLayout)
+                    if (oOutParam.MethodType == MethodTypes.Output)
                     {
                         // レイアウトファイルの出力処理を実行
                         int nRs = this.OutputPrc(OutputTypes.Layout, oOutParam.OutputParam);
@@ -1120,7 +1120,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // コールバック処理を実行
-                        oWorker.ReportProgress((int)EnumCallbackStatus.Output, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID, JobName = oOutParam.OutputParam.JobName, Result = nRs });
+                        oWorker.ReportProgress((int)Const.Event.OutputStatus, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID, JobName = oOutParam.OutputParam.JobName, Result = nRs });
                     }
                     // ヘッダーファイルの出力処理を行う場合
                     else if (oOutParam.MethodType == MethodTypes.OutputHeader)
@@ -1152,7 +1152,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // コールバック処理実行
-                        oWorker.ReportProgress((int)EnumCallbackStatus.Output, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID, JobName = oOutParam.OutputParam.JobName, Result = nRs });
+                        oWorker.ReportProgress((int)Const.Event.OutputStatus, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID, JobName = oOutParam.OutputParam.JobName, Result = nRs });
                     }
                     // テールファイルの出力処理を行う場合
                     else if (oOutParam.MethodType == MethodTypes.OutputTail)
@@ -1184,7 +1184,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // コールバック処理実行
-                        oWorker.ReportProgress((int)EnumCallbackStatus.Output, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID,
+                        oWorker.ReportProgress((int)Const.Event.OutputStatus, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID,
                                                JobName = oOutParam.OutputParam.JobName, Result = nRs });
                     }
                     //拡張コマンド送信処理を実行
@@ -1199,7 +1199,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)EnumCallbackStatus.ExOutput, nRs);
+                        oWorker.ReportProgress((int)Const.Event.ExOutputStatus, nRs);
                     }
                     //拡張コマンド送信処理を実行
                     else if (oOutParam.MethodType == MethodTypes.ExOutputB)
@@ -1222,7 +1222,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)EnumCallbackStatus.ExOutput, nRs);
+                        oWorker.ReportProgress((int)Const.Event.ExOutputStatus, nRs);
                     }
                     // データ送信処理が有った場合
                     else if (oOutParam.MethodType == MethodTypes.SendStringData)
@@ -1239,7 +1239,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)EnumCallbackStatus.SendData, new SendDataStatusParam { Result = nRs, InputDataType = oOutParam.InputDataType, InputData = bSendData });
+                        oWorker.ReportProgress((int)Const.Event.SendDataStatus, new SendDataStatusParam { Result = nRs, InputDataType = oOutParam.InputDataType, InputData = bSendData });
                     }
                     // データ送信処理が有った場合
                     else if (oOutParam.MethodType == MethodTypes.SendRawData)
@@ -1263,7 +1263,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)EnumCallbackStatus.SendData, new SendDataStatusParam { Result = nRs, InputDataType = oOutParam.InputDataType, InputData = bSendData });
+                        oWorker.ReportProgress((int)Const.Event.SendDataStatus, new SendDataStatusParam { Result = nRs, InputDataType = oOutParam.InputDataType, InputData = bSendData });
                     }
                     // ステータス取得が有った場合
                     else if (oOutParam.MethodType == MethodTypes.GetStatus)
@@ -1282,7 +1282,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)EnumCallbackStatus.GetStatus, new RecvStatusParam { Status = sStatus, Result = nRs });
+                        oWorker.ReportProgress((int)Const.Event.RecvStatus, new RecvStatusParam { Status = sStatus, Result = nRs });
                     }
                     // カット処理が有った場合
                     else if (oOutParam.MethodType == MethodTypes.Cut)
@@ -1297,7 +1297,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)EnumCallbackStatus.Cut, nRs);
+                        oWorker.ReportProgress((int)Const.Event.CutStatus, nRs);
                     }
                 }
 
