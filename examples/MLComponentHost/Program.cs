@@ -100,17 +100,27 @@ namespace MLComponentHost
         static List<string> SplitArguments(string sText)
         {
             var list = new List<string>();
-            if (sText.Trim().Length == 0)
+            var item = new StringBuilder();
+            bool bQuoted = false;
+            foreach (char c in sText)
             {
-                return list;
-            }
-            foreach (Match m in Regex.Matches(sText, @"\G\s*(?:""((?:[^""\\]|\\.)*)""|([^,]*?))\s*(?:,|$)"))
-            {
-                if (m.Length == 0 && m.Index == sText.Length)
+                if (c == '"')
                 {
-                    break;
+                    bQuoted = !bQuoted;
                 }
-                list.Add(m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value);
+                else if (c == ',' && !bQuoted)
+                {
+                    list.Add(item.ToString());
+                    item.Clear();
+                }
+                else
+                {
+                    item.Append(c);
+                }
+            }
+            if (sText.Length > 0)
+            {
+                list.Add(item.ToString());
             }
             return list;
         }
