@@ -18,6 +18,7 @@ using TELRIVIA.MLComponent;
 using TELRIVIA.MLV5.Common.CloudPrinter;
 using TELRIVIA.MLV5.Common.Data;
 using TELRIVIA.MLV5.Common.Print;
+using TELRIVIA.MLV5.Common.Printer;
 
 namespace TELRIVIA.MLV5.Common.Component
 {
