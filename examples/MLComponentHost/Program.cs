@@ -16,7 +16,7 @@ namespace MLComponentHost
     /// What a COM script host does with MLComponent: create the class by its ProgId (found here by
     /// the [ProgId] attribute in MLComponent.dll beside the exe, since Mono has no COM registry), set
     /// properties, call methods, print return values, exception numbers and the six events.
-    /// usage: mono MLComponentHost.exe Setting=LAN:127.0.0.1:9100 "OpenPort(0)" "Output()" "ClosePort()"
+    /// usage: mono MLComponentHost.exe Setting=LAN:127.0.0.1,9100 "OpenPort(0)" "Output()" "ClosePort()"
     ///   Name=Value      set a property (enums by name or number)
     ///   Name            print a property
     ///   Method(a,b,...) call a method; "quoted" arguments may hold commas; \x1B-style escapes;
