@@ -4,15 +4,9 @@ using System;
 
 using TELRIVIA.MLComponent;
 using TELRIVIA.MLV5.Common.App;
-using TELRIVIA.MLV5.Common.App.Config.Container;
 using TELRIVIA.MLV5.Common.Design;
 using TELRIVIA.MLV5.Common.File.Data;
 using TELRIVIA.MLV5.Common.Printer;
-using TELRIVIA.MLV5.Common.Communication.UsbInterface;
-using TELRIVIA.MLV5.Common.Studio.Container;
-using TELRIVIA.MLV5.Common.Studio.Data;
-using TELRIVIA.MLV5.Common.Studio.Util;
-using TELRIVIA.MLV5.Common.Util;
 
 using System.IO;
 using System.Collections.Generic;
@@ -20,10 +14,8 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Security.Permissions;
 using System.Threading;
-using TELRIVIA.MLV5.Common.Communication;
 using System.Windows.Markup;
 using System.Reflection.Emit;
-using TELRIVIA.MLV5.Common.Converter;
 using System.Diagnostics.CodeAnalysis;
 using System.Printing;
 using TELRIVIA.MLV5.Common.Print;
@@ -33,24 +25,11 @@ using System.Net.NetworkInformation;
 using System.IO.MemoryMappedFiles;
 using System.Windows.Interop;
 using System.Diagnostics;
-using System.Printing.Interop;
-using TELRIVIA.MLV5.Common.Help.MainMenu;
 using System.Runtime.CompilerServices;
-using TELRIVIA.MLV5.Common.Studio.Graphic.Details;
-using TELRIVIA.MLV5.Common.FormatConverter;
-using TELRIVIA.MLV5.Common.Log;
 using System.IO.Packaging;
-using TELRIVIA.MLV5.Common.Research.Customize;
 using System.Drawing.Printing;
-using System.Printing.IndexedProperties;
-using TELRIVIA.MLV5.Common.Security;
-using TELRIVIA.MLV5.Common.Define;
-using TELRIVIA.MLV5.Common.Extension;
-using TELRIVIA.MLV5.Common.TELRIVIACloud.Authentication;
-using TELRIVIA_CloudService.CloudMessage;
 using TELRIVIA.MLV5.Common.Component;
 using Newtonsoft.Json;
-using TELRIVIA.MLV5.Common.CommunicationCloudPrinter;
 using EventLog = TELRIVIA.MLComponent.EventLog;
 
 #endregion
@@ -442,7 +421,7 @@ namespace TELRIVIA.MLV5.Common.Component
             // The split rule comes from the PrnDataType property, not from the ePrnDataType
             // argument. Tab splits on '\t', Prn splits on spaces, and any other type goes through
             // the delimited-text parser.
-            if (this.PrnDataType == TELRIVIA.MLComponent.PrnDataTypes.Tab)
+            if (this.PrnDataType == TELRIVIA.MLComponent.PrnDataTypes.Tsv)
             {
                 return sPrnData.Split('\t');
             }
@@ -789,12 +768,12 @@ namespace TELRIVIA.MLV5.Common.Component
                                 sortMark: oOutputParam.SortMark,
                                 ejectCut: oOutputParam.EjectCut,
                                 headerTailCommands: (this.m_oCommunication is CommunicationDriver || this.m_oCommunication is CommunicationDocument) ? oOutputParam.HeaderTailSetting : false,
-                                formoverlayType: (oOutputParam.Formoverlay == TELRIVIA.MLComponent.FormoverlayTypes.Off) ? 0 : (oOutputParam.Formoverlay == TELRIVIA.MLComponent.FormoverlayTypes.Save) ? 1 : (oOutputParam.Formoverlay == TELRIVIA.MLComponent.FormoverlayTypes.Load) ? 2 : 3,
+                                formoverlayType: (oOutputParam.Formoverlay == TELRIVIA.MLComponent.FormoverlayTypes.None) ? 0 : (oOutputParam.Formoverlay == TELRIVIA.MLComponent.FormoverlayTypes.Save) ? 1 : (oOutputParam.Formoverlay == TELRIVIA.MLComponent.FormoverlayTypes.Load) ? 2 : 3,
                                 layoutNameCaption: oOutputParam.LayoutNameCaption,
                                 totalQtyCaption: (oOutputParam.TotalQtyCaption == 0) ? nTotalQty : oOutputParam.TotalQtyCaption,
                                 taxRate: oOutputParam.TaxRate,
-                                outCut: (oOutputParam.OutCutType == OutCutTypes.Unselected) ? 0 : (oOutputParam.OutCutType == TELRIVIA.MLComponent.OutCutTypes.On) ? 1 : 2,
-                                commonSettings: this.CommonSettings,
+                                outCut: (oOutputParam.OutCutType == OutCutTypes.Off) ? 0 : (oOutputParam.OutCutType == TELRIVIA.MLComponent.OutCutTypes.On) ? 1 : 2,
+                                commonSettings: ComponentController.CommonSettings,
                                 portType: this.m_sPortType,
                                 alternativeFont: this.m_oMLComponentSettings.AlternativeFont,
                                 isFileForwardCompatibleError: this.m_oMLComponentSettings.IsFileForwardCompatibleError,

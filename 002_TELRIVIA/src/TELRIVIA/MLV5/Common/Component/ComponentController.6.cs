@@ -1,27 +1,11 @@
 using TELRIVIA.MLV5.Common.Component;
-using TELRIVIA.MLV5.Common.ImageLib;
 using TELRIVIA.MLV5.Common.Input;
 using TELRIVIA.MLV5.Common.Transfer.Sas;
 using TELRIVIA.MLV5.Common.App.Authenticate;
 using TELRIVIA.MLV5.Common.Input.Data;
-using TELRIVIA.MLV5.Common.Input.Library;
-using TELRIVIA.MLV5.Common.Layout.Library;
-using TELRIVIA.MLV5.Common.OUT;
-using TELRIVIA.MLV5.Common.Port;
 using TELRIVIA.MLV5.Common.Print;
-using TELRIVIA.MLV5.Common.Print.Library;
-using TELRIVIA.MLV5.Common.Print.PostPrintService.Library;
 using TELRIVIA.MLV5.Common.Transfer;
-using TELRIVIA.MLV5.Common.Transfer.EditCloudPrinter;
-using TELRIVIA.MLV5.Common.Transfer.Http;
-using MLCMPControls.Util;
 using TELRIVIA.MLV5.Common;
-using TELRIVIA.MLV5.Image.Data;
-using TELRIVIA.MLV5.Image.Library;
-using TELRIVIA.MLV5.JpegDecoder;
-using TELRIVIA.MLV5.Preview;
-using TELRIVIA.MLV5.Preview.Data;
-using TELRIVIA.MLV5.WaitDialogExLib;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -36,21 +20,10 @@ using System.Threading;
 using System.Windows;
 using TELRIVIA.MLV5.Common.App;
 using TELRIVIA.MLV5.Common.CloudPrinter;
-using TELRIVIA.MLV5.Common.CloudPrinter.EditCloudPrinter;
-using TELRIVIA.MLV5.Common.Print.Library.Layout;
-using TELRIVIA.MLV5.Common.Print.Library.Port;
-using TELRIVIA.MLV5.Common.Transfer.EditCloudPrinter.Data;
-using TELRIVIA.MLV5.Common.Layout.Data.PrinterConcept;
-using TELRIVIA.MLV5.FormOverlay;
-using TELRIVIA.MLV5.Common.Transfer.Printer;
 using System.Printing;
 using TELRIVIA.MLV5.Common.App.Data;
-using TELRIVIA.MLV5.Common.OUT.Data;
-using TELRIVIA.MLV5.Foundation.Logger;
 using System.Net.NetworkInformation;
 using System.Net.Http.Headers;
-using TELRIVIA.MLV5.Common.Layout.Data;
-using TELRIVIA.MLV5.Common.Area;
 using System.ComponentModel.Design;
 
 namespace TELRIVIA.MLV5.Common.Component
@@ -414,7 +387,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     {
                         // The file is reopened in append mode on every call and closed in finally,
                         // so each line is flushed to disk and no handle stays open between writes.
-                        m_oLogWriter = File.AppendText(sLogFile);
+                        m_oLogWriter = System.IO.File.AppendText(sLogFile);
                     }
                     catch
                     {
@@ -578,21 +551,21 @@ namespace TELRIVIA.MLV5.Common.Component
             // Returns an empty string for any result without a message here, including success.
             switch (nResult)
             {
-                case (int)MLComponent.EnumMLComponentResult.NotPortOpen:
+                case (int)Const.Error.COMMUNICATION_UNOPEN:
                     return "Port is not open.";
-                case (int)MLComponent.EnumMLComponentResult.SendError:
+                case (int)Const.Error.COMMUNICATION_SEND:
                     return "An error occurred while sending command.";
-                case (int)MLComponent.EnumMLComponentResult.SendTimeOutError:
+                case (int)Const.Error.COMMUNICATION_SENDTIMEOUT:
                     return "An timeout occurred while sending command.";
-                case (int)MLComponent.EnumMLComponentResult.ReceiveError:
+                case (int)Const.Error.COMMUNICATION_RECV:
                     return "An error occurred while receiving response.";
-                case (int)MLComponent.EnumMLComponentResult.ReceiveTimeOutError:
+                case (int)Const.Error.COMMUNICATION_RECVTIMEOUT:
                     return "An timeout occurred while receiving response.";
-                case (int)MLComponent.EnumMLComponentResult.NoneCommand:
+                case (int)Const.Error.CODE_COMMAND_EMPTY:
                     return "Command is empty.";
-                case (int)MLComponent.EnumMLComponentResult.NotSupported:
+                case (int)Const.Error.CODE_DONOT_SUPORT:
                     return "Not Support.";
-                case (int)MLComponent.EnumMLComponentResult.InvalidCommandByte:
+                case (int)Const.Error.CODE_INVALID_ARRAY:
                     return "Command is invalid array.";
             }
 
@@ -607,40 +580,40 @@ namespace TELRIVIA.MLV5.Common.Component
         private int ConvertAuthenticateResult(EnumAuthenticateResult eAuthResult)
         {
             // Authentication results not listed below, including success, map to SUCCEED.
-            int nRs = (int)MLComponent.EnumMLComponentResult.SUCCEED;
+            int nRs = (int)Const.Error.SUCCEED;
 
             switch (eAuthResult)
             {
                 case EnumAuthenticateResult.NotExistFile:
-                    nRs = (int)MLComponent.EnumMLComponentResult.NotExistFile;
+                    nRs = (int)Const.Error.AUTHENTICATE_NOTEXISTFILE;
                     break;
 
                 case EnumAuthenticateResult.IoError:
-                    nRs = (int)MLComponent.EnumMLComponentResult.IoError;
+                    nRs = (int)Const.Error.AUTHENTICATE_IOERROR;
                     break;
 
                 case EnumAuthenticateResult.InvalidFormat:
-                    nRs = (int)MLComponent.EnumMLComponentResult.InvalidFormat;
+                    nRs = (int)Const.Error.AUTHENTICATE_INVALIDFORMAT;
                     break;
 
                 case EnumAuthenticateResult.Falsificated:
-                    nRs = (int)MLComponent.EnumMLComponentResult.Falsificated;
+                    nRs = (int)Const.Error.AUTHENTICATE_FALSIFICATED;
                     break;
 
                 case EnumAuthenticateResult.Expired:
-                    nRs = (int)MLComponent.EnumMLComponentResult.Expired;
+                    nRs = (int)Const.Error.AUTHENTICATE_EXPIRED;
                     break;
 
                 case EnumAuthenticateResult.MismatchedKey:
-                    nRs = (int)MLComponent.EnumMLComponentResult.MismatchedKey;
+                    nRs = (int)Const.Error.AUTHENTICATE_MISMATCHEDKEY;
                     break;
 
                 case EnumAuthenticateResult.MismatchedApplication:
-                    nRs = (int)MLComponent.EnumMLComponentResult.MismatchedApplication;
+                    nRs = (int)Const.Error.AUTHENTICATE_MISMATCHEDAPLICATION;
                     break;
 
                 case EnumAuthenticateResult.NotAllowColorLayout:
-                    nRs = (int)MLComponent.EnumMLComponentResult.NotAllowColorLayout;
+                    nRs = (int)Const.Error.AUTHENTICATE_NOTALLOWCOLORLAYOUT;
                     break;
             }
 
@@ -711,7 +684,7 @@ namespace TELRIVIA.MLV5.Common.Component
         /// <returns>プリントキュー</returns>
         private PrintQueue GetPrintQueue(string PrinterDriverName, out int nResult)
         {
-            nResult = (int)MLComponent.EnumMLComponentResult.SUCCEED;
+            nResult = (int)Const.Error.SUCCEED;
             LocalPrintServer oLocalPrinterServer = null;
             oLocalPrinterServer = new LocalPrintServer();
 
@@ -736,12 +709,12 @@ namespace TELRIVIA.MLV5.Common.Component
                     if ((uint)ePr.HResult == 0x80070005)
                     {
                         // アクセス権限エラー
-                        nResult = (int)MLComponent.EnumMLComponentResult.InvalidPrivileges;
+                        nResult = (int)Const.Error.CODE_PRINTER_ACCESS_FAILED;
                     }
                     else
                     {
                         // ドライバ名取得失敗
-                        nResult = (int)MLComponent.EnumMLComponentResult.CouldNotGetWindowsPrinterName;
+                        nResult = (int)Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
                     }
                 }
             }
@@ -758,7 +731,7 @@ namespace TELRIVIA.MLV5.Common.Component
             #region クラウド認証設定情報変換
             if (!AnalyzeCloudAuthSettings(m_sCloudAuthSettings))
             {
-                return (int)MLComponent.EnumMLComponentResult.CloudAuthSettingsError;
+                return (int)Const.Error.COMMUNICATION_CLOUDAUTHSETTING;
             }
             #endregion
 
@@ -770,7 +743,7 @@ namespace TELRIVIA.MLV5.Common.Component
             string sPassword;
             if (!AnalyzeCloudAuthProxySettings(m_sCloudAuthProxy, out nProxyType, out sAddress, out nPortNumber, out sUserId, out sPassword))
             {
-                return (int)MLComponent.EnumMLComponentResult.CloudAuthProxyError;
+                return (int)Const.Error.COMMUNICATION_CLOUDAUTHPROXY;
             }
             #endregion
 
@@ -787,7 +760,7 @@ namespace TELRIVIA.MLV5.Common.Component
             // 認証済みの場合は成功を返す
             if (m_bCloudAuthSuccess)
             {
-                return (int)MLComponent.EnumMLComponentResult.SUCCEED;
+                return (int)Const.Error.SUCCEED;
             }
             // 認証処理が通信中の場合は終了を待つ
             while (m_bIsClpAuthentication)
@@ -1091,7 +1064,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     }
 
                     // 実行結果を戻す
-                    oWorker.ReportProgress((int)EnumCallbackStatus.Cancel, nResult);
+                    oWorker.ReportProgress((int)Const.Event.CancelStatus, nResult);
                 }
 
                 /*******************************
@@ -1112,7 +1085,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 if (oOutParam != null)
                 {
                     // レイアウトファイルの出力処理を行う場合
-                    if (oOutParam.MethodType == MethodTypes.OutputLayout)
+                    if (oOutParam.MethodType == MethodTypes.Output)
                     {
                         // レイアウトファイルの出力処理を実行
                         int nRs = this.OutputPrc(OutputTypes.Layout, oOutParam.OutputParam);
@@ -1147,7 +1120,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // コールバック処理を実行
-                        oWorker.ReportProgress((int)EnumCallbackStatus.Output, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID, JobName = oOutParam.OutputParam.JobName, Result = nRs });
+                        oWorker.ReportProgress((int)Const.Event.OutputStatus, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID, JobName = oOutParam.OutputParam.JobName, Result = nRs });
                     }
                     // ヘッダーファイルの出力処理を行う場合
                     else if (oOutParam.MethodType == MethodTypes.OutputHeader)
@@ -1179,7 +1152,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // コールバック処理実行
-                        oWorker.ReportProgress((int)EnumCallbackStatus.Output, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID, JobName = oOutParam.OutputParam.JobName, Result = nRs });
+                        oWorker.ReportProgress((int)Const.Event.OutputStatus, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID, JobName = oOutParam.OutputParam.JobName, Result = nRs });
                     }
                     // テールファイルの出力処理を行う場合
                     else if (oOutParam.MethodType == MethodTypes.OutputTail)
@@ -1211,7 +1184,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // コールバック処理実行
-                        oWorker.ReportProgress((int)EnumCallbackStatus.Output, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID,
+                        oWorker.ReportProgress((int)Const.Event.OutputStatus, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID,
                                                JobName = oOutParam.OutputParam.JobName, Result = nRs });
                     }
                     //拡張コマンド送信処理を実行
@@ -1226,7 +1199,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)EnumCallbackStatus.ExOutput, nRs);
+                        oWorker.ReportProgress((int)Const.Event.ExOutputStatus, nRs);
                     }
                     //拡張コマンド送信処理を実行
                     else if (oOutParam.MethodType == MethodTypes.ExOutputB)
@@ -1236,9 +1209,9 @@ namespace TELRIVIA.MLV5.Common.Component
                         // callers.
                         int nRs = this.ExOutputPrc(oOutParam.ByteCommand);
                         //エラー(NoneCommand)のリターンコードをInvalidCommandByteに置き換え
-                        if (nRs == (int)MLComponent.EnumMLComponentResult.NoneCommand)
+                        if (nRs == (int)Const.Error.CODE_COMMAND_EMPTY)
                         {
-                            nRs = (int)MLComponent.EnumMLComponentResult.InvalidCommandByte;
+                            nRs = (int)Const.Error.CODE_INVALID_ARRAY;
                         }
 
                         //ログファイルを書き出す
@@ -1249,7 +1222,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)EnumCallbackStatus.ExOutput, nRs);
+                        oWorker.ReportProgress((int)Const.Event.ExOutputStatus, nRs);
                     }
                     // データ送信処理が有った場合
                     else if (oOutParam.MethodType == MethodTypes.SendStringData)
@@ -1266,7 +1239,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)EnumCallbackStatus.SendData, new SendDataStatusParam { Result = nRs, InputDataType = oOutParam.InputDataType, InputData = bSendData });
+                        oWorker.ReportProgress((int)Const.Event.SendDataStatus, new SendDataStatusParam { Result = nRs, InputDataType = oOutParam.InputDataType, InputData = bSendData });
                     }
                     // データ送信処理が有った場合
                     else if (oOutParam.MethodType == MethodTypes.SendRawData)
@@ -1277,9 +1250,9 @@ namespace TELRIVIA.MLV5.Common.Component
                         // raw byte sends.
                         int nRs = this.SendDataPrc(oOutParam.ByteCommand, oOutParam.Length, oOutParam.EndChar, out bSendData);
                         //エラー(NoneCommand)のリターンコードをInvalidCommandByteに置き換え
-                        if (nRs == (int)MLComponent.EnumMLComponentResult.NoneCommand)
+                        if (nRs == (int)Const.Error.CODE_COMMAND_EMPTY)
                         {
-                            nRs = (int)MLComponent.EnumMLComponentResult.InvalidCommandByte;
+                            nRs = (int)Const.Error.CODE_INVALID_ARRAY;
                         }
 
                         //ログファイルを書き出す
@@ -1290,7 +1263,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)EnumCallbackStatus.SendData, new SendDataStatusParam { Result = nRs, InputDataType = oOutParam.InputDataType, InputData = bSendData });
+                        oWorker.ReportProgress((int)Const.Event.SendDataStatus, new SendDataStatusParam { Result = nRs, InputDataType = oOutParam.InputDataType, InputData = bSendData });
                     }
                     // ステータス取得が有った場合
                     else if (oOutParam.MethodType == MethodTypes.GetStatus)
@@ -1309,7 +1282,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)EnumCallbackStatus.GetStatus, new RecvStatusParam { Status = sStatus, Result = nRs });
+                        oWorker.ReportProgress((int)Const.Event.RecvStatus, new RecvStatusParam { Status = sStatus, Result = nRs });
                     }
                     // カット処理が有った場合
                     else if (oOutParam.MethodType == MethodTypes.Cut)
@@ -1324,7 +1297,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)EnumCallbackStatus.Cut, nRs);
+                        oWorker.ReportProgress((int)Const.Event.CutStatus, nRs);
                     }
                 }
 
