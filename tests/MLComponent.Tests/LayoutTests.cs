@@ -165,4 +165,25 @@ namespace TELRIVIA.MLComponent.Tests
             Assert.False(oSymbol.InCharRange2(new byte[] { 0x1F }));
         }
     }
+
+    public class DesignObjectSymbolTests
+    {
+        [Fact]
+        public void GetSymbol_MapsTheSettings_AndSplitsSecurityQRDataAtTheSeparator()
+        {
+            TwoDimensionCode oCode = new TwoDimensionCode() { TwoDimensionCodeSettings = new QRModelTwoSettings() { ErrorCorrectionLevel = EnumQRErrorCorrectionLevel.H } };
+            var oQR = Assert.IsType<Telrivia.Designer.Drawing.QRSymbol>(oCode.GetSymbol(Encoding.ASCII.GetBytes("A"), null, false));
+            Assert.Equal(Telrivia.Designer.Drawing.QRSymbol.ErrorCorrectionLevelTypes.H30, oQR.ErrorCorrectionLevel);
+
+            oCode.TwoDimensionCodeSettings = new SecurityQRSettings() { SeparatorSymbol = "|", EncryptionKey = "KEY" };
+            var oSQR = Assert.IsType<Telrivia.Designer.Drawing.QRSymbol>(oCode.GetSymbol(Encoding.ASCII.GetBytes("secret|open"), null, false));
+            Assert.Equal("secret", Encoding.ASCII.GetString(oSQR.EncryptionData));
+            Assert.Equal("open", Encoding.ASCII.GetString(oSQR.Data));
+
+            CompositeSymbol oComposite = new CompositeSymbol() { CompositeType = EnumSymbolTypes.Gs1DataBar_ExpandedStackedComposite, Segment = 4 };
+            var oGS1 = Assert.IsType<Telrivia.Designer.Drawing.GS1CompositeSymbol>(oComposite.GetSymbol(Encoding.ASCII.GetBytes("0104912345678904"), Encoding.ASCII.GetBytes("10ABC"), 0, null));
+            Assert.Equal(Telrivia.Designer.Drawing.GS1CompositeSymbol.SymbolTypes.GS1DatabarExpandedStacked, oGS1.SymbolType);
+            Assert.Equal(4, oGS1.Segment);
+        }
+    }
 }

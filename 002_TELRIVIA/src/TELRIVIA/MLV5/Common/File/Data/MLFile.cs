@@ -16,13 +16,13 @@ namespace TELRIVIA.MLV5.Common.File.Data
         /// <summary>
         /// このアプリケーションが読めるファイルバージョン（MLV5 形式の FileVersion）
         /// </summary>
-        public static int ApplicationFileVersion = 9;
+        public static readonly int ApplicationFileVersion = 9;
 
         /// <summary>
         /// このアプリケーションが読めるファイルバージョン（MLV6 形式の MLFileVersion）。
         /// 記号描画チェックなどのエラー設定はバージョン 9 から
         /// </summary>
-        public static int ApplicationFileVersionMLV6 = 9;
+        public static readonly int ApplicationFileVersionMLV6 = 9;
 
         /// <summary>ファイル種別</summary>
         public EnumMLPFileType FileType { get; set; }
