@@ -7,3 +7,5 @@ cd "$(dirname "$0")"
 gcc -shared -fPIC -O2 -o Bcd32/libBcd32.so Bcd32/bcd32.c -lzint
 # The pty shim for the serial line.
 gcc -shared -fPIC -o serial/libptyshim.so serial/ptyshim.c -ldl
+# winspool.drv, the print spooler (DRV:), spooling into folders.
+gcc -shared -fPIC -O2 -o WinSpool/libWinSpool.so WinSpool/winspool.c -lpthread
