@@ -9,3 +9,5 @@ gcc -shared -fPIC -O2 -o Bcd32/libBcd32.so Bcd32/bcd32.c -lzint
 gcc -shared -fPIC -o serial/libptyshim.so serial/ptyshim.c -ldl
 # winspool.drv, the print spooler (DRV:), spooling into folders.
 gcc -shared -fPIC -O2 -o WinSpool/libWinSpool.so WinSpool/winspool.c -lpthread
+# setupapi and kernel32 of USB printing (USB:), over a tty to the printer stand-in.
+gcc -shared -fPIC -O2 -o UsbPrint/libUsbPrint.so UsbPrint/usbprint.c

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Text;
 using TELRIVIA.MLV5.Common.Component;
+using TELRIVIA.Stubs;
 using Xunit;
 
 namespace TELRIVIA.MLComponent.Tests
@@ -42,6 +44,58 @@ namespace TELRIVIA.MLComponent.Tests
             var oException = Assert.Throws<CommunicationException>(() => oDriver.Open());
             Assert.Equal(Communication.Communication_ErrorReceiveTimeOut, oException.ErrorCode);
             Assert.Equal(Communication.Communication_ErrorOpen, oDriver.Output(new byte[] { 0x18 }, 1));
+        }
+
+        [Fact]
+        public void UsbStatus4_OutputAndStatusThroughTheDevice()
+        {
+            using (var oPrinter = new PrinterStandIn(true) { Status = "00A0000000000000000000025" })
+            {
+                string sTty = Path.Combine(Path.GetTempPath(), "usb-" + Guid.NewGuid().ToString("N"));
+                oPrinter.ServeSerial(sTty);
+                SetUsbDevice(sTty, "0001", "SN12345");
+                try
+                {
+                    var oUsb = new CommunicationUsb("0001", "sn12345") { Protocol = Communication.Protocols.Status4, TimeOut = 3000 };
+                    oUsb.Open();
+
+                    Assert.Equal(Communication.Communication_Success, oUsb.Output(new byte[] { 0x02, 0x41, 0x03 }, 1));
+                    Assert.Equal(Communication.Communication_Success, oUsb.GetStatus(out byte[] aStatus));
+                    Assert.True(oUsb.Close());
+                    Assert.Equal("00A0000000000000000000025", Encoding.ASCII.GetString(aStatus));
+                    Assert.Equal(new byte[] { 0x02, 0x41, 0x03, PrinterStandIn.ENQ }, oPrinter.Received);
+                }
+                finally
+                {
+                    SetUsbDevice(null, null, null);
+                }
+            }
+        }
+
+        [Fact]
+        public void Usb_UnknownDevice_OpenFails()
+        {
+            SetUsbDevice("/dev/null", "0001", "SN12345");
+            try
+            {
+                var oUsb = new CommunicationUsb("0002", null) { Protocol = Communication.Protocols.Status4 };
+
+                var oException = Assert.Throws<CommunicationException>(() => oUsb.Open());
+                Assert.Equal(Communication.Communication_ErrorOpen, oException.ErrorCode);
+                Assert.Equal(Communication.Communication_ErrorOpen, oUsb.Output(new byte[] { 0x18 }, 1));
+            }
+            finally
+            {
+                SetUsbDevice(null, null, null);
+            }
+        }
+
+        /// <summary>The one USB printer that the stand-in enumerates (null: none)</summary>
+        private static void SetUsbDevice(string sTty, string sProductId, string sSerialNo)
+        {
+            Environment.SetEnvironmentVariable("MLCOMPONENT_USB_TTY", sTty);
+            Environment.SetEnvironmentVariable("MLCOMPONENT_USB_PID", sProductId);
+            Environment.SetEnvironmentVariable("MLCOMPONENT_USB_SERIAL", sSerialNo);
         }
     }
 }
