@@ -42,7 +42,8 @@ namespace TELRIVIA.MLComponent.Tests
             var oDriver = new CommunicationDriver("NoSuchPrinter-" + Guid.NewGuid().ToString("N"));
 
             var oException = Assert.Throws<CommunicationException>(() => oDriver.Open());
-            Assert.Equal(Communication.Communication_ErrorReceiveTimeOut, oException.ErrorCode);
+            // CommunicationDriver gives -4 for every failure to open (OpenPort: 4)
+            Assert.Equal(-4, oException.ErrorCode);
             Assert.Equal(Communication.Communication_ErrorOpen, oDriver.Output(new byte[] { 0x18 }, 1));
         }
 
