@@ -47,10 +47,12 @@ namespace TELRIVIA.MLComponent.Tests
             Assert.Equal(Communication.Communication_ErrorOpen, oDriver.Output(new byte[] { 0x18 }, 1));
         }
 
-        [Fact]
-        public void UsbStatus4_OutputAndStatusThroughTheDevice()
+        [Theory]
+        [InlineData(PrinterStandIn.Modes.Ack, Communication.Communication_Success)]
+        [InlineData(PrinterStandIn.Modes.Nak, Communication.Communication_ErrorReceivedNak)]
+        public void UsbStatus4_OutputAndStatusThroughTheDevice(PrinterStandIn.Modes eMode, int nExpected)
         {
-            using (var oPrinter = new PrinterStandIn(true) { Status = "00A0000000000000000000025" })
+            using (var oPrinter = new PrinterStandIn(true) { Mode = eMode, Status = "00A0000000000000000000025" })
             {
                 string sTty = Path.Combine(Path.GetTempPath(), "usb-" + Guid.NewGuid().ToString("N"));
                 oPrinter.ServeSerial(sTty);
@@ -60,7 +62,7 @@ namespace TELRIVIA.MLComponent.Tests
                     var oUsb = new CommunicationUsb("0001", "sn12345") { Protocol = Communication.Protocols.Status4, TimeOut = 3000 };
                     oUsb.Open();
 
-                    Assert.Equal(Communication.Communication_Success, oUsb.Output(new byte[] { 0x02, 0x41, 0x03 }, 1));
+                    Assert.Equal(nExpected, oUsb.Output(new byte[] { 0x02, 0x41, 0x03 }, 1));
                     Assert.Equal(Communication.Communication_Success, oUsb.GetStatus(out byte[] aStatus));
                     Assert.True(oUsb.Close());
                     Assert.Equal("00A0000000000000000000025", Encoding.ASCII.GetString(aStatus));
