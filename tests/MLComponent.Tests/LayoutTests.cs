@@ -14,6 +14,7 @@ using TELRIVIA.MLV5.Common.Print;
 using TELRIVIA.MLV5.Common.Printer;
 using TELRIVIA.MLV5.Common.Printer.Data;
 using Xunit;
+using Library = TELRIVIA.MLV5.Common.File.Library;
 
 namespace TELRIVIA.MLComponent.Tests
 {

@@ -1,14 +1,9 @@
 using System;
 using System.Linq;
 using System.Text;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Media.Imaging;
 using DesignData = TELRIVIA.MLV5.Common.Design.Data;
 using PrintData = TELRIVIA.MLV5.Common.Printer.Data;
-using CommonResource = TELRIVIA.MLV5.Common.Resource.CommonResource;
 using DPrint = System.Diagnostics.Debug;
-using Message = TELRIVIA.MLV5.Common.Message.Message;
 using Library = TELRIVIA.MLV5.Common.Design.Library;
 using PrinterLibrary = TELRIVIA.MLV5.Common.Printer;
 using TELRIVIA.MLV5.Common.Design;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using TELRIVIA.MLV5.Common.App.Log;
-using TELRIVIA.MLV5.Common.Print.Base;
 using TELRIVIA.MLV5.Common.Printer;
 using TELRIVIA.MLV5.Common.Printer.Data;
 using TELRIVIA.MLV5.Common.Variable;
@@ -13,15 +11,8 @@ using TELRIVIA.MLV5.Common.Design.Data;
 using TELRIVIA.MLV5.Common.Design.Data.Base;
 using TELRIVIA.MLV5.Common.File;
 using TELRIVIA.MLV5.Common.File.Data;
-using TELRIVIA.MLV5.Common.Preview.Base;
-using TELRIVIA.MLV5.Common.Preview.Data;
-using TELRIVIA.MLV5.Common.Trans;
-using TELRIVIA.MLV5.Common.Trans.Data;
 using TELRIVIA.MLV5.Common.Input.Data;
-using TELRIVIA.MLV5.Common.Print.Data;
 using TELRIVIA.MLV5.Common.App;
-using TelriviaPrintUtilities;
-using TelriviaPrintUtilities.Data;
 using Telrivia.Designer.Drawing;
 
 namespace TELRIVIA.MLV5.Common.Print

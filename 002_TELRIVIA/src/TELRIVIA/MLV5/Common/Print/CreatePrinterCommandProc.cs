@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Printing;
 
-using MLComponent;
+using TELRIVIA.MLComponent;
 
 using System.IO.MemoryMappedFiles;
 

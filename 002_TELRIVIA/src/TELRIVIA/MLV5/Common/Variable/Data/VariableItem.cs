@@ -19,6 +19,22 @@ namespace TELRIVIA.MLV5.Common.Variable.Data
 
         /// <summary>バイナリデータか（末尾の ENQ はバイナリデータの印）</summary>
         public bool IsBinaryData { get; set; }
+
+        /// <summary>
+        /// GS1/AI データ（AI括弧なし）の編集クラスを返します。
+        /// </summary>
+        public AIEdit GetAIEdit()
+        {
+            return new AIEdit();
+        }
+
+        /// <summary>
+        /// レコードごとに値が進む通番の変数か。通番の変数種別はまだないため、常に false です。
+        /// </summary>
+        public bool IsRecordSequenceItem()
+        {
+            return false;
+        }
     }
 
     /// <summary>
