@@ -1,3 +1,5 @@
+using TELRIVIA.MLV5.Common.Printer;
+
 namespace TELRIVIA.MLV5.Common.Component
 {
     /// <summary>

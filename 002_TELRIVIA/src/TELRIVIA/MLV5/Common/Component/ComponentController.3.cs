@@ -873,7 +873,7 @@ namespace TELRIVIA.MLV5.Common.Component
 							{
 								string sDriverName = oPrintQueue.Name;
 								// プリンタドライバー種別に「すべて」が指定されている場合、または自社ドライバーの場合
-								if (PrinterDriverType != 0 || m_oPrinterManager.IsTelriviaPrinterDriver(sDriverName))
+								if (PrinterDriverType != 0 || m_oPrinterManager.IsTelriviaPrinterDriver(oPrintQueue.QueueDriver.Name))
 								{
 									oDriverList.Add(sDriverName);
 								}

@@ -308,14 +308,14 @@ namespace TELRIVIA.MLV5.Common.Component
                     return false;
                 }
                 // 不明なプロキシタイプだったら失敗
-                if(nProxyType != (int)ProxyType.NOT_USE && nProxyType != (int)ProxyType.USE_LOGIN_USER && nProxyType != (int)ProxyType.CUSTOM_SETTINGS)
+                if(nProxyType != (int)EnumMLClpAuthProxyType.None && nProxyType != (int)EnumMLClpAuthProxyType.System && nProxyType != (int)EnumMLClpAuthProxyType.Manual)
                 {
                     // 不正な値
                     return false;
                 }
-                // Types NOT_USE and USE_LOGIN_USER need no further fields. CUSTOM_SETTINGS needs
+                // Types None and System need no further fields. Manual needs
                 // address, port, user and password.
-                if (nProxyType == (int)ProxyType.NOT_USE || nProxyType == (int)ProxyType.USE_LOGIN_USER)
+                if (nProxyType == (int)EnumMLClpAuthProxyType.None || nProxyType == (int)EnumMLClpAuthProxyType.System)
                 {
                     return true;    // パラメーターはもういらない
                 }
@@ -825,10 +825,10 @@ namespace TELRIVIA.MLV5.Common.Component
                                     return 202;
                                 }
 
-                            case EnumResult.Normal:
+                            case EnumResult.OK:
                                 // Command transfer happens only for non-document communication.
                                 // For CommunicationDocument, Run has already produced the output,
-                                // so a Normal result simply falls through and returns 0.
+                                // so an OK result simply falls through and returns 0.
                                 if (!(this.m_oCommunication is CommunicationDocument))
                                 {
                                     // USBドライバー利用の場合ACKチェックを強制的にオフにする             /// PrintDocument印刷時のドライバー部分と同じ処理
