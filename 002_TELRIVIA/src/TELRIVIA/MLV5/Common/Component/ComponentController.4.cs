@@ -1317,11 +1317,10 @@ namespace TELRIVIA.MLV5.Common.Component
                         sClpName = aGroupPrinter[ aGroupPrinter.Length - 1 ];
 
                         // Removing the name plus its slash leaves the group text. For "NAME=/P"
-                        // this leaves an empty string, and the index check on the next line then
-                        // throws.
+                        // this leaves an empty string, which is no group.
                         sClpGroupName = sGroupPrinter.Remove(sGroupPrinter.Length - sClpName.Length - 1);
                         // 先頭に/を持つ場合は削除
-                        if ( sClpGroupName[ 0 ] == '/' ) {
+                        if ( !string.IsNullOrEmpty( sClpGroupName ) && sClpGroupName[ 0 ] == '/' ) {
                             sClpGroupName = sClpGroupName.Substring( 1 );
                         }
                     }
