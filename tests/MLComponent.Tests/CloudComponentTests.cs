@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Text;
+using CloudStandIn;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace TELRIVIA.MLComponent.Tests
+{
+    /// <summary>
+    /// The CLP port through MLComponent against the cloud stand-in (its address in the fixture's
+    /// MLComponentSettings.xml). CLP runs in asynchronous mode only, so results arrive as events.
+    /// </summary>
+    [Collection("Cloud")]
+    public class CloudComponentTests
+    {
+        const string Account = "SAS:C100,alice,secret";
+        readonly CloudFixture m_oCloud;
+
+        public CloudComponentTests(CloudFixture oCloud)
+        {
+            m_oCloud = oCloud;
+        }
+
+        static MLComponent NewComponent(string sSetting, string sCloudAuthSettings = Account)
+        {
+            return new MLComponent { Setting = sSetting, CloudAuthSettings = sCloudAuthSettings };
+        }
+
+        static int Next(BlockingCollection<int> oResults)
+        {
+            Assert.True(oResults.TryTake(out int nResult, 20000), "no event");
+            return nResult;
+        }
+
+        CloudStandIn.PrintRequest LastJob()
+        {
+            return m_oCloud.Service.PrintRequests.Values.OrderBy(p => p.Id).Last();
+        }
+
+        byte[] Page(CloudStandIn.PrintRequest oJob, int nPage)
+        {
+            return m_oCloud.Service.Blobs[CloudService.BlobPath(oJob, string.Format("{0:D6}_{1}", nPage, oJob.DocumentName))];
+        }
+
+        [Fact]
+        public void OpenPort_RefusesSyncModeAndBadCloudSettings()
+        {
+            var oComponent = new MLComponent { Setting = "CLP:NAME=/HQ/Line1/P2" };
+
+            Assert.Equal(55, oComponent.OpenPort(0));
+            Assert.Equal(13, oComponent.OpenPort(1));
+            oComponent.CloudAuthSettings = "SAS:C100,alice";
+            Assert.Equal(13, oComponent.OpenPort(1));
+            oComponent.CloudAuthSettings = Account;
+            oComponent.CloudAuthProxy = "PROXY:2,proxy.local";
+            Assert.Equal(14, oComponent.OpenPort(1));
+            Assert.Equal(string.Empty, oComponent.CloudAPIResult);
+        }
+
+        [Fact]
+        public void OpenPort_WithAWrongPassword_Gives220AndTheServiceAnswer()
+        {
+            var oComponent = NewComponent("CLP:NAME=/HQ/Line1/P2", "SAS:C100,alice,wrong");
+
+            Assert.Equal(220, oComponent.OpenPort(1));
+
+            JObject oResult = JObject.Parse(oComponent.CloudAPIResult);
+            Assert.Equal("401", (string)oResult["Code"]);
+            Assert.Equal("The company, login id or password is wrong.", (string)oResult["Message"]);
+        }
+
+        [Fact]
+        public void OpenPort_ForAnAccountWithoutTheEdition_Gives222()
+        {
+            Assert.Equal(222, NewComponent("CLP:DEVICEID=101", "SAS:C200,bob,secret").OpenPort(1));
+        }
+
+        [Fact]
+        public void OpenPort_FindsThePrinterByNameWithoutGroupOrByDeviceId()
+        {
+            foreach (var oCase in new[] { Tuple.Create("CLP:NAME=/P1,a.txt", 101), Tuple.Create("CLP:DEVICEID=201,b.txt", 201) })
+            {
+                var oComponent = NewComponent(oCase.Item1);
+                Assert.Equal(0, oComponent.OpenPort(1));
+                Assert.Equal(0, oComponent.ClosePort());
+                Assert.Equal(oCase.Item2, LastJob().DeviceId);
+                Assert.Equal("queued", LastJob().Status);
+            }
+        }
+
+        [Fact]
+        public void ExOutputCutSendCancel_UploadAPageEach_AndClosePortQueuesTheRequest()
+        {
+            var oComponent = NewComponent("CLP:NAME=/HQ/Line1/P2");
+            oComponent.LayoutFile = LayoutFileTests.SampleLayoutPath();
+            var oExOutput = new BlockingCollection<int>();
+            var oCut = new BlockingCollection<int>();
+            var oCancel = new BlockingCollection<int>();
+            var oStatus = new BlockingCollection<int>();
+            oComponent.ExOutputStatus += n => oExOutput.Add(n);
+            oComponent.CutStatus += n => oCut.Add(n);
+            oComponent.CancelStatus += n => oCancel.Add(n);
+            oComponent.RecvStatus += (s, n) => oStatus.Add(n);
+
+            Assert.Equal(0, oComponent.OpenPort(1));
+            Assert.Equal(0, oComponent.ExOutput("\x02\u001BA\u001BZ\x03"));
+            Assert.Equal(0, Next(oExOutput));
+            Assert.Equal(0, oComponent.Cut());
+            Assert.Equal(0, Next(oCut));
+            Assert.Equal(0, oComponent.SendCancel());
+            Assert.Equal(0, Next(oCancel));
+            string sStatus = string.Empty;
+            Assert.Equal(0, oComponent.GetStatus(ref sStatus));
+            Assert.Equal(55, Next(oStatus));
+            Assert.Equal(0, oComponent.ClosePort());
+
+            CloudStandIn.PrintRequest oJob = LastJob();
+            Assert.Equal(201, oJob.DeviceId);
+            Assert.EndsWith("_QRSample.mllayx", oJob.DocumentName);
+            Assert.Equal("queued", oJob.Status);
+            Assert.Equal(3, oJob.ConfirmedFiles.Count);
+            Assert.Equal(Encoding.ASCII.GetBytes("\x02\u001BA\u001BZ\x03"), Page(oJob, 1));
+            Assert.Equal(Encoding.ASCII.GetBytes("\x02\u001BA\u001BCT1\u001BZ\x03"), Page(oJob, 2));
+            Assert.Equal(new byte[] { 0x18 }, Page(oJob, 3));
+        }
+
+        [Fact]
+        public void APrinterTheServiceNoLongerKnows_Gives903_AndClosesThePort()
+        {
+            Group oGroup = m_oCloud.Service.Companies[0].root;
+            Device oP1 = oGroup.devices.Single(d => d.clp_device_id == 101);
+            var oComponent = NewComponent("CLP:NAME=/HQ/P1,gone.txt");
+            var oExOutput = new BlockingCollection<int>();
+            oComponent.ExOutputStatus += n => oExOutput.Add(n);
+            Assert.Equal(0, oComponent.OpenPort(1));
+            try
+            {
+                oGroup.devices.Remove(oP1);
+                // Another component's look-up of an unknown printer renews the shared printer list.
+                Assert.Equal(4, NewComponent("CLP:NAME=/HQ/P9").OpenPort(1));
+
+                Assert.Equal(0, oComponent.ExOutput("\x02\u001BA\u001BZ\x03"));
+                Assert.Equal(903, Next(oExOutput));
+                Assert.Equal(903, oComponent.ClosePort());
+            }
+            finally
+            {
+                oGroup.devices.Insert(0, oP1);
+            }
+
+            Assert.Equal(0, oComponent.OpenPort(1));
+            Assert.Equal(0, oComponent.ClosePort());
+        }
+    }
+}
