@@ -1,8 +1,9 @@
 // Stand-in for the label printer (README, "Stand-ins"): speaks the printer's status protocol on TCP
 // 127.0.0.1 (Status3 on one port, Status4 on one or two ports) or on the far end of a socat pty pair
-// that stands in for a COM port. It answers each STX..ETX frame by its mode (ACK, NAK, nothing,
-// silence or a closed connection) or with a scripted reply, ENQ with the status frame and CAN with
-// ACK, and records every byte it receives.
+// that stands in for a COM port or for the serial line of a Bluetooth printer (a line of the host's
+// Bluetooth device table, see ServeBluetooth). It answers each STX..ETX frame by its mode (ACK, NAK,
+// nothing, silence or a closed connection) or with a scripted reply, ENQ with the status frame and CAN
+// with ACK, and records every byte it receives.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -132,6 +133,18 @@ namespace TELRIVIA.Stubs
             Keep(oIn);
             Keep(oOut);
             StartThread(() => Serve(oIn, oOut, oOut));
+        }
+
+        /// <summary>
+        /// Bluetooth stack stand-in: serve the serial-port-profile line of a device (a socat pty, as
+        /// for a COM port) and add the device to the host's device table sTablePath (the file named by
+        /// MLCOMPONENT_BLUETOOTH_DEVICES), one line "address=name,serial line[,PIN]".
+        /// </summary>
+        public void ServeBluetooth(string sTablePath, string sAddress, string sName, string sPin)
+        {
+            string sTty = Path.Combine(Path.GetTempPath(), "rfcomm-" + Guid.NewGuid().ToString("N"));
+            ServeSerial(sTty);
+            File.AppendAllText(sTablePath, sAddress + "=" + sName + "," + sTty + (string.IsNullOrEmpty(sPin) ? string.Empty : "," + sPin) + "\n");
         }
 
         public void Dispose()
