@@ -345,6 +345,7 @@ namespace CloudStandIn
                         return 202;
                     }
                     oPrint.Status = oPrint.Status == "uploading" ? "queued" : oPrint.Status;
+                    Console.WriteLine("print request {0} ({1}, printer {2}): {3}", oPrint.Id, oPrint.DocumentName, oPrint.DeviceId, oPrint.Status);
                     return 200;
                 case "print_cancel":
                     oPrint.Status = "canceled";
@@ -390,6 +391,7 @@ namespace CloudStandIn
                 byBody[0] ^= 0xFF;
             }
             Blobs[sPath] = byBody;
+            Console.WriteLine("stored {0} ({1} bytes)", sPath, byBody.Length);
             return 201;
         }
 
