@@ -1,10 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Xml;
 using TELRIVIA.MLV5.Common.App.Authenticate;
-using TELRIVIA.MLV5.Common.Authenticate;
 using TELRIVIA.MLV5.Common.Data;
 using Xunit;
 
@@ -12,7 +12,8 @@ namespace TELRIVIA.MLComponent.Tests
 {
     /// <summary>
     /// The licence check (Authenticate: Reader.Read, then LicenseInformation.DoValidate with the key
-    /// and the application name). Only refusals: no key, no signed licence, no OK asserted.
+    /// and the application name; OpenPort with DRVX). Only refusals: no key, no signed licence, no
+    /// OK asserted.
     /// </summary>
     public class AuthenticateTests : IDisposable
     {
@@ -30,36 +31,20 @@ namespace TELRIVIA.MLComponent.Tests
             Directory.Delete(m_sFolder, true);
         }
 
-        EnumAuthenticateResult Authenticate(string sFileName, string sContent)
+        int Authenticate(MLComponent oComponent, string sFileName, string sContent)
         {
             string sPath = Path.Combine(m_sFolder, sFileName);
             if (sContent != null)
             {
                 File.WriteAllText(sPath, sContent);
             }
-            LicenseInformation oData;
-            EnumAuthenticateResult eResult = Reader.Read(sPath, out oData);
-            return eResult == EnumAuthenticateResult.OK ? oData.DoValidate(Key, "MLComponent") : eResult;
+            return oComponent.Authenticate(Key, sPath);
         }
 
         [Fact]
-        public void Read_MissingFile_IsNotExistFile()
+        public void Authenticate_RefusesEachFile_AndDrvxStaysUnlicensed()
         {
-            Assert.Equal(EnumAuthenticateResult.NotExistFile, Authenticate("MLComponent.lic", null));
-        }
-
-        [Theory]
-        [InlineData("not xml")]
-        [InlineData("<Other />")]
-        public void Read_NoLicenceDocument_IsInvalidFormat(string sContent)
-        {
-            Assert.Equal(EnumAuthenticateResult.InvalidFormat, Authenticate("MLComponent.lic", sContent));
-        }
-
-        [Fact]
-        public void Read_UnsignedOrForeignSigned_IsFalsificated()
-        {
-            Assert.Equal(EnumAuthenticateResult.Falsificated, Authenticate("unsigned.lic", Licence));
+            var oComponent = new MLComponent { Setting = "DRVX:LabelQueue" };
 
             // Signed over the whole document, but with a throwaway key instead of the maker's.
             var oDoc = new XmlDocument();
@@ -73,7 +58,13 @@ namespace TELRIVIA.MLComponent.Tests
                 oSigned.ComputeSignature();
                 oDoc.DocumentElement.AppendChild(oDoc.ImportNode(oSigned.GetXml(), true));
             }
-            Assert.Equal(EnumAuthenticateResult.Falsificated, Authenticate("foreign.lic", oDoc.OuterXml));
+
+            Assert.Equal(32, Authenticate(oComponent, "MLComponent.lic", null));
+            Assert.Equal(34, Authenticate(oComponent, "text.lic", "not xml"));
+            Assert.Equal(34, Authenticate(oComponent, "other.lic", "<Other />"));
+            Assert.Equal(35, Authenticate(oComponent, "unsigned.lic", Licence));
+            Assert.Equal(35, Authenticate(oComponent, "foreign.lic", oDoc.OuterXml));
+            Assert.Equal(31, oComponent.OpenPort(0));
         }
 
         [Fact]
@@ -87,6 +78,39 @@ namespace TELRIVIA.MLComponent.Tests
             Assert.Equal(EnumAuthenticateResult.MismatchedKey, oLicence.DoValidate("not a key", "MLComponent"));
             Assert.Equal(EnumAuthenticateResult.MismatchedApplication, oLicence.DoValidate(Key.ToUpperInvariant(), "MLWebComponent"));
             Assert.Equal(EnumAuthenticateResult.NotAllowColorLayout, oLicence.DoValidate(true));
+        }
+    }
+
+    /// <summary>
+    /// The log lines, switched on by the cloud fixture's MLComponentSettings.xml (same collection).
+    /// </summary>
+    [Collection("Cloud")]
+    public class ComponentLogTests
+    {
+        readonly CloudFixture m_oCloud;
+
+        public ComponentLogTests(CloudFixture oCloud)
+        {
+            m_oCloud = oCloud;
+        }
+
+        [Fact]
+        public void IsLog_WritesALinePerCall()
+        {
+            string sPath = Path.GetTempFileName();
+            var oComponent = new MLComponent { Setting = "FILE:" + sPath + ",1" };
+            string sStatus = string.Empty;
+
+            oComponent.OpenPort(0);
+            oComponent.GetStatus(ref sStatus);
+            oComponent.ClosePort();
+            oComponent.ClosePort();
+            File.Delete(sPath);
+
+            string[] aLines = Directory.GetFiles(m_oCloud.LogFolder, "MLComponent_*.log")
+                .Select(File.ReadAllLines).Single(a => a.Any(s => s.Contains(sPath)))
+                .Select(s => s.Substring(s.IndexOf('\t') + 1)).ToArray();
+            Assert.Equal(new[] { "OpenPort\t0\tFILE:" + sPath + ",1\tStatus3\t3", "GetStatus\t55\t", "ClosePort\t0", "ClosePort\t5" }, aLines);
         }
     }
 }
