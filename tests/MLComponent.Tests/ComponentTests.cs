@@ -280,14 +280,16 @@ namespace TELRIVIA.MLComponent.Tests
         [InlineData("DRV:", 1)]
         [InlineData("DRVX:", 1)]
         [InlineData("USB:a,b,c", 1)]
+        [InlineData("USB:NoSuchModel,SN1", 1)]     // a model name the printer definitions lack
         [InlineData("BT: ", 1)]
         [InlineData("CLP:PRINTER=x", 1)]
         [InlineData("CLP:NAME=", 1)]
         [InlineData("COM32767:9600,n,8,1", 4)]     // no such port here
         [InlineData("DRV:NoSuchPrinter,doc", 4)]   // no spool folder for it
-        [InlineData("BT:00:11:22:33:44:55", 4)]    // not known to the host
+        [InlineData("BT:FE:DC:BA:98:76:54", 4)]    // not known to the host
         [InlineData("DRVX:LabelQueue", 31)]        // no licence
         [InlineData("USB:SN1", 12)]                // USB needs Status4
+        [InlineData("USB:GENERIC-203,SN1", 12)]
         [InlineData("LAN:127.0.0.1,1024,1025", 12)] // two ports need Status4
         [InlineData("CLP:NAME=Group/Printer,doc", 55)] // cloud printing is asynchronous only
         public void OpenPort_ParsesEachSettingForm(string sSetting, int nExpected)
