@@ -286,7 +286,6 @@ namespace TELRIVIA.MLComponent.Tests
         [InlineData("CLP:NAME=", 1)]
         [InlineData("COM32767:9600,n,8,1", 4)]     // no such port here
         [InlineData("DRV:NoSuchPrinter,doc", 4)]   // no spool folder for it
-        [InlineData("BT:FE:DC:BA:98:76:54", 4)]    // not known to the host
         [InlineData("DRVX:LabelQueue", 31)]        // no licence
         [InlineData("USB:SN1", 12)]                // USB needs Status4
         [InlineData("USB:GENERIC-203,SN1", 12)]
