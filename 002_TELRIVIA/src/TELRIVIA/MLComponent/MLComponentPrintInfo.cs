@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.Text;
 using TELRIVIA.MLV5.Common.App.Data;
 using TELRIVIA.MLV5.Common.File.Data;
 using TELRIVIA.MLV5.Common.Print;
+using TELRIVIA.MLV5.Common.Record.Data;
 
 namespace TELRIVIA.MLComponent
 {
@@ -10,6 +13,16 @@ namespace TELRIVIA.MLComponent
     /// </summary>
     public class MLComponentPrintInfo
     {
+        /// <summary>印字濃度・速度の「プリンタの設定」</summary>
+        private const string SYSTEM_SET = "S";
+
+        /// <summary>オフセットの「プリンタの設定」（"S" は 9999 で保持）</summary>
+        private const double OFFSET_SYSTEM_SET = 5000.0;
+
+        private const int FORMOVERLAY_SAVE = 1;
+        private const int FORMOVERLAY_LOAD = 2;
+        private const int FORMOVERLAY_AUTO = 3;
+
         private int m_nPrcType;
         private int m_nStatusID;
         private string m_sJobName;
@@ -114,15 +127,55 @@ namespace TELRIVIA.MLComponent
             get { return m_nMultiCut; }
         }
 
-        /// <summary>
-        /// ラベルの前に送るフレームのコマンド（ジョブ開始と印字条件）を作成します。
-        /// </summary>
-        public byte[] GetFrameHeader(MLV5.Common.Printer.Printer oPrinter, bool bIsFirstLabel)
+        /// <summary>フォームオーバーレイを保存するか（保存、または自動の最初のラベル）</summary>
+        public bool IsFormoverlaySave(bool bIsFirstLabel)
         {
-            // TODO(issue 7): build from the printer's templates: JobStart, then Darkness (unless "S"),
-            // Speed (unless "S"), Offset (unless the 9999 sentinel), sort mark / cut / multi-cut / eject
-            // cut, and form overlay save or load (m_nFormoverlayType) on the first label.
-            return new byte[0];
+            return bIsFirstLabel && (m_nFormoverlayType == FORMOVERLAY_SAVE || m_nFormoverlayType == FORMOVERLAY_AUTO);
+        }
+
+        /// <summary>
+        /// ラベルの前に送るフレームのコマンドを作成します：ジョブ開始、印字濃度（"S" 以外）、
+        /// 印字速度（"S" 以外）、オフセット（"S" 以外、0.1mm 単位）、ソートマーク、カット（マルチカットの
+        /// 枚数、またはレコードのカットでラベルの枚数）、排出カット、フォームオーバーレイの保存・呼出し。
+        /// </summary>
+        public byte[] GetFrameHeader(MLV5.Common.Printer.Printer oPrinter, RecordHead oRecordHead, int nQty, bool bIsFirstLabel)
+        {
+            StringBuilder oCommand = new StringBuilder();
+            AppendCommand(oCommand, oPrinter, "JobStart");
+            if (!string.IsNullOrEmpty(m_sDarkness) && m_sDarkness != SYSTEM_SET)
+            {
+                AppendCommand(oCommand, oPrinter, "Darkness", "[Darkness]", m_sDarkness.Replace(",", string.Empty));
+            }
+            if (!string.IsNullOrEmpty(m_sSpeed) && m_sSpeed != SYSTEM_SET)
+            {
+                AppendCommand(oCommand, oPrinter, "Speed", "[Speed]", m_sSpeed);
+            }
+            if (m_dOffsetX < OFFSET_SYSTEM_SET && m_dOffsetY < OFFSET_SYSTEM_SET)
+            {
+                AppendCommand(oCommand, oPrinter, "Offset", "[OffsetX]", (int)Math.Round(m_dOffsetX * 10), "[OffsetY]", (int)Math.Round(m_dOffsetY * 10));
+            }
+            if (oRecordHead.SortType > 0)
+            {
+                AppendCommand(oCommand, oPrinter, "SortMark");
+            }
+            int nCutQty = (m_nMultiCut > 0) ? m_nMultiCut : (oRecordHead.CutType > 0) ? nQty : 0;
+            if (nCutQty > 0)
+            {
+                AppendCommand(oCommand, oPrinter, "Cut", "[CutQty]", nCutQty);
+            }
+            if (m_bEjectCut)
+            {
+                AppendCommand(oCommand, oPrinter, "EjectCut");
+            }
+            if (IsFormoverlaySave(bIsFirstLabel))
+            {
+                AppendCommand(oCommand, oPrinter, "FormOverlaySave");
+            }
+            else if (m_nFormoverlayType == FORMOVERLAY_LOAD || m_nFormoverlayType == FORMOVERLAY_AUTO)
+            {
+                AppendCommand(oCommand, oPrinter, "FormOverlayLoad");
+            }
+            return Encoding.ASCII.GetBytes(oCommand.ToString());
         }
 
         /// <summary>
@@ -130,8 +183,27 @@ namespace TELRIVIA.MLComponent
         /// </summary>
         public byte[] GetFrameFooter(MLV5.Common.Printer.Printer oPrinter, int nQty)
         {
-            // TODO(issue 7): build from the printer's templates: Quantity with [Qty] = nQty, then JobEnd.
-            return new byte[0];
+            StringBuilder oCommand = new StringBuilder();
+            AppendCommand(oCommand, oPrinter, "Quantity", "[Qty]", nQty);
+            AppendCommand(oCommand, oPrinter, "JobEnd");
+            return Encoding.ASCII.GetBytes(oCommand.ToString());
+        }
+
+        /// <summary>
+        /// プリンタ定義のテンプレートにパラメータ（名前と値の組）を入れて追加します。テンプレートのない機種では何もしません。
+        /// </summary>
+        private static void AppendCommand(StringBuilder oCommand, MLV5.Common.Printer.Printer oPrinter, string sKey, params object[] aParams)
+        {
+            string sTemplate = CommandBuilder.GetTemplate(oPrinter, sKey, string.Empty);
+            if (sTemplate == null)
+            {
+                return;
+            }
+            for (int i = 0; i + 1 < aParams.Length; i += 2)
+            {
+                sTemplate = sTemplate.Replace((string)aParams[i], CommandBuilder.FormatParam(oPrinter, (string)aParams[i], aParams[i + 1]));
+            }
+            oCommand.Append(sTemplate);
         }
     }
 }

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using TELRIVIA.MLV5.Common.Design;
 using TELRIVIA.MLV5.Common.Design.Data;
 using TELRIVIA.MLV5.Common.Design.Data.Base;
+using TELRIVIA.MLV5.Common.Printer;
 using TELRIVIA.MLV5.Common.Variable.Data;
 
 namespace TELRIVIA.MLV5.Common.Print
@@ -54,42 +56,139 @@ namespace TELRIVIA.MLV5.Common.Print
         #region テンプレート
         /// <summary>
         /// キー（シンボル種別名など）とサブキーのテンプレートを、制御コードを展開して返します。
+        /// 指定（ReplaceAnyCommandParam）の立っている別形があればそれを、なければサブキーの形を、
+        /// それもなければ標準形（サブキーなし）を使います。
         /// </summary>
         protected string GetCommand(string sKey, string sSubKey, ReplaceAnyCommandParam oReplaceAnyCommandParam, ref SBPLCacheData oCacheData)
         {
-            // TODO(issue 7): pick the template of m_oPrinter.PrinterInfo.SymbolCommand.Commands by Key and
-            // SubKey (the SubKey naming the ReplaceAnyCommandParam flag that is set, else the plain form),
-            // and expand <ESC>, <STX>, <ETX> into the control characters.
-            return string.Empty;
+            string sCommand = null;
+            if (oReplaceAnyCommandParam != null)
+            {
+                string sFlag = oReplaceAnyCommandParam.SQRCipherManual ? "SQRCipherManual"
+                    : oReplaceAnyCommandParam.SQRCipherAuto ? "SQRCipherAuto"
+                    : oReplaceAnyCommandParam.MaxiMode2or3 ? "MaxiMode2or3"
+                    : oReplaceAnyCommandParam.Counter ? "Counter" : null;
+                if (sFlag != null)
+                {
+                    sCommand = GetTemplate(m_oPrinter, sKey, sFlag);
+                }
+            }
+            if (sCommand == null && !string.IsNullOrEmpty(sSubKey))
+            {
+                sCommand = GetTemplate(m_oPrinter, sKey, sSubKey);
+            }
+            if (sCommand == null)
+            {
+                sCommand = GetTemplate(m_oPrinter, sKey, string.Empty);
+            }
+            if (sCommand == null)
+            {
+                throw new BodyCommandBuilderException("E_NotSupportCommand");
+            }
+            return sCommand;
         }
 
         /// <summary>
-        /// シンボル種別と設定からテンプレートのサブキーを作成します。
+        /// プリンタ定義のテンプレート（キーとサブキー）を、制御コードを展開して返します。ないときは null です。
+        /// </summary>
+        public static string GetTemplate(Printer.Printer oPrinter, string sKey, string sSubKey)
+        {
+            CommandTemplate oTemplate = oPrinter.PrinterInfo.SymbolCommand.Commands.Find(
+                oItem => oItem.Key == sKey && (oItem.SubKey ?? string.Empty) == sSubKey);
+            if (oTemplate == null)
+            {
+                return null;
+            }
+            return oTemplate.Text.Trim().Replace("<ESC>", "\u001B").Replace("<STX>", "\u0002").Replace("<ETX>", "\u0003");
+        }
+
+        /// <summary>
+        /// シンボル種別と設定からテンプレートのサブキーを作成します。型番を付けるときは "Version"
+        /// （rMQR の自動は "AutoVersion"）、MicroPDF はモード名を含みます（カンマ区切り）。
         /// </summary>
         protected string GetSumbolSubKey(string sType, string sSubType1, string sSubType2, EnumMicroPDFMode? eMicroPDFMode,
             EnumInputMode? eInputMode, bool? bQrVersionAdd, bool? bRMQRAutoVersion)
         {
-            // TODO(issue 7): return the sub key that selects the template form in the printer definitions.
-            return string.Empty;
+            List<string> aParts = new List<string>();
+            if (!string.IsNullOrEmpty(sSubType1))
+            {
+                aParts.Add(sSubType1);
+            }
+            if (!string.IsNullOrEmpty(sSubType2))
+            {
+                aParts.Add(sSubType2);
+            }
+            if (eMicroPDFMode.HasValue)
+            {
+                aParts.Add(eMicroPDFMode.Value.ToString());
+            }
+            if (bQrVersionAdd == true)
+            {
+                aParts.Add((bRMQRAutoVersion == true) ? "AutoVersion" : "Version");
+            }
+            return string.Join(",", aParts);
         }
 
         /// <summary>
-        /// 位置と回転のコマンド（Locate）をテンプレートの前に付けます。
+        /// 位置と回転のコマンド（Locate）をテンプレートの前に付けます。座標はドットです。
         /// </summary>
         protected void ReplaceLocateCommand(int nRotation, int nX, int nY, DesignSettings oDesignSettings, ref string sCommand, ref SBPLCacheData oCacheData)
         {
-            // TODO(issue 7): prefix sCommand with the expanded Locate template, [Rotation] = nRotation / 90,
-            // [X] and [Y] formatted by their Params entries.
+            string sLocate = GetTemplate(m_oPrinter, "Locate", string.Empty) ?? string.Empty;
+            sLocate = sLocate.Replace("[Rotation]", FormatParam(m_oPrinter, "[Rotation]", (nRotation / 90) % 4));
+            sLocate = sLocate.Replace("[X]", FormatParam(m_oPrinter, "[X]", nX));
+            sLocate = sLocate.Replace("[Y]", FormatParam(m_oPrinter, "[Y]", nY));
+            sCommand = sLocate + sCommand;
         }
 
         /// <summary>
         /// テンプレートのパラメータ（"[CellSize]" など）を、プリンタ定義の書式で置き換えます。
+        /// 値が (自動か, 値) のときは自動なら 0 です。[DataLength...] はデータの oEncoding
+        /// （null はプリンタの文字コード）でのバイト数で、DataMatrix は NULL 埋めの後の数です。
         /// </summary>
         protected void ReplaceBodyParam(string sKey, ref string sCommand, object[] aValues, Encoding oEncoding)
         {
-            // TODO(issue 7): replace sKey in sCommand by the value formatted through its Params entry
-            // (Format for numbers, Values for enums and bools; auto flags give 0; the [DataLength...]
-            // keys take the byte count of the data in oEncoding, or the padded count for DataMatrix).
+            if (sCommand.IndexOf(sKey) < 0)
+            {
+                return;
+            }
+            object oValue = aValues[aValues.Length - 1];
+            if (sKey.StartsWith("[DataLength"))
+            {
+                int nLength = (oEncoding ?? m_oPrinter.BasicInfo.PrinterEncoding).GetByteCount((string)aValues[0] ?? string.Empty);
+                if (aValues.Length > 1)
+                {
+                    int nNullCount = (int)aValues[1];
+                    nLength += Math.Max(0, nNullCount - nLength - ((sKey == "[DataLengthGS1DataMatrix]") ? 2 : 0));
+                }
+                oValue = nLength;
+            }
+            else if (aValues.Length > 1 && aValues[0] is bool)
+            {
+                oValue = (bool)aValues[0] ? (object)0 : aValues[1];
+            }
+            sCommand = sCommand.Replace(sKey, FormatParam(m_oPrinter, sKey, oValue));
+        }
+
+        /// <summary>
+        /// 値をプリンタ定義のパラメータの書式で文字列にします。Values は列挙値の宣言順・真偽値・
+        /// 整数で選び、Format は数値の書式です。どちらもなければ値の文字列です。
+        /// </summary>
+        public static string FormatParam(Printer.Printer oPrinter, string sKey, object oValue)
+        {
+            CommandParam oParam = oPrinter.PrinterInfo.SymbolCommand.Params.Find(oItem => oItem.Name == sKey);
+            if (oParam != null && !string.IsNullOrEmpty(oParam.Values))
+            {
+                int nIndex = (oValue is bool) ? ((bool)oValue ? 1 : 0)
+                    : (oValue is Enum) ? Array.IndexOf(Enum.GetValues(oValue.GetType()), oValue)
+                    : Convert.ToInt32(oValue);
+                return oParam.Values.Split(',')[nIndex];
+            }
+            if (oParam != null && !string.IsNullOrEmpty(oParam.Format) && !(oValue is string))
+            {
+                return Convert.ToInt64(oValue).ToString(oParam.Format, CultureInfo.InvariantCulture);
+            }
+            return Convert.ToString(oValue, CultureInfo.InvariantCulture) ?? string.Empty;
         }
 
         /// <summary>

@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Linq;
 using System.Threading;
 using TELRIVIA.MLComponent;
+using TELRIVIA.MLV5.Common.Design.Data;
+using TELRIVIA.MLV5.Common.Design.Data.Base;
 using TELRIVIA.MLV5.Common.File.Data;
+using TELRIVIA.MLV5.Common.Input.Data;
 using TELRIVIA.MLV5.Common.Printer;
 using TELRIVIA.MLV5.Common.Record.Data;
 using TELRIVIA.MLV5.Common.Variable.Data;
@@ -21,6 +25,9 @@ namespace TELRIVIA.MLV5.Common.Print
 
         /// <summary>レコードの先頭列の数（変数のデータはこの列から）</summary>
         private const int VARIABLE_FIELD_INDEX = RecordHead.FieldCount;
+
+        /// <summary>コンポーネントの行の入力項目の最初の列（ページ、行、枚数、"False" の後）</summary>
+        private const int ROW_FIELD_INDEX = 4;
 
         private string m_sLayoutPath;
         private string m_sLayoutName;
@@ -166,21 +173,32 @@ namespace TELRIVIA.MLV5.Common.Print
 
         /// <summary>
         /// 印刷コマンドを作成して MLComponentPrintInfo.CommandInfos に入れます。
+        /// ヘッダ・テールのレイアウトを読み、コンポーネントの行をレコードに変換して EditRecord で編集し、
+        /// レコードごとにヘッダ、本体、テールのラベルを作成します。
         /// </summary>
         public EnumResult Run()
         {
+            MemoryMappedFile oPrintData = m_oCurrentMappedFile;
             try
             {
-                // TODO(issue 7): load the head/tail layouts (m_oHeadFile/m_oTailFile) when prcType is 1/2 or
-                // HeaderTailSetting is set; convert the controller's rows [page, line, qty, "False", fields...]
-                // of m_oCurrentMappedFile into RecordHead (14 columns) plus variable columns (input -> variable
-                // through Input.VariableNumber), filling m_aRecordPages, m_aRecordSortCutKeys and
-                // m_nEndRecordNumber; run EditRecord(); then per record build head, body and tail labels
-                // (frame header + BodyCommandBuilder.Build per design object with the data of
-                // GetTwoDimensionCodeData / GetCompositeSymbolData + frame footer with the quantity) into
-                // MLComponentPrintInfo.CommandInfos. Until then no command is made and the job fails (202).
-                ShowError("Err05010001", "Command generation is not written yet.");
-                return EnumResult.Error;
+                HeaderTailSettings oHeaderTailSettings = m_oPrintOperationSettings.HeaderTailSettings;
+                bool bHeaderTail = m_oMLComponentPrintInfo.HeaderTailSetting;
+                if (m_oMLComponentPrintInfo.PrcType == LAYOUT_TYPE_HEAD || (bHeaderTail && oHeaderTailSettings.HasHeaderOutput))
+                {
+                    m_oHeadFile = LoadHeadTailFile(oHeaderTailSettings.HeaderFileName);
+                }
+                if (m_oMLComponentPrintInfo.PrcType == LAYOUT_TYPE_TAIL || (bHeaderTail && oHeaderTailSettings.HasTailOutput))
+                {
+                    m_oTailFile = LoadHeadTailFile(oHeaderTailSettings.TailFileName);
+                }
+
+                ConvertRecords();
+                EnumResult eResult = EditRecord();
+                if (eResult != EnumResult.OK)
+                {
+                    return eResult;
+                }
+                return CreateCommands();
             }
             catch (Exception exp)
             {
@@ -188,7 +206,193 @@ namespace TELRIVIA.MLV5.Common.Print
                 ShowError("Err05010001", exp.Message);
                 return EnumResult.Error;
             }
+            finally
+            {
+                // 印字データ（呼出し元のファイル）は呼出し元が破棄します
+                if (m_oCurrentMappedFile != oPrintData)
+                {
+                    m_oCurrentMappedFile.Dispose();
+                }
+            }
         }
+
+        #region レコードとコマンドの作成
+        /// <summary>
+        /// ヘッダ・テールのレイアウトを、レイアウトのフォルダからの相対パスでも読み込みます。
+        /// </summary>
+        private MLFile LoadHeadTailFile(string sFileName)
+        {
+            if (string.IsNullOrEmpty(sFileName))
+            {
+                return null;
+            }
+            string sPath = Path.IsPathRooted(sFileName) ? sFileName : LibString.GetRootedPathFromBasePath(m_sLayoutPath, sFileName);
+            string sError;
+            FileStream oStream = File.Library.OpenMLFile(sPath, File.EnumOpenMode.Refer, out sError);
+            MLFile oFile = null;
+            if (oStream != null)
+            {
+                try
+                {
+                    oFile = File.Library.LoadMLFile(oStream, out sError);
+                }
+                finally
+                {
+                    File.Library.CloseMLFile(oStream);
+                }
+            }
+            if (oFile == null)
+            {
+                throw new InvalidOperationException(sError);
+            }
+            return oFile;
+        }
+
+        /// <summary>
+        /// コンポーネントの行 [ページ, 行, 枚数, "False", 列...] を、RecordHead の14列とレイアウトの変数の列
+        /// （変数 k は入力項目の VariableNumber で結んだ列）のレコードに変換します。
+        /// </summary>
+        private void ConvertRecords()
+        {
+            ArrayOfInput oInputObjects = m_oLayoutFile.InputSettings.InputObjects;
+            PrintFieldInfos oFieldInfos = PrintFieldInfos.Create(oInputObjects);
+            int[] aVariableColumns = m_oLayoutFile.Variables.Select(oVariable =>
+            {
+                Input.Data.Input oInput = oInputObjects.Where(oItem => oItem.InputObjectType == EnumInputObjectType.Input && oItem.VariableNumber == oVariable.Number)
+                    .OrderBy(oItem => oItem.InputOrder).FirstOrDefault();
+                return (oInput == null) ? -1 : oFieldInfos.Fields[oInput.ObjectID];
+            }).ToArray();
+            int[] aSortCutKeyColumns = oInputObjects.Where(oItem => oItem.IsSortingCutHeaderTailKey && oFieldInfos.Fields.ContainsKey(oItem.ObjectID))
+                .Select(oItem => oFieldInfos.Fields[oItem.ObjectID]).ToArray();
+            // カットポーズの枚数：マルチカット、なければ枚数指定のソーティング／カットの枚数
+            int nCutQty = (m_oMLComponentPrintInfo.MultiCut > 0) ? m_oMLComponentPrintInfo.MultiCut : m_oPrintOperationSettings.PrintSettings.PrintNumber;
+
+            MemoryMappedFile oFile = MemoryMappedFile.CreateNew(Path.GetRandomFileName(), 1024000L);
+            MemoryMappedViewStream oWriter = oFile.CreateViewStream();
+            try
+            {
+                using (MemoryMappedViewStream oReader = m_oCurrentMappedFile.CreateViewStream())
+                {
+                    while (!MemoryMappedStreamController.EndOfData(oReader))
+                    {
+                        string[] aRow = MemoryMappedStreamController.ReadFields(oReader);
+                        string[] aFields = Enumerable.Repeat(string.Empty, VARIABLE_FIELD_INDEX + aVariableColumns.Length).ToArray();
+                        aFields[0] = (m_aRecordPages.Count + 1).ToString();
+                        aFields[1] = aRow[0];
+                        aFields[2] = aRow[1];
+                        aFields[3] = aRow[2];
+                        aFields[4] = nCutQty.ToString();
+                        for (int k = 0; k < aVariableColumns.Length; k++)
+                        {
+                            if (aVariableColumns[k] >= 0)
+                            {
+                                aFields[VARIABLE_FIELD_INDEX + k] = aRow[ROW_FIELD_INDEX + aVariableColumns[k]] ?? string.Empty;
+                            }
+                        }
+                        m_aRecordPages.Add(aRow[0]);
+                        m_aRecordSortCutKeys.Add(string.Join("\t", aSortCutKeyColumns.Select(nColumn => aRow[ROW_FIELD_INDEX + nColumn])));
+                        MemoryMappedStreamController.WriteLine(ref oFile, ref oWriter, LibString.MakeSeparatorText(aFields, ',', '"', true, true));
+                    }
+                }
+            }
+            finally
+            {
+                oWriter.Dispose();
+            }
+            m_oCurrentMappedFile = oFile;
+            m_nBeginRecordNumber = 0;
+            m_nEndRecordNumber = m_aRecordPages.Count;
+        }
+
+        /// <summary>
+        /// 編集したレコードごとに、ヘッダ（HeadLayout &gt; 0）、本体（レイアウトの印刷のとき）、
+        /// テール（TailLayout &gt; 0）のラベルのコマンドを作成します。ヘッダ・テールは1枚です。
+        /// </summary>
+        private EnumResult CreateCommands()
+        {
+            // 前回のコマンドの再利用はレイアウトごと（オブジェクト名が重なるため）
+            BodyCommandBuilder oBodyBuilder = new BodyCommandBuilder(m_oPrinter) { IsPreviousCommandDiversion = true };
+            BodyCommandBuilder oHeadBuilder = new BodyCommandBuilder(m_oPrinter) { IsPreviousCommandDiversion = true };
+            BodyCommandBuilder oTailBuilder = new BodyCommandBuilder(m_oPrinter) { IsPreviousCommandDiversion = true };
+            bool bIsFirstLabel = true;
+            using (MemoryMappedViewStream oReader = m_oCurrentMappedFile.CreateViewStream())
+            {
+                while (!MemoryMappedStreamController.EndOfData(oReader))
+                {
+                    string[] aFields = MemoryMappedStreamController.ReadFields(oReader);
+                    RecordHead oRecordHead = new RecordHead(aFields);
+                    if (oRecordHead.HeadLayout > 0 && m_oHeadFile != null
+                        && !AddLabel(LAYOUT_TYPE_HEAD, m_oHeadFile, oHeadBuilder, oRecordHead, aFields, 1, ref bIsFirstLabel))
+                    {
+                        return EnumResult.Error;
+                    }
+                    if (m_oMLComponentPrintInfo.PrcType == LAYOUT_TYPE_BODY
+                        && !AddLabel(LAYOUT_TYPE_BODY, m_oLayoutFile, oBodyBuilder, oRecordHead, aFields, oRecordHead.PrintQty, ref bIsFirstLabel))
+                    {
+                        return EnumResult.Error;
+                    }
+                    if (oRecordHead.TailLayout > 0 && m_oTailFile != null
+                        && !AddLabel(LAYOUT_TYPE_TAIL, m_oTailFile, oTailBuilder, oRecordHead, aFields, 1, ref bIsFirstLabel))
+                    {
+                        return EnumResult.Error;
+                    }
+                    if (m_oCancelToken != null && m_oCancelToken.Value.IsCancellationRequested)
+                    {
+                        ShowError("Wrn99000001");
+                        return EnumResult.Cancel;
+                    }
+                }
+            }
+            return EnumResult.OK;
+        }
+
+        /// <summary>
+        /// 1ラベル分（両面のレイアウトは表と裏の2件）のフレームと本文を CommandInfos に追加します。
+        /// </summary>
+        private bool AddLabel(int nLayoutType, MLFile oFile, BodyCommandBuilder oBuilder, RecordHead oRecordHead, string[] aFields,
+            int nQty, ref bool bIsFirstLabel)
+        {
+            bool bIsBothSide = oFile.DesignSettings.PrinterBothSide;
+            foreach (bool bIsBack in bIsBothSide ? new[] { false, true } : new[] { false })
+            {
+                MemoryStream oBody = new MemoryStream();
+                foreach (DesignObjectBase oObject in oFile.DesignObjects.Where(oItem => oItem.IsBackSide == bIsBack))
+                {
+                    string[] aData;
+                    bool bIsTwoDimensionCode = oObject is TwoDimensionCode;
+                    bool bResult = bIsTwoDimensionCode
+                        ? GetTwoDimensionCodeData(nLayoutType, (TwoDimensionCode)oObject, aFields, true, out aData)
+                        : GetCompositeSymbolData(nLayoutType, (CompositeSymbol)oObject, aFields, true, out aData);
+                    if (!bResult)
+                    {
+                        return false;
+                    }
+                    byte[] baCommand;
+                    try
+                    {
+                        baCommand = oBuilder.Build(oObject, aData[0], oFile.DesignSettings);
+                    }
+                    catch (BodyCommandBuilderException)
+                    {
+                        ShowError(bIsTwoDimensionCode ? "Err07040101" : "Err07050101", oObject.Name);
+                        return false;
+                    }
+                    oBody.Write(baCommand, 0, baCommand.Length);
+                }
+                m_oMLComponentPrintInfo.CommandInfos.Add(new MLComponentCommandInfo(
+                    m_oMLComponentPrintInfo.GetFrameHeader(m_oPrinter, oRecordHead, nQty, bIsFirstLabel),
+                    oBody.ToArray(),
+                    m_oMLComponentPrintInfo.GetFrameFooter(m_oPrinter, nQty))
+                {
+                    FormoverlayClear = m_oMLComponentPrintInfo.IsFormoverlaySave(bIsFirstLabel),
+                    IsBothSide = bIsBothSide,
+                    IsBackCommand = bIsBack
+                });
+                bIsFirstLabel = false;
+            }
+            return true;
+        }
+        #endregion
 
         #region レコード編集の補助
         /// <summary>

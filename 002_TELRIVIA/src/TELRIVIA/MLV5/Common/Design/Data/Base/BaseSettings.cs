@@ -68,5 +68,8 @@ namespace TELRIVIA.MLV5.Common.Design.Data.Base
         /// <summary>コマンドの事前生成を飛ばすか（実行時のみ）</summary>
         [System.Xml.Serialization.XmlIgnore]
         public bool IsSkipPregenerateObject { get; set; }
+
+        /// <summary>両面印刷の裏面に置くか</summary>
+        public bool IsBackSide { get; set; }
     }
 }
