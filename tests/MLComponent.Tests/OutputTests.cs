@@ -268,11 +268,28 @@ namespace TELRIVIA.MLComponent.Tests
 
                 oLayout.DesignSettings.PrinterBothSide = true;
                 oComponent.LayoutFile = Save(oLayout, "both.mllayx");
+                oComponent.PrnData = "1\tF";
                 Assert.Equal(803, oComponent.Output());
                 oComponent.Formoverlay = FormoverlayTypes.Save;
                 Assert.Equal(803, oComponent.Output());
                 Assert.Equal(0, oComponent.ClosePort());
             }
+        }
+
+        [Fact]
+        public void Output_TwoSidedLayout_SendsAFrontAndABackFramePerLabel()
+        {
+            MLFile oLayout = NewLayout(1, NewQR(1));
+            oLayout.DesignSettings.PrinterBothSide = true;
+            TwoDimensionCode oBack = NewQR(1);
+            oBack.Name = "Back";
+            oBack.IsBackSide = true;
+            oBack.Y = 50;
+            oLayout.DesignObjects.Add(oBack);
+            MLComponent oComponent = NewFileComponent(oLayout, "2\tF");
+
+            string sBack = Locate(40, 50) + QR("F").Substring(Locate(40, 30).Length);
+            Assert.Equal(Bytes(Label(QR("F"), 2) + Label(sBack, 2)), Run(oComponent, o => o.Output()));
         }
 
         [Fact]
