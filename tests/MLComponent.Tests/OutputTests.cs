@@ -217,6 +217,21 @@ namespace TELRIVIA.MLComponent.Tests
             Assert.Equal(Bytes(Label(sBody, 1)), Run(oComponent, o => o.Output()));
         }
 
+        [Theory]
+        [InlineData(EnumSymbolTypes.DataMatrix, "[DataLengthDataMatrix]", 4)]
+        [InlineData(EnumSymbolTypes.Gs1_DataMatrix, "[DataLengthGS1DataMatrix]", 2)]
+        public void Output_DataMatrix_PadsTheDataWithNulsUpToItsCount_AndSendsThePaddedLength(EnumSymbolTypes eType, string sLengthKey, int nNuls)
+        {
+            BaseDataMatrixSettings oSettings = (eType == EnumSymbolTypes.DataMatrix) ? (BaseDataMatrixSettings)new DataMatrixECC200Settings() : new GS1DataMatrixSettings();
+            oSettings.AutoNullCount = 10;
+            var oCode = new TwoDimensionCode() { Name = "DM", X = 40, Y = 30, TwoDimensionCodeType = eType, TwoDimensionCodeSettings = oSettings, DataType = EnumDataType.Variable, VariableNumber = 1 };
+            MLComponent oComponent = NewFileComponent(NewLayout(1, oCode), "1\tABCDEF");
+
+            string sBody = Locate(40, 30) + T(eType.ToString(), "", "[CellSizeX]", "04", "[CellSizeY]", "04", "[CellNumber]", "000", "[CellLines]", "000",
+                sLengthKey, (6 + nNuls).ToString("0000"), "[Data]", "ABCDEF" + new string('\0', nNuls));
+            Assert.Equal(Bytes(Label(sBody, 1)), Run(oComponent, o => o.Output()));
+        }
+
         [Fact]
         public void Output_PrintConditionsSortMarkAndCuts_ReachTheFrames()
         {

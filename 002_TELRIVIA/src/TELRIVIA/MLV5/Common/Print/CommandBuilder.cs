@@ -143,8 +143,9 @@ namespace TELRIVIA.MLV5.Common.Print
 
         /// <summary>
         /// テンプレートのパラメータ（"[CellSize]" など）を、プリンタ定義の書式で置き換えます。
-        /// 値が (自動か, 値) のときは自動なら 0 です。[DataLength...] はデータの oEncoding
-        /// （null はプリンタの文字コード）でのバイト数で、DataMatrix は NULL 埋めの後の数です。
+        /// 値が (自動か, 値) のときは自動なら 0 です。[DataLength...] は本文の [Data] と同じ文字コード
+        /// （oEncoding、null は既定。UTF-8、Shift_JIS、IBM00858 以外はプリンタの文字コード）でのバイト数で、
+        /// DataMatrix は NULL 埋めの後の数です。
         /// </summary>
         protected void ReplaceBodyParam(string sKey, ref string sCommand, object[] aValues, Encoding oEncoding)
         {
@@ -155,7 +156,13 @@ namespace TELRIVIA.MLV5.Common.Print
             object oValue = aValues[aValues.Length - 1];
             if (sKey.StartsWith("[DataLength"))
             {
-                int nLength = (oEncoding ?? m_oPrinter.BasicInfo.PrinterEncoding).GetByteCount((string)aValues[0] ?? string.Empty);
+                Encoding oDataEncoding = oEncoding ?? Encoding.Default;
+                if (!oDataEncoding.Equals(Encoding.UTF8) && !oDataEncoding.Equals(Encoding.GetEncoding("shift_jis"))
+                    && !oDataEncoding.Equals(Encoding.GetEncoding("IBM00858")))
+                {
+                    oDataEncoding = m_oPrinter.BasicInfo.PrinterEncoding;
+                }
+                int nLength = oDataEncoding.GetByteCount((string)aValues[0] ?? string.Empty);
                 if (aValues.Length > 1)
                 {
                     int nNullCount = (int)aValues[1];
