@@ -122,12 +122,13 @@ namespace TELRIVIA.MLComponent.Tests
             return sPath;
         }
 
-        /// <summary>A component on FILE with the layout and print data; the file's bytes after the method ran.</summary>
+        /// <summary>A component on FILE with the layout and print data.</summary>
         MLComponent NewFileComponent(MLFile oLayout, string sPrnData)
         {
             return new MLComponent { Setting = "FILE:" + Path.Combine(m_sFolder, "out.prn") + ",0", LayoutFile = Save(oLayout), PrnData = sPrnData };
         }
 
+        /// <summary>OpenPort, the method with its expected result, ClosePort; the file's bytes.</summary>
         byte[] Run(MLComponent oComponent, Func<MLComponent, int> oMethod, int nExpected = 0)
         {
             Assert.Equal(0, oComponent.OpenPort(0));
