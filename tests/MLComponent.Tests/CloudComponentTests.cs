@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Linq;
 using System.Text;
 using CloudStandIn;
@@ -124,6 +125,35 @@ namespace TELRIVIA.MLComponent.Tests
             Assert.Equal(Encoding.ASCII.GetBytes("\x02\u001BA\u001BZ\x03"), Page(oJob, 1));
             Assert.Equal(Encoding.ASCII.GetBytes("\x02\u001BA\u001BCT1\u001BZ\x03"), Page(oJob, 2));
             Assert.Equal(new byte[] { 0x18 }, Page(oJob, 3));
+        }
+
+        [Fact]
+        public void Output_UploadsTheLayoutsCommandBytes_RaisesOutputStatus_AndClosePortQueuesThem()
+        {
+            string sFile = Path.GetTempFileName();
+            var oFile = new MLComponent { Setting = "FILE:" + sFile + ",0", LayoutFile = LayoutFileTests.SampleLayoutPath(), PrnData = "2\t12345678" };
+            Assert.Equal(0, oFile.OpenPort(0));
+            Assert.Equal(0, oFile.Output());
+            Assert.Equal(0, oFile.ClosePort());
+            byte[] byCommands = File.ReadAllBytes(sFile);
+            File.Delete(sFile);
+            Assert.Contains("12345678", Encoding.ASCII.GetString(byCommands));
+            var oComponent = NewComponent("CLP:DEVICEID=201,print.txt");
+            oComponent.LayoutFile = LayoutFileTests.SampleLayoutPath();
+            oComponent.PrnData = "2\t12345678";
+            oComponent.JobName = "job7";
+            var oStatus = new BlockingCollection<string>();
+            oComponent.OutputStatus += (nStatusID, sJobName, nResult) => oStatus.Add(sJobName + ":" + nResult);
+
+            Assert.Equal(0, oComponent.OpenPort(1));
+            Assert.Equal(0, oComponent.Output());
+            Assert.True(oStatus.TryTake(out string sStatus, 20000), "no event");
+            Assert.Equal("job7:0", sStatus);
+            Assert.Equal(0, oComponent.ClosePort());
+
+            CloudStandIn.PrintRequest oJob = LastJob();
+            Assert.Equal("queued", oJob.Status);
+            Assert.Equal(byCommands, Enumerable.Range(1, oJob.ConfirmedFiles.Count).SelectMany(n => Page(oJob, n)));
         }
 
         [Fact]
