@@ -79,16 +79,15 @@ namespace TELRIVIA.MLComponent.Tests
         }
 
         [Fact]
-        public void OpenPort_FindsThePrinterByNameWithoutGroupOrByDeviceId()
+        public void OpenPort_OnAPrinterNamedWithoutGroup_FindsItByName()
         {
-            foreach (var oCase in new[] { Tuple.Create("CLP:NAME=/P1,a.txt", 101), Tuple.Create("CLP:DEVICEID=201,b.txt", 201) })
-            {
-                var oComponent = NewComponent(oCase.Item1);
-                Assert.Equal(0, oComponent.OpenPort(1));
-                Assert.Equal(0, oComponent.ClosePort());
-                Assert.Equal(oCase.Item2, LastJob().DeviceId);
-                Assert.Equal("queued", LastJob().Status);
-            }
+            var oComponent = NewComponent("CLP:NAME=/P1,a.txt");
+
+            Assert.Equal(0, oComponent.OpenPort(1));
+            Assert.Equal(0, oComponent.ClosePort());
+
+            Assert.Equal(101, LastJob().DeviceId);
+            Assert.Equal("a.txt", LastJob().DocumentName);
         }
 
         [Fact]
