@@ -8,24 +8,28 @@ using Xunit;
 namespace TELRIVIA.MLComponent.Tests
 {
     /// <summary>
-    /// The DRV and USB transports against their native stand-ins (README, "Stand-ins").
+    /// The DRV and USB ports through MLComponent against their native stand-ins (README, "Stand-ins").
+    /// The USB device is named by process-wide environment variables, hence one collection.
     /// </summary>
+    [Collection("DriverUsb")]
     public class DriverUsbTests
     {
         [Fact]
-        public void Driver_SpoolsTheDocumentIntoThePrintersFolder()
+        public void Driver_OpenPortExOutputSendCancel_SpoolsIntoThePrintersFolder()
         {
             string sPrinter = "LabelPrinter-" + Guid.NewGuid().ToString("N");
             string sFolder = Path.Combine(Path.GetTempPath(), "mlspool", sPrinter);
             Directory.CreateDirectory(sFolder);
             try
             {
-                var oDriver = new CommunicationDriver(sPrinter) { SpoolDocumentName = "job1" };
-                oDriver.Open();
-                Assert.Equal(Communication.Communication_Success, oDriver.Output(new byte[] { 0x02, 0x41, 0x42, 0x43, 0x03 }, 1));
-                Assert.Equal(Communication.Communication_Success, oDriver.Output(new byte[] { 0x18 }, 1));
-                Assert.Equal(Communication.Communication_unsupported, oDriver.GetStatus(out byte[] aStatus));
-                Assert.True(oDriver.Close());
+                var oComponent = new MLComponent { Setting = "DRV:" + sPrinter + ",job1" };
+                string sStatus = string.Empty;
+
+                Assert.Equal(0, oComponent.OpenPort(0));
+                Assert.Equal(0, oComponent.ExOutput("\u0002ABC\u0003"));
+                Assert.Equal(55, oComponent.GetStatus(ref sStatus));
+                Assert.Equal(0, oComponent.SendCancel());
+                Assert.Equal(0, oComponent.ClosePort());
 
                 string sFile = Assert.Single(Directory.GetFiles(sFolder, "*_job1.raw"));
                 Assert.Equal(new byte[] { 0x02, 0x41, 0x42, 0x43, 0x03, 0x18 }, File.ReadAllBytes(sFile));
@@ -37,36 +41,38 @@ namespace TELRIVIA.MLComponent.Tests
         }
 
         [Fact]
-        public void Driver_UnknownPrinter_OpenFails()
+        public void Driver_UnknownPrinter_OpenPortGives4()
         {
-            var oDriver = new CommunicationDriver("NoSuchPrinter-" + Guid.NewGuid().ToString("N"));
+            var oComponent = new MLComponent { Setting = "DRV:NoSuchPrinter-" + Guid.NewGuid().ToString("N") };
 
-            var oException = Assert.Throws<CommunicationException>(() => oDriver.Open());
-            // CommunicationDriver gives -4 for every failure to open (OpenPort: 4)
-            Assert.Equal(-4, oException.ErrorCode);
-            Assert.Equal(Communication.Communication_ErrorOpen, oDriver.Output(new byte[] { 0x18 }, 1));
+            Assert.Equal(4, oComponent.OpenPort(0));
+            Assert.Equal(5, oComponent.ClosePort());
         }
 
         [Theory]
-        [InlineData(PrinterStandIn.Modes.Ack, Communication.Communication_Success)]
-        [InlineData(PrinterStandIn.Modes.Nak, Communication.Communication_ErrorReceivedNak)]
-        public void UsbStatus4_OutputAndStatusThroughTheDevice(PrinterStandIn.Modes eMode, int nExpected)
+        [InlineData("USB:GENERIC-203")]
+        [InlineData("USB:SN12345")]
+        [InlineData("USB:GENERIC-203,sn12345")]
+        public void UsbStatus4_OpenPortByModelOrSerial_ExOutputGetStatusSendCancel(string sSetting)
         {
-            using (var oPrinter = new PrinterStandIn(true) { Mode = eMode, Status = "00A0000000000000000000025" })
+            using (var oPrinter = new PrinterStandIn(true) { Status = "00A0000000000000000000025" })
             {
                 string sTty = Path.Combine(Path.GetTempPath(), "usb-" + Guid.NewGuid().ToString("N"));
                 oPrinter.ServeSerial(sTty);
                 SetUsbDevice(sTty, "0001", "SN12345");
                 try
                 {
-                    var oUsb = new CommunicationUsb("0001", "sn12345") { Protocol = Communication.Protocols.Status4, TimeOut = 3000 };
-                    oUsb.Open();
+                    var oComponent = new MLComponent { Setting = sSetting, Protocol = Protocols.Status4 };
+                    string sStatus = string.Empty;
 
-                    Assert.Equal(nExpected, oUsb.Output(new byte[] { 0x02, 0x41, 0x03 }, 1));
-                    Assert.Equal(Communication.Communication_Success, oUsb.GetStatus(out byte[] aStatus));
-                    Assert.True(oUsb.Close());
-                    Assert.Equal("00A0000000000000000000025", Encoding.ASCII.GetString(aStatus));
-                    Assert.Equal(new byte[] { 0x02, 0x41, 0x03, PrinterStandIn.ENQ }, oPrinter.Received);
+                    Assert.Equal(0, oComponent.OpenPort(0));
+                    Assert.Equal(0, oComponent.ExOutput("\u0002A\u0003"));
+                    Assert.Equal(0, oComponent.GetStatus(ref sStatus));
+                    Assert.Equal(0, oComponent.SendCancel());
+                    Assert.Equal(0, oComponent.ClosePort());
+
+                    Assert.Equal("00A0000000000000000000025", sStatus);
+                    Assert.Equal(new byte[] { 0x02, 0x41, 0x03, PrinterStandIn.ENQ, PrinterStandIn.CAN }, oPrinter.Received);
                 }
                 finally
                 {
@@ -76,20 +82,54 @@ namespace TELRIVIA.MLComponent.Tests
         }
 
         [Fact]
-        public void Usb_UnknownDevice_OpenFails()
+        public void UsbStatus3_OpenPortGives12()
         {
-            SetUsbDevice("/dev/null", "0001", "SN12345");
+            var oComponent = new MLComponent { Setting = "USB:GENERIC-203", Protocol = Protocols.Status3 };
+
+            Assert.Equal(12, oComponent.OpenPort(0));
+        }
+
+        [Theory]
+        [InlineData("USB:GENERIC-203")]
+        [InlineData("USB:SN99999")]
+        public void Usb_UnknownDevice_OpenPortGives4(string sSetting)
+        {
+            SetUsbDevice("/dev/null", "0002", "SN12345");
             try
             {
-                var oUsb = new CommunicationUsb("0002", null) { Protocol = Communication.Protocols.Status4 };
+                var oComponent = new MLComponent { Setting = sSetting, Protocol = Protocols.Status4 };
 
-                var oException = Assert.Throws<CommunicationException>(() => oUsb.Open());
-                Assert.Equal(Communication.Communication_ErrorOpen, oException.ErrorCode);
-                Assert.Equal(Communication.Communication_ErrorOpen, oUsb.Output(new byte[] { 0x18 }, 1));
+                Assert.Equal(4, oComponent.OpenPort(0));
             }
             finally
             {
                 SetUsbDevice(null, null, null);
+            }
+        }
+
+        [Theory]
+        [InlineData(PrinterStandIn.Modes.Ack, Communication.Communication_Success)]
+        [InlineData(PrinterStandIn.Modes.Nak, Communication.Communication_ErrorReceivedNak)]
+        public void UsbStatus4_OutputJudgedByTheAckOrNak(PrinterStandIn.Modes eMode, int nExpected)
+        {
+            // ExOutput sends to USB with the ACK check off; the label output (Output) judges the reply
+            using (var oPrinter = new PrinterStandIn(true) { Mode = eMode })
+            {
+                string sTty = Path.Combine(Path.GetTempPath(), "usb-" + Guid.NewGuid().ToString("N"));
+                oPrinter.ServeSerial(sTty);
+                SetUsbDevice(sTty, "0001", "SN12345");
+                try
+                {
+                    var oUsb = new CommunicationUsb("0001", null) { Protocol = Communication.Protocols.Status4, TimeOut = 3000 };
+                    oUsb.Open();
+
+                    Assert.Equal(nExpected, oUsb.Output(new byte[] { 0x02, 0x41, 0x03 }, 1));
+                    Assert.True(oUsb.Close());
+                }
+                finally
+                {
+                    SetUsbDevice(null, null, null);
+                }
             }
         }
 
