@@ -107,13 +107,12 @@ namespace TELRIVIA.MLComponent.Tests
             }
         }
 
-        [Theory]
-        [InlineData(PrinterStandIn.Modes.Ack, Communication.Communication_Success)]
-        [InlineData(PrinterStandIn.Modes.Nak, Communication.Communication_ErrorReceivedNak)]
-        public void UsbStatus4_OutputJudgedByTheAckOrNak(PrinterStandIn.Modes eMode, int nExpected)
+        [Fact]
+        public void UsbStatus4_NakToTheOutput_GivesErrorReceivedNak()
         {
-            // ExOutput sends to USB with the ACK check off; the label output (Output) judges the reply
-            using (var oPrinter = new PrinterStandIn(true) { Mode = eMode })
+            // Through MLComponent only SendCancel sends to USB with the ACK check on, and the printer
+            // answers CAN with ACK or not at all: the NAK is judged here, on the port itself
+            using (var oPrinter = new PrinterStandIn(true) { Mode = PrinterStandIn.Modes.Nak })
             {
                 string sTty = Path.Combine(Path.GetTempPath(), "usb-" + Guid.NewGuid().ToString("N"));
                 oPrinter.ServeSerial(sTty);
@@ -123,7 +122,7 @@ namespace TELRIVIA.MLComponent.Tests
                     var oUsb = new CommunicationUsb("0001", null) { Protocol = Communication.Protocols.Status4, TimeOut = 3000 };
                     oUsb.Open();
 
-                    Assert.Equal(nExpected, oUsb.Output(new byte[] { 0x02, 0x41, 0x03 }, 1));
+                    Assert.Equal(Communication.Communication_ErrorReceivedNak, oUsb.Output(new byte[] { 0x02, 0x41, 0x03 }, 1));
                     Assert.True(oUsb.Close());
                 }
                 finally
