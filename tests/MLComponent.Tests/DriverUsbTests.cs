@@ -14,25 +14,28 @@ namespace TELRIVIA.MLComponent.Tests
     [Collection("DriverUsb")]
     public class DriverUsbTests
     {
+        /// <summary>The label of the sample layout (GENERIC-203) for the print data "2\t12345678"</summary>
+        const string SampleLabel = "\u0002\u001BA\u001BA3H+000V+000\u001B%0\u001BH0040\u001BV0030\u001B2D30,M,04,M,00\u001BDN0008,12345678\u001BQ000002\u001BZ\u0003";
+
         [Fact]
-        public void Driver_OpenPortExOutputSendCancel_SpoolsIntoThePrintersFolder()
+        public void Driver_OpenPortOutputSendCancel_SpoolsTheLabelIntoThePrintersFolder()
         {
             string sPrinter = "LabelPrinter-" + Guid.NewGuid().ToString("N");
             string sFolder = Path.Combine(Path.GetTempPath(), "mlspool", sPrinter);
             Directory.CreateDirectory(sFolder);
             try
             {
-                var oComponent = new MLComponent { Setting = "DRV:" + sPrinter + ",job1" };
+                var oComponent = new MLComponent { Setting = "DRV:" + sPrinter + ",job1", LayoutFile = LayoutFileTests.SampleLayoutPath(), PrnData = "2\t12345678" };
                 string sStatus = string.Empty;
 
                 Assert.Equal(0, oComponent.OpenPort(0));
-                Assert.Equal(0, oComponent.ExOutput("\u0002ABC\u0003"));
+                Assert.Equal(0, oComponent.Output());
                 Assert.Equal(55, oComponent.GetStatus(ref sStatus));
                 Assert.Equal(0, oComponent.SendCancel());
                 Assert.Equal(0, oComponent.ClosePort());
 
                 string sFile = Assert.Single(Directory.GetFiles(sFolder, "*_job1.raw"));
-                Assert.Equal(new byte[] { 0x02, 0x41, 0x42, 0x43, 0x03, 0x18 }, File.ReadAllBytes(sFile));
+                Assert.Equal(SampleLabel + "\u0018", File.ReadAllText(sFile));
             }
             finally
             {
@@ -53,7 +56,7 @@ namespace TELRIVIA.MLComponent.Tests
         [InlineData("USB:GENERIC-203")]
         [InlineData("USB:SN12345")]
         [InlineData("USB:GENERIC-203,sn12345")]
-        public void UsbStatus4_OpenPortByModelOrSerial_ExOutputGetStatusSendCancel(string sSetting)
+        public void UsbStatus4_OpenPortByModelOrSerial_OutputExOutputGetStatusSendCancel(string sSetting)
         {
             using (var oPrinter = new PrinterStandIn(true) { Status = "00A0000000000000000000025" })
             {
@@ -62,17 +65,18 @@ namespace TELRIVIA.MLComponent.Tests
                 SetUsbDevice(sTty, "0001", "SN12345");
                 try
                 {
-                    var oComponent = new MLComponent { Setting = sSetting, Protocol = Protocols.Status4 };
+                    var oComponent = new MLComponent { Setting = sSetting, Protocol = Protocols.Status4, LayoutFile = LayoutFileTests.SampleLayoutPath(), PrnData = "2\t12345678" };
                     string sStatus = string.Empty;
 
                     Assert.Equal(0, oComponent.OpenPort(0));
+                    Assert.Equal(0, oComponent.Output());
                     Assert.Equal(0, oComponent.ExOutput("\u0002A\u0003"));
                     Assert.Equal(0, oComponent.GetStatus(ref sStatus));
                     Assert.Equal(0, oComponent.SendCancel());
                     Assert.Equal(0, oComponent.ClosePort());
 
                     Assert.Equal("00A0000000000000000000025", sStatus);
-                    Assert.Equal(new byte[] { 0x02, 0x41, 0x03, PrinterStandIn.ENQ, PrinterStandIn.CAN }, oPrinter.Received);
+                    Assert.Equal(SampleLabel + "\u0002A\u0003\u0005\u0018", Encoding.ASCII.GetString(oPrinter.Received));
                 }
                 finally
                 {
