@@ -94,6 +94,14 @@ namespace TELRIVIA.MLV5.Common.Design.Data
             {
                 eQRType = QRSymbol.SymbolTypes.SecurityQR;
             }
+            else if (oSettings is GS1QRSettings)
+            {
+                eQRType = QRSymbol.SymbolTypes.GS1QR;
+            }
+            else if (oSettings is RMQRSettings)
+            {
+                eQRType = QRSymbol.SymbolTypes.RMQR;
+            }
             else
             {
                 return null;
