@@ -174,7 +174,8 @@ namespace TELRIVIA.MLV5.Common.Print
         /// <summary>
         /// 印刷コマンドを作成して MLComponentPrintInfo.CommandInfos に入れます。
         /// ヘッダ・テールのレイアウトを読み、コンポーネントの行をレコードに変換して EditRecord で編集し、
-        /// レコードごとにヘッダ、本体、テールのラベルを作成します。
+        /// レコードごとにヘッダ、本体、テールのラベルを作成します。ドキュメント印刷（DRVX）では、コマンドの代わりに
+        /// ラベルのページを作成し、指定のプリンタへ印刷します。
         /// </summary>
         public EnumResult Run()
         {
@@ -198,7 +199,9 @@ namespace TELRIVIA.MLV5.Common.Print
                 {
                     return eResult;
                 }
-                return CreateCommands();
+                eResult = CreateCommands();
+                // ドキュメント印刷（DRVX）は作成したページをプリンタへ印刷します
+                return (eResult == EnumResult.OK && IsDocumentPrint) ? PrintDocumentPages() : eResult;
             }
             catch (Exception exp)
             {
@@ -352,6 +355,10 @@ namespace TELRIVIA.MLV5.Common.Print
         private bool AddLabel(int nLayoutType, MLFile oFile, BodyCommandBuilder oBuilder, RecordHead oRecordHead, string[] aFields,
             int nQty, ref bool bIsFirstLabel)
         {
+            if (IsDocumentPrint)
+            {
+                return AddDocumentPages(nLayoutType, oFile, aFields, nQty);
+            }
             bool bIsBothSide = oFile.DesignSettings.PrinterBothSide;
             foreach (bool bIsBack in bIsBothSide ? new[] { false, true } : new[] { false })
             {
