@@ -193,6 +193,21 @@ namespace TELRIVIA.MLComponent
 
         [DispId(77)]
         string CloudAPIResult { get; }
+
+        [DispId(78)]
+        string CloudAuthProxy { get; set; }
+
+        [DispId(79)]
+        int GetDriverNameList(int PrinterDriverType, ref string DriverNameList);
+
+        [DispId(80)]
+        int GetPrinterSpoolStatus(int PrinterDriverType, string PrinterDriverName, ref string PrinterSpoolStatus);
+
+        [DispId(81)]
+        int PrinterSpoolPause(int PrinterDriverType, string PrinterDriverName, int PauseType);
+
+        [DispId(82)]
+        int ClearPrintJob(int PrinterDriverType, string PrinterDriverName, string DocumentName = "");
     }
 
     /// <summary>
