@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using CloudStandIn;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -156,31 +157,34 @@ namespace TELRIVIA.MLComponent.Tests
         }
 
         [Fact]
-        public void APrinterTheServiceNoLongerKnows_Gives903_AndClosesThePort()
+        public void APrinterTheServiceNoLongerKnows_Gives903_AndThePortStaysOpen()
         {
-            Group oGroup = m_oCloud.Service.Companies[0].root;
-            Device oP1 = oGroup.devices.Single(d => d.clp_device_id == 101);
-            var oComponent = NewComponent("CLP:NAME=/HQ/P1,gone.txt");
-            var oExOutput = new BlockingCollection<int>();
-            oComponent.ExOutputStatus += n => oExOutput.Add(n);
-            Assert.Equal(0, oComponent.OpenPort(1));
-            try
+            // Run outside xunit's synchronization context: after 903 the port stays open and its
+            // worker keeps running, which xunit would otherwise wait for.
+            Task.Run(() =>
             {
-                oGroup.devices.Remove(oP1);
-                // Another component's look-up of an unknown printer renews the shared printer list.
-                Assert.Equal(4, NewComponent("CLP:NAME=/HQ/P9").OpenPort(1));
+                Group oGroup = m_oCloud.Service.Companies[0].root;
+                Device oP1 = oGroup.devices.Single(d => d.clp_device_id == 101);
+                var oComponent = NewComponent("CLP:NAME=/HQ/P1,gone.txt");
+                var oExOutput = new BlockingCollection<int>();
+                oComponent.ExOutputStatus += n => oExOutput.Add(n);
+                Assert.Equal(0, oComponent.OpenPort(1));
+                try
+                {
+                    oGroup.devices.Remove(oP1);
+                    // Another component's look-up of an unknown printer renews the shared printer list.
+                    Assert.Equal(4, NewComponent("CLP:NAME=/HQ/P9").OpenPort(1));
 
-                Assert.Equal(0, oComponent.ExOutput("\x02\u001BA\u001BZ\x03"));
-                Assert.Equal(903, Next(oExOutput));
-                Assert.Equal(903, oComponent.ClosePort());
-            }
-            finally
-            {
-                oGroup.devices.Insert(0, oP1);
-            }
-
-            Assert.Equal(0, oComponent.OpenPort(1));
-            Assert.Equal(0, oComponent.ClosePort());
+                    Assert.Equal(0, oComponent.ExOutput("\x02\u001BA\u001BZ\x03"));
+                    Assert.Equal(903, Next(oExOutput));
+                    Assert.Equal(903, oComponent.ClosePort());
+                    Assert.Equal(3, oComponent.OpenPort(1));
+                }
+                finally
+                {
+                    oGroup.devices.Insert(0, oP1);
+                }
+            }).GetAwaiter().GetResult();
         }
     }
 }

@@ -30,6 +30,8 @@ namespace TELRIVIA.MLComponent.Tests
             // The build folder, not the shadow copy: SasLog reads the settings from there too.
             string sBinFolder = Path.GetDirectoryName(new Uri(typeof(SasClpController).Assembly.EscapedCodeBase).LocalPath);
             Service = new CloudService(Path.Combine(sBinFolder, "cloud.json")).Start();
+            // The accounts of cloud.json hold no plan that allows the component; only the tests grant it.
+            Service.Companies.Single(oCompany => oCompany.company_id == "C100").edition = (int)EnumMLClpAuthAccServiceEditionCode.ProPlus;
             Directory.CreateDirectory(LogFolder);
             m_sSettingsFile = Path.Combine(sBinFolder, "MLComponentSettings.xml");
             File.WriteAllText(m_sSettingsFile, "<MLComponentSettings><IsLog>true</IsLog><LogFolder>" + LogFolder + "</LogFolder><SasAddress>" + Service.BaseAddress + "</SasAddress></MLComponentSettings>");

@@ -664,7 +664,6 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (m_oCommunication.Close () == false)
 					{
 						//ポートクローズエラー
-						nReturn = 6;
 
 						//クラウドプリンタの場合
 						if(m_oCommunication is CommunicationCloudPrinter oCloudPrinter)
@@ -673,8 +672,11 @@ namespace TELRIVIA.MLV5.Common.Component
 							if(oCloudPrinter.CloudPrinterFound == false)
 							{
 								nReturn = 903;
+								return nReturn;
 							}
 						}
+
+						nReturn = 6;
 					}
 					//非同期動作状態の場合は、非同期処理を終了させる。
 					if(m_bSync == false && m_oWorker != null && m_oWorker.IsBusy == true)
@@ -696,7 +698,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					//Layout依存のAPI情報を削除
 					SetCloudAPIResult();
 
-					// The connection reference is cleared even when Close failed with code 6 or 903, so a
+					// The connection reference is cleared even when Close failed with code 6, so a
 					// later OpenPort call is not blocked by error 3.
 					m_oCommunication = null;
 
