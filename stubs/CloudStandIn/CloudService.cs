@@ -60,7 +60,6 @@ namespace CloudStandIn
         public Company Company;
         public string SessionId;
         public string Software;
-        public string SoftwareVersion;
     }
 
     public class PrintRequest
@@ -69,7 +68,7 @@ namespace CloudStandIn
         public Company Company;
         public int DeviceId;
         public string DocumentName;
-        /// <summary>uploading, queued, printing, finished or canceled</summary>
+        /// <summary>uploading, queued or canceled</summary>
         public string Status = "uploading";
         public HashSet<string> ConfirmedFiles = new HashSet<string>();
     }
@@ -206,7 +205,7 @@ namespace CloudStandIn
 
         private int Api(HttpListenerRequest oHttp, string sPath, JObject oRequest, out object oBody, ref string sSessionId)
         {
-            if (sPath == "api/v1/auth/token" || sPath == "api/v1/clp/passcode")
+            if (sPath == "api/v1/auth/token")
             {
                 Company oCompany = Companies.FirstOrDefault(c => c.company_id == (string)oRequest["company_id"]);
                 string sPassword;
@@ -214,11 +213,6 @@ namespace CloudStandIn
                 {
                     oBody = Error("unauthorized", "The company, login id or password is wrong.");
                     return 401;
-                }
-                if (sPath.EndsWith("passcode"))
-                {
-                    oBody = new { passcode = new Random().Next(100000, 1000000).ToString(), expires_at = DateTime.UtcNow.AddMinutes(10).ToString("yyyy-MM-ddTHH:mm:ssZ") };
-                    return 200;
                 }
                 string sAccessToken = Guid.NewGuid().ToString("N");
                 Token oNewToken = new Token { Company = oCompany, SessionId = Guid.NewGuid().ToString("N") };
@@ -297,7 +291,7 @@ namespace CloudStandIn
                             oDevice.pause_status,
                             oDevice.device_status,
                             oDevice.detail_status,
-                            print_reqs = PrintRequests.Values.Where(p => p.DeviceId == nDeviceId && p.Company == oMine && (p.Status == "uploading" || p.Status == "queued" || p.Status == "printing"))
+                            print_reqs = PrintRequests.Values.Where(p => p.DeviceId == nDeviceId && p.Company == oMine && (p.Status == "uploading" || p.Status == "queued"))
                                 .Select(p => new { print_req_id = p.Id, document_name = p.DocumentName, status = p.Status }).ToList(),
                         };
                     }
@@ -350,15 +344,6 @@ namespace CloudStandIn
                 case "print_cancel":
                     oPrint.Status = "canceled";
                     return 200;
-                case "download_complete":
-                    oPrint.Status = "printing";
-                    return 200;
-                case "print_finish":
-                    oPrint.Status = "finished";
-                    return 200;
-                case "refresh_url":
-                    oBody = new { directory_url = DirectoryUrl(oPrint), shared_access_signature = Signature(oPrint) };
-                    return 200;
             }
             oBody = Error("not_found", "No such API.");
             return 404;
@@ -367,7 +352,6 @@ namespace CloudStandIn
         private static void RecordSoftware(HttpListenerRequest oHttp, Token oToken)
         {
             oToken.Software = oHttp.Headers["X-Software"] ?? oToken.Software;
-            oToken.SoftwareVersion = oHttp.Headers["X-Software-Version"] ?? oToken.SoftwareVersion;
         }
 
         /// <summary>Stores an upload whose shared access signature is valid and unexpired.</summary>

@@ -176,7 +176,8 @@ namespace TELRIVIA.MLComponent.Tests
                 Assert.InRange(oComponent.OutBufferCount, 1, 5);
 
                 var oSeen = Enumerable.Range(0, 5).Select(i => Take(oEvents)).ToList();
-                Assert.Equal(0, oComponent.OutBufferCount);
+                // The count drops just after each event is raised.
+                Assert.True(SpinWait.SpinUntil(() => oComponent.OutBufferCount == 0, 5000));
                 Assert.Equal(0, oComponent.SendCancel());
                 oSeen.Add(Take(oEvents));
                 oComponent.ClosePort();
@@ -254,7 +255,7 @@ namespace TELRIVIA.MLComponent.Tests
 
                 oComponent.Setting = sSetting;
                 oComponent.Timeout = 1;
-                Assert.Throws<InvalidOperationException>(() => oComponent.Setting = "LAN:127.0.0.2");
+                Assert.Throws<InvalidOperationException>(() => oComponent.Setting = "FILE:other.prn,0");
                 Assert.Throws<InvalidOperationException>(() => oComponent.Protocol = Protocols.Status4);
                 Assert.Throws<InvalidOperationException>(() => oComponent.Timeout = 2);
                 oComponent.ClosePort();

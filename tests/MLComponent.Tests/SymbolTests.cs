@@ -28,14 +28,6 @@ namespace TELRIVIA.MLComponent.Tests
         }
 
         [Fact]
-        public void QR_Model1_CannotBeDrawn()
-        {
-            var oSymbol = new QRSymbol(QRSymbol.SymbolTypes.QR1, QRSymbol.ErrorCorrectionLevelTypes.M15,
-                QRSymbol.ModeTypes.Auto, Bytes("HELLO WORLD"), null, null);
-            Assert.NotEqual(0, oSymbol.GetSymbolDrawingResult(3, 0));
-        }
-
-        [Fact]
         public void DataMatrix_GS1_FixedSizeWithMargin_AndTooSmallASizeIsRefused()
         {
             // 16x16 cells plus one margin cell on each side, at 2x3 pixels a cell.

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using TELRIVIA.MLV5;
 using TELRIVIA.MLV5.Common.Component;
+using TELRIVIA.MLV5.Common.File.Data;
 using TELRIVIA.MLV5.Common.Print;
 using ReturnCode = TELRIVIA.MLComponent.ConstBase.Error;
 

@@ -177,7 +177,7 @@ namespace TELRIVIA.MLV5
             bool bIsError = false;
 
             // Collects the physical lines of one record. They are rejoined with
-            // Environment.NewLine so a quoted field can span line breaks.
+            // "\r\n" so a quoted field can span line breaks.
             StringBuilder oBuffer = new StringBuilder();
 
             while (true)

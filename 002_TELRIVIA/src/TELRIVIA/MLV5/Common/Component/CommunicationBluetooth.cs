@@ -8,8 +8,7 @@ namespace TELRIVIA.MLV5.Common.Component
     /// <summary>
     /// Bluetooth SPP channel: a paired printer is reached through the serial line that the host's
     /// Bluetooth stack binds to its address, so output and status follow CommunicationSerial.
-    /// The host's device table is the file named by MLCOMPONENT_BLUETOOTH_DEVICES, one line per
-    /// device: "AA:BB:CC:DD:EE:FF=name,serial line[,PIN]".
+    /// The paired devices come from the host's stack (BluetoothHostStack).
     /// </summary>
     class CommunicationBluetooth : CommunicationSerial
     {
@@ -36,7 +35,7 @@ namespace TELRIVIA.MLV5.Common.Component
         public override void Open()
         {
             string[] device;
-            if (!GetDevices().TryGetValue(NormalizeAddress(DeviceAddress), out device) || device.Length < 3)
+            if (!BluetoothHostStack.GetDevices().TryGetValue(NormalizeAddress(DeviceAddress), out device) || device.Length < 3)
             {
                 throw (new CommunicationException(new System.IO.IOException().Message, Communication_ErrorBTDeviceSearch));
             }
@@ -51,7 +50,7 @@ namespace TELRIVIA.MLV5.Common.Component
         public static object EnumerateBluetoothDevices(int timeout)
         {
             List<string> addresses = new List<string>();
-            foreach (string[] device in GetDevices().Values)
+            foreach (string[] device in BluetoothHostStack.GetDevices().Values)
             {
                 addresses.Add(device[0]);
             }
@@ -76,7 +75,7 @@ namespace TELRIVIA.MLV5.Common.Component
             }
 
             string[] device;
-            if (!GetDevices().TryGetValue(NormalizeAddress(address), out device))
+            if (!BluetoothHostStack.GetDevices().TryGetValue(NormalizeAddress(address), out device))
             {
                 return (Communication_ErrorBTDeviceSearch);
             }
@@ -87,33 +86,7 @@ namespace TELRIVIA.MLV5.Common.Component
             return (Communication_Success);
         }
 
-        /// <summary>
-        /// The host's device table: normalized address → { address, name, serial line[, PIN] }
-        /// </summary>
-        private static Dictionary<string, string[]> GetDevices()
-        {
-            Dictionary<string, string[]> devices = new Dictionary<string, string[]>();
-            string tablePath = Environment.GetEnvironmentVariable("MLCOMPONENT_BLUETOOTH_DEVICES");
-            if (string.IsNullOrEmpty(tablePath) || !System.IO.File.Exists(tablePath))
-            {
-                return (devices);
-            }
-
-            foreach (string line in System.IO.File.ReadAllLines(tablePath))
-            {
-                int separator = line.IndexOf('=');
-                if (separator > 0)
-                {
-                    string address = line.Substring(0, separator).Trim();
-                    List<string> device = new List<string> { address };
-                    device.AddRange(line.Substring(separator + 1).Split(','));
-                    devices[NormalizeAddress(address)] = device.ToArray();
-                }
-            }
-            return (devices);
-        }
-
-        private static string NormalizeAddress(string address)
+        internal static string NormalizeAddress(string address)
         {
             return ((address ?? string.Empty).Replace(":", string.Empty).Replace("-", string.Empty).Trim().ToUpperInvariant());
         }
