@@ -24,8 +24,6 @@ namespace TELRIVIA.MLComponent
         private const int FORMOVERLAY_AUTO = 3;
 
         private int m_nPrcType;
-        private int m_nStatusID;
-        private string m_sJobName;
         private string m_sDarkness;
         private string m_sSpeed;
         private double m_dOffsetX;
@@ -35,19 +33,7 @@ namespace TELRIVIA.MLComponent
         private bool m_bEjectCut;
         private bool m_bHeaderTailSetting;
         private int m_nFormoverlayType;
-        private string m_sLayoutNameCaption;
-        private int m_nTotalQtyCaption;
-        private string m_sTaxRate;
-        private int m_nOutCut;
-        private CommonSettings m_oCommonSettings;
         private string m_sPortType;
-        private string m_sAlternativeFont;
-        private bool m_bIsFileForwardCompatibleError;
-        private bool m_bIsGraphicCommandConvert;
-        private ArrayOfMLFileInfo m_oGlobalHeadTailFileInfos;
-        private ArrayOfMLFileInfo m_oGlobalTableFileInfos;
-        private ArrayOfMLFileInfo m_oGlobalCheckTableFileInfos;
-        private EnumMLWatchDividePrintJob m_eMLWatchDividePrintJob;
 
         /// <param name="prcType">0 レイアウト、1 ヘッダ、2 テール</param>
         /// <param name="formoverlayType">0 なし、1 保存、2 呼出し、3 自動</param>
@@ -61,8 +47,6 @@ namespace TELRIVIA.MLComponent
             ArrayOfMLFileInfo globalCheckTableFileInfos, EnumMLWatchDividePrintJob mlWatchDividePrintJob)
         {
             m_nPrcType = prcType;
-            m_nStatusID = intStatusID;
-            m_sJobName = jobName;
             m_sDarkness = darkness;
             m_sSpeed = speed;
             m_dOffsetX = offsetX;
@@ -72,19 +56,7 @@ namespace TELRIVIA.MLComponent
             m_bEjectCut = ejectCut;
             m_bHeaderTailSetting = headerTailCommands;
             m_nFormoverlayType = formoverlayType;
-            m_sLayoutNameCaption = layoutNameCaption;
-            m_nTotalQtyCaption = totalQtyCaption;
-            m_sTaxRate = taxRate;
-            m_nOutCut = outCut;
-            m_oCommonSettings = commonSettings;
             m_sPortType = portType;
-            m_sAlternativeFont = alternativeFont;
-            m_bIsFileForwardCompatibleError = isFileForwardCompatibleError;
-            m_bIsGraphicCommandConvert = isGraphicCommandConvert;
-            m_oGlobalHeadTailFileInfos = globalHeadTailFileInfos;
-            m_oGlobalTableFileInfos = globalTableFileInfos;
-            m_oGlobalCheckTableFileInfos = globalCheckTableFileInfos;
-            m_eMLWatchDividePrintJob = mlWatchDividePrintJob;
             CommandInfos = new List<MLComponentCommandInfo>();
         }
 

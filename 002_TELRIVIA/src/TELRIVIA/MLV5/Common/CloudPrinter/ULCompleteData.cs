@@ -10,7 +10,6 @@ namespace TELRIVIA.MLV5.Common.CloudPrinter
             PrintReqId = nPrintReqId;
             DirectoryUrl = sDirectoryUrl;
             SharedAccessSignature = sSharedAccessSignature;
-            SavedType = nSavedType;
         }
 
         /// <summary>印刷リクエストID</summary>
@@ -19,7 +18,5 @@ namespace TELRIVIA.MLV5.Common.CloudPrinter
         public string DirectoryUrl { get; }
         /// <summary>共有アクセス署名（"?" で始まる）</summary>
         public string SharedAccessSignature { get; }
-        /// <summary>保存種別</summary>
-        public int SavedType { get; }
     }
 }

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Text;
 
 namespace TELRIVIA.MLV5.Common.File
 {
@@ -16,12 +15,7 @@ namespace TELRIVIA.MLV5.Common.File
             using (System.Security.Cryptography.MD5 oMD5 = System.Security.Cryptography.MD5.Create())
             using (FileStream oStream = new FileStream(sFilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                StringBuilder oBuilder = new StringBuilder();
-                foreach (byte byValue in oMD5.ComputeHash(oStream))
-                {
-                    oBuilder.Append(byValue.ToString("x2"));
-                }
-                return oBuilder.ToString();
+                return LibString.ToHexStringFromBytes(oMD5.ComputeHash(oStream)).ToLowerInvariant();
             }
         }
     }

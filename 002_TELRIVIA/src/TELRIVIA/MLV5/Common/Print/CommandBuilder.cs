@@ -12,7 +12,7 @@ using TELRIVIA.MLV5.Common.Variable.Data;
 namespace TELRIVIA.MLV5.Common.Print
 {
     /// <summary>
-    /// SBPLコマンド生成の基本クラス。プリンタ定義のテンプレートからコマンドを作り、
+    /// プリンタコマンド生成の基本クラス。プリンタ定義のテンプレートからコマンドを作り、
     /// 作成したコマンドを登録順にためます（前回のコマンドの再利用を含む）。
     /// </summary>
     public abstract class CommandBuilder
@@ -301,25 +301,25 @@ namespace TELRIVIA.MLV5.Common.Print
 
         protected bool BuildCommadWithPreviousSBPLCommand_object(DesignObjectBase oDesignObject, string sData, DesignSettings oDesignSettings)
         {
-            return BuildCommadWithPreviousSBPLCommand("O:" + oDesignObject.Name + "\0" + sData, oDesignObject, oDesignSettings);
+            return BuildCommandWithPreviousCommand("O:" + oDesignObject.Name + "\0" + sData, oDesignObject, oDesignSettings);
         }
 
         protected bool BuildCommadWithPreviousSBPLCommand_string(DesignObjectBase oDesignObject, string sDesignValue, DesignSettings oDesignSettings)
         {
-            return BuildCommadWithPreviousSBPLCommand("S:" + oDesignObject.Name + "\0" + sDesignValue, oDesignObject, oDesignSettings);
+            return BuildCommandWithPreviousCommand("S:" + oDesignObject.Name + "\0" + sDesignValue, oDesignObject, oDesignSettings);
         }
 
         protected void AddPreviousSBPLCommand_object(DesignObjectBase oDesignObject, string sData)
         {
-            AddPreviousSBPLCommand("O:" + oDesignObject.Name + "\0" + sData, oDesignObject);
+            AddPreviousCommand("O:" + oDesignObject.Name + "\0" + sData, oDesignObject);
         }
 
         protected void AddPreviousSBPLCommand_string(DesignObjectBase oDesignObject, string sDesignValue)
         {
-            AddPreviousSBPLCommand("S:" + oDesignObject.Name + "\0" + sDesignValue, oDesignObject);
+            AddPreviousCommand("S:" + oDesignObject.Name + "\0" + sDesignValue, oDesignObject);
         }
 
-        private bool BuildCommadWithPreviousSBPLCommand(string sKey, DesignObjectBase oDesignObject, DesignSettings oDesignSettings)
+        private bool BuildCommandWithPreviousCommand(string sKey, DesignObjectBase oDesignObject, DesignSettings oDesignSettings)
         {
             byte[] baCommand;
             if (!IsPreviousCommandDiversion || !m_oPreviousCommands.TryGetValue(sKey, out baCommand))
@@ -330,7 +330,7 @@ namespace TELRIVIA.MLV5.Common.Print
             return true;
         }
 
-        private void AddPreviousSBPLCommand(string sKey, DesignObjectBase oDesignObject)
+        private void AddPreviousCommand(string sKey, DesignObjectBase oDesignObject)
         {
             if (IsPreviousCommandDiversion && m_oLastCacheData != null && m_oLastCacheData.Name == oDesignObject.Name)
             {

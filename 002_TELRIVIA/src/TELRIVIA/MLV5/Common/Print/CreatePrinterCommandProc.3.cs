@@ -30,30 +30,9 @@ namespace TELRIVIA.MLV5.Common.Print
         private const int ROW_FIELD_INDEX = 4;
 
         private string m_sLayoutPath;
-        private string m_sLayoutName;
-        private DateTime m_dtBaseDateTime;
-        private DateTime m_dtSystemDateTime;
         private string m_sSelectedPrinterDriver;
-        private PrinterManager m_oPrinterManager;
         private bool m_bIsMonochromeEnable;
-        private string m_sLayoutSettingFolderPath;
-        private bool m_bIsMidPrintState;
-        private bool m_bIsIgnoreEmptyEdit;
         private bool m_bIsComponentPrint;
-        private bool m_bIsRemoteUsbPrint;
-        private bool m_bIsMLDesignTemp;
-        private int m_nDividePrintJob;
-        private int m_nDividePrintJobMax;
-        private string m_sCreatorProductName;
-        private string m_sClpJobName;
-        private int m_nPrintJobInfoId;
-        private EnumPrintDestination m_ePrintDestination;
-        private string m_sPdfFilePath;
-        private string m_sPdfFileName;
-        private string m_sEncryptPdfPassword;
-        private bool m_bIsCreatePdf;
-        private bool m_bIsSelectPrinterError;
-        private bool m_bIsUseExtAPI;
 
         /// <summary>ヘッダレイアウト、テールレイアウト、共通ファイル（ないときは null）</summary>
         private MLFile m_oHeadFile;
@@ -94,34 +73,13 @@ namespace TELRIVIA.MLV5.Common.Print
         {
             m_sLayoutPath = layoutPath;
             m_oLayoutFile = layoutFile;
-            m_sLayoutName = layoutName;
             m_oCurrentMappedFile = printData;
-            m_dtBaseDateTime = baseDateTime;
-            m_dtSystemDateTime = systemDateTime;
             m_sSelectedPrinterDriver = selectedPrinterDriver;
-            m_oPrinterManager = printerManager;
             m_oPrinter = printer;
             m_bIsMonochromeEnable = isMonochromeEnable;
-            m_sLayoutSettingFolderPath = layoutSettingFolderPath;
-            m_bIsMidPrintState = isMidPrintState;
-            m_bIsIgnoreEmptyEdit = isIgnoreEmptyEdit;
             m_bIsComponentPrint = isComponentPrint;
-            m_bIsRemoteUsbPrint = isRemoteUsbPrint;
             m_bFirstPageFile = isFirstPage;
             m_bFinalPageFile = isFinalPage;
-            m_bIsMLDesignTemp = isMLDesignTemp;
-            m_nDividePrintJob = dividePrintJob;
-            m_nDividePrintJobMax = dividePrintJobMax;
-            m_sCreatorProductName = creatorProductName;
-            m_sClpJobName = clpJobName;
-            m_nPrintJobInfoId = printJobInfoId;
-            m_ePrintDestination = printDestination;
-            m_sPdfFilePath = pdfFilePath;
-            m_sPdfFileName = pdfFileName;
-            m_sEncryptPdfPassword = encryptPdfPassword;
-            m_bIsCreatePdf = isCreatePdf;
-            m_bIsSelectPrinterError = isSelectPrinterError;
-            m_bIsUseExtAPI = isUseExtAPI;
 
             m_oPrintOperationSettings = layoutFile.InputSettings.PrintOperationSettings;
             m_oMLEncoding = new MLEncoding(printer.BasicInfo.Codepage);

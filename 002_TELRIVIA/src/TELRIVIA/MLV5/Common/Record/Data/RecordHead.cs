@@ -43,10 +43,10 @@ namespace TELRIVIA.MLV5.Common.Record.Data
         /// <summary>カットポーズ枚数（この枚数ごとにレコードを分けます）</summary>
         public int CutQty { get; set; }
 
-        /// <summary>ソートマーク（0 なし、1 あり、2 最後のみ）</summary>
+        /// <summary>ソートマーク（0 なし、1 あり、2 設定による（Enable））</summary>
         public int SortType { get; set; }
 
-        /// <summary>カット（0 なし、1 あり、2 最後のみ）</summary>
+        /// <summary>カット（0 なし、1 あり、2 設定による（Enable））</summary>
         public int CutType { get; set; }
 
         /// <summary>ヘッドレイアウトの番号（0 は出力しない）</summary>
