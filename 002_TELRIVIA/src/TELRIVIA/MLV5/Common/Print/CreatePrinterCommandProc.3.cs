@@ -324,11 +324,7 @@ namespace TELRIVIA.MLV5.Common.Print
                 foreach (DesignObjectBase oObject in oFile.DesignObjects.Where(oItem => oItem.IsBackSide == bIsBack))
                 {
                     string[] aData;
-                    bool bIsTwoDimensionCode = oObject is TwoDimensionCode;
-                    bool bResult = bIsTwoDimensionCode
-                        ? GetTwoDimensionCodeData(nLayoutType, (TwoDimensionCode)oObject, aFields, true, out aData)
-                        : GetCompositeSymbolData(nLayoutType, (CompositeSymbol)oObject, aFields, true, out aData);
-                    if (!bResult)
+                    if (!GetObjectData(nLayoutType, oObject, aFields, out aData))
                     {
                         return false;
                     }
@@ -339,7 +335,7 @@ namespace TELRIVIA.MLV5.Common.Print
                     }
                     catch (BodyCommandBuilderException)
                     {
-                        ShowError(bIsTwoDimensionCode ? "Err07040101" : "Err07050101", oObject.Name);
+                        ShowUnsupportedSymbolError(oObject);
                         return false;
                     }
                     oBody.Write(baCommand, 0, baCommand.Length);
@@ -356,6 +352,24 @@ namespace TELRIVIA.MLV5.Common.Print
                 bIsFirstLabel = false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// オブジェクト（2次元シンボルまたは合成シンボル）の印字データを取得します。
+        /// </summary>
+        private bool GetObjectData(int nLayoutType, DesignObjectBase oObject, string[] aFields, out string[] aData)
+        {
+            return (oObject is TwoDimensionCode)
+                ? GetTwoDimensionCodeData(nLayoutType, (TwoDimensionCode)oObject, aFields, true, out aData)
+                : GetCompositeSymbolData(nLayoutType, (CompositeSymbol)oObject, aFields, true, out aData);
+        }
+
+        /// <summary>
+        /// 機種が対応していないシンボルのエラーを記録します。
+        /// </summary>
+        private void ShowUnsupportedSymbolError(DesignObjectBase oObject)
+        {
+            ShowError((oObject is TwoDimensionCode) ? "Err07040101" : "Err07050101", oObject.Name);
         }
         #endregion
 

@@ -41,20 +41,16 @@ namespace TELRIVIA.MLV5.Common.Print
                 foreach (DesignObjectBase oObject in oFile.DesignObjects.Where(oItem => oItem.IsBackSide == bIsBack))
                 {
                     string[] aData;
-                    bool bIsTwoDimensionCode = oObject is TwoDimensionCode;
-                    bool bResult = bIsTwoDimensionCode
-                        ? GetTwoDimensionCodeData(nLayoutType, (TwoDimensionCode)oObject, aFields, true, out aData)
-                        : GetCompositeSymbolData(nLayoutType, (CompositeSymbol)oObject, aFields, true, out aData);
-                    if (!bResult)
+                    if (!GetObjectData(nLayoutType, oObject, aFields, out aData))
                     {
                         return false;
                     }
-                    object oSymbol = bIsTwoDimensionCode
+                    object oSymbol = (oObject is TwoDimensionCode)
                         ? GetDrawingSymbol((TwoDimensionCode)oObject, aData[0])
                         : GetDrawingSymbol((CompositeSymbol)oObject, aData[0]);
                     if (oSymbol == null)
                     {
-                        ShowError(bIsTwoDimensionCode ? "Err07040101" : "Err07050101", oObject.Name);
+                        ShowUnsupportedSymbolError(oObject);
                         return false;
                     }
                     aPage.Add(new KeyValuePair<DesignObjectBase, object>(oObject, oSymbol));
