@@ -2,8 +2,9 @@
 // 127.0.0.1 (Status3 on one port, Status4 on one or two ports) or on the far end of a socat pty pair
 // that stands in for a COM port or for the serial line of a Bluetooth printer (a line of the host's
 // Bluetooth device table, see ServeBluetooth). It answers each STX..ETX frame by its mode (ACK, NAK,
-// nothing, silence or a closed connection) or with a scripted reply, ENQ with the status frame and CAN
-// with ACK, and records every byte it receives.
+// nothing, silence or a closed connection) or with a scripted reply, the ACK, NAK or reply after the
+// frame's processing time as a printer answers once it has taken the frame in; ENQ with the status
+// frame and CAN with ACK at once; and it records every byte it receives.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -23,6 +24,9 @@ namespace TELRIVIA.Stubs
         public const byte ACK = 0x06;
         public const byte NAK = 0x15;
         public const byte CAN = 0x18;
+
+        /// <summary>Milliseconds a frame takes in before its answer (ACK, NAK or a scripted reply)</summary>
+        public const int FrameProcessingTime = 50;
 
         /// <summary>How a frame (and a cancel) is answered</summary>
         public enum Modes
@@ -238,6 +242,7 @@ namespace TELRIVIA.Stubs
             {
                 return;
             }
+            Thread.Sleep(FrameProcessingTime);
             if (Replies.TryGetValue(sBody, out sReply))
             {
                 Write(ReplyStream(oOut), sReply);

@@ -293,19 +293,28 @@ namespace TELRIVIA.MLComponent.Tests
         }
 
         [Fact]
-        public void Output_TwoSidedLayout_SendsAFrontAndABackFramePerLabel()
+        public void Output_TwoSidedLayoutOverLan_SendsAFrontAndABackFramePerLabel_AndWaitsForBothAcks()
         {
-            MLFile oLayout = NewLayout(1, NewQR(1));
-            oLayout.DesignSettings.PrinterBothSide = true;
-            TwoDimensionCode oBack = NewQR(1);
-            oBack.Name = "Back";
-            oBack.IsBackSide = true;
-            oBack.Y = 50;
-            oLayout.DesignObjects.Add(oBack);
-            MLComponent oComponent = NewFileComponent(oLayout, "2\tF");
+            using (var oPrinter = new PrinterStandIn(false))
+            {
+                oPrinter.ListenTcp(0, -1);
+                MLFile oLayout = NewLayout(1, NewQR(1));
+                oLayout.DesignSettings.PrinterBothSide = true;
+                TwoDimensionCode oBack = NewQR(1);
+                oBack.Name = "Back";
+                oBack.IsBackSide = true;
+                oBack.Y = 50;
+                oLayout.DesignObjects.Add(oBack);
+                var oComponent = new MLComponent { Setting = "LAN:127.0.0.1," + oPrinter.CommandPort, Timeout = 2, LayoutFile = Save(oLayout), PrnData = "2\tF" };
 
-            string sBack = Locate(40, 50) + QR("F").Substring(Locate(40, 30).Length);
-            Assert.Equal(Bytes(Label(QR("F"), 2) + Label(sBack, 2)), Run(oComponent, o => o.Output()));
+                // The front frame is sent without waiting; the back frame then waits for both sides' ACKs.
+                Assert.Equal(0, oComponent.OpenPort(0));
+                Assert.Equal(0, oComponent.Output());
+                Assert.Equal(0, oComponent.ClosePort());
+
+                string sBack = Locate(40, 50) + QR("F").Substring(Locate(40, 30).Length);
+                Assert.Equal(Bytes(Label(QR("F"), 2) + Label(sBack, 2)), oPrinter.Received.Where(b => b != PrinterStandIn.ENQ).ToArray());
+            }
         }
 
         [Fact]
