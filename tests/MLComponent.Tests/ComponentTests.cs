@@ -35,6 +35,20 @@ namespace TELRIVIA.MLComponent.Tests
         }
 
         [Fact]
+        public void NewComponent_IsNotMarkedSafeForUntrustedCallersOrData()
+        {
+            IObjectSafety oSafety = new MLComponent();
+            Guid oIid = typeof(IMLComponent).GUID;
+            int nSupported = -1, nEnabled = -1;
+
+            Assert.Equal(0u, oSafety.GetInterfaceSafetyOptions(ref oIid, ref nSupported, ref nEnabled));
+            Assert.Equal(0, nSupported);
+            Assert.Equal(0, nEnabled);
+            Assert.Equal(0x80004005u, oSafety.SetInterfaceSafetyOptions(ref oIid, 3, 3));
+            Assert.Equal(0u, oSafety.SetInterfaceSafetyOptions(ref oIid, 3, 0));
+        }
+
+        [Fact]
         public void NewComponent_OpenPortExOutputGetStatusClosePort_OnLan()
         {
             using (var oPrinter = new PrinterStandIn(false))

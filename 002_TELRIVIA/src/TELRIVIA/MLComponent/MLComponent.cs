@@ -852,18 +852,23 @@ namespace TELRIVIA.MLComponent
         private const int INTERFACESAFE_FOR_UNTRUSTED_DATA = 0x00000002;
         /// <summary>The method succeeded.</summary>
         private const int S_OK = 0;
+        /// <summary>The option is not supported.</summary>
+        private const uint E_FAIL = 0x80004005;
 
+        /// <summary>
+        /// ファイル・プリンタ・認証を操作するため、信頼されない呼び出し元・データに対して安全とはしない
+        /// </summary>
         public uint GetInterfaceSafetyOptions(ref System.Guid riid, ref int pdwSupportedOptions, ref int pdwEnabledOptions)
         {
-            pdwSupportedOptions = INTERFACESAFE_FOR_UNTRUSTED_CALLER | INTERFACESAFE_FOR_UNTRUSTED_DATA;
-            pdwEnabledOptions = INTERFACESAFE_FOR_UNTRUSTED_CALLER | INTERFACESAFE_FOR_UNTRUSTED_DATA;
+            pdwSupportedOptions = 0;
+            pdwEnabledOptions = 0;
 
             return S_OK;
         }
 
         public uint SetInterfaceSafetyOptions(ref System.Guid riid, int dwOptionSetMask, int dwEnabledOptions)
         {
-            return S_OK;
+            return (dwOptionSetMask & dwEnabledOptions & (INTERFACESAFE_FOR_UNTRUSTED_CALLER | INTERFACESAFE_FOR_UNTRUSTED_DATA)) == 0 ? S_OK : E_FAIL;
         }
 
         private static object m_oSyncCommonSettings = new object();

@@ -202,7 +202,8 @@ namespace TELRIVIA.MLV5
                             {
                                 oTargetData.Append("\r\n");
                             }
-                            oTargetData.Append(NonProcessedData.Dequeue());
+                            // A piece put back loses its widened "\r\n" again, so it is not taken for a line break.
+                            oTargetData.Append(NonProcessedData.Dequeue().Replace("\r\n", "\r"));
                         }
 
                     }

@@ -1487,7 +1487,7 @@ namespace TELRIVIA.MLV5.Common.Component
 						else
 						{
 							//非同期実行
-							OutParam oparam = new OutParam () { MethodType = MethodTypes.SendRawData , InputDataType = Type , ByteCommand = Command , Length = Length , EndChar = EndChar };
+							OutParam oparam = new OutParam () { MethodType = MethodTypes.SendRawData , InputDataType = Type , ByteCommand = Command?.Clone () as byte[] , Length = Length , EndChar = EndChar };
 							lock (m_oOutQueue)
 							{
 								m_oOutQueue.Enqueue (oparam);

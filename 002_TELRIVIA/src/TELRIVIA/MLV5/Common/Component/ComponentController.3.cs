@@ -868,8 +868,9 @@ namespace TELRIVIA.MLV5.Common.Component
 						try
 						{
 							// スプーラー情報の取得
-							LocalPrintServer oPrintServer = new LocalPrintServer();
-							foreach (PrintQueue oPrintQueue in oPrintServer.GetPrintQueues())
+							using LocalPrintServer oPrintServer = new LocalPrintServer();
+							using PrintQueueCollection oPrintQueues = oPrintServer.GetPrintQueues();
+							foreach (PrintQueue oPrintQueue in oPrintQueues)
 							{
 								string sDriverName = oPrintQueue.Name;
 								// プリンタドライバー種別に「すべて」が指定されている場合、または自社ドライバーの場合
@@ -1023,7 +1024,7 @@ namespace TELRIVIA.MLV5.Common.Component
 						List<PrintJob> oPrintJobs = new List<PrintJob>();
 						// 指定されたプリンタドライバー名をキーのプリンタドライバー情報取得
 						int nQueueRet;
-						PrintQueue oPrintQueue = GetPrintQueue(PrinterDriverName, out nQueueRet);
+						using PrintQueue oPrintQueue = GetPrintQueue(PrinterDriverName, out nQueueRet);
 						if (oPrintQueue == null)
 						{
 							// A null queue with a Normal code means the name did not match any
@@ -1040,7 +1041,8 @@ namespace TELRIVIA.MLV5.Common.Component
 						// The queue is refreshed before the jobs are read, so status and job list
 						// reflect the spooler now, not the time the queue object was created.
 						oPrintQueue.Refresh();
-						foreach (PrintSystemJobInfo oPrintSystemJobInfo in oPrintQueue.GetPrintJobInfoCollection())
+						using PrintJobInfoCollection oPrintJobInfos = oPrintQueue.GetPrintJobInfoCollection();
+						foreach (PrintSystemJobInfo oPrintSystemJobInfo in oPrintJobInfos)
 						{
 
 							oPrintJobs.Add(new PrintJob

@@ -72,7 +72,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         // Only driver-type queues are reached here; types outside 0..2 were
                         // already rejected, so every other accepted type takes the cloud printer
                         // branch below.
-                        PrintQueue oPrinterQueue = GetPrintQueue(PrinterDriverName, out nResultCode);
+                        using PrintQueue oPrinterQueue = GetPrintQueue(PrinterDriverName, out nResultCode);
                         if ( oPrinterQueue == null ) {
                             // GetPrintQueue reports its own failure code through the out
                             // parameter; zero means it gave none, so the queue is treated as
@@ -358,7 +358,7 @@ namespace TELRIVIA.MLV5.Common.Component
 
                         int nResultCode = 0;
 
-                        PrintQueue oPrinterQueue = GetPrintQueue( PrinterDriverName , out nResultCode );
+                        using PrintQueue oPrinterQueue = GetPrintQueue( PrinterDriverName , out nResultCode );
                         if ( oPrinterQueue == null ) {
                             nRet = nResultCode == 0 ? Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME : nResultCode;
                             return nRet;
@@ -375,7 +375,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         // queue object was built are included.
                         oPrinterQueue.Refresh();
 
-                        PrintJobInfoCollection oJobCollection = oPrinterQueue.GetPrintJobInfoCollection();
+                        using PrintJobInfoCollection oJobCollection = oPrinterQueue.GetPrintJobInfoCollection();
 
                         // With no document name, every job in the queue is cancelled, not only
                         // jobs sent by this component.

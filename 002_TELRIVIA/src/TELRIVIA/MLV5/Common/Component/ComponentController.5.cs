@@ -458,7 +458,16 @@ namespace TELRIVIA.MLV5.Common.Component
             var oOutputParam = oArg.OutputParam;
 
             // メイン処理
-            oArg.Result = this.DoworkPrintThread(eOutputType, oOutputParam);
+            try
+            {
+                oArg.Result = this.DoworkPrintThread(eOutputType, oOutputParam);
+            }
+            catch (Exception oEx)
+            {
+                this.LastError = oEx;
+                EventLog.TryWriteEntry(this.LastError, EventLogEntryType.Warning);
+                oArg.Result = 201;			// プリンタ転送に失敗 内部エラー
+            }
         }
 
         // 印刷スレッド
@@ -998,7 +1007,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 };
                 this.CreatePrintThread(oArg);
                 // Result is read after CreatePrintThread returns, which is after Join for the STA
-                // case. An exception thrown on the print thread is not caught here.
+                // case. An exception thrown on the print thread is caught there and gives 201.
                 return oArg.Result;
             }
             catch (Exception oEx)

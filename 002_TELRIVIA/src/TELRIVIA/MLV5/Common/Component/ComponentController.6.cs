@@ -688,7 +688,7 @@ namespace TELRIVIA.MLV5.Common.Component
             LocalPrintServer oLocalPrinterServer = null;
             oLocalPrinterServer = new LocalPrintServer();
 
-            PrintQueueCollection printQueues = oLocalPrinterServer.GetPrintQueues();
+            using PrintQueueCollection printQueues = oLocalPrinterServer.GetPrintQueues();
             // Names are compared ordinally and case-sensitively; a printer not found returns null
             // with nResult still SUCCEED, so the caller must check for null as well as the result.
             PrintQueue ret = printQueues?.FirstOrDefault(p => string.Equals(p.Name, PrinterDriverName));
