@@ -137,7 +137,7 @@ short QR_Encode(void *hdc, QRS *qr, RSIZE *rs)
     if (qr->Modle < 2 || qr->Modle > 5 || qr->SQRMode != 0) return 1;
     sym = ZBarcode_Create();
     sym->symbology = symbologies[qr->Modle];
-    sym->option_1 = qr->Ecc;                    /* 1..4 = L, M, Q, H */
+    sym->option_1 = qr->Ecc + 1;                /* Ecc 0..3 = L, M, Q, H; libzint's 1..4 */
     if (qr->Modle == 4) {
         sym->input_mode = gs1_bracket(qr->dtp, qr->len, gs1);
         if (sym->input_mode < 0) { ZBarcode_Delete(sym); return 1; }

@@ -28,6 +28,20 @@ namespace TELRIVIA.MLComponent.Tests
         }
 
         [Fact]
+        public void QR_ErrorCorrectionLevelIsTheOneAsked()
+        {
+            // 25 alphanumeric characters just fill version 1 (21 modules) at level L; 11 need
+            // version 2 (25 modules) at level H.
+            var oLow = new QRSymbol(QRSymbol.SymbolTypes.QR2, QRSymbol.ErrorCorrectionLevelTypes.L7,
+                QRSymbol.ModeTypes.Auto, Bytes("ABCDEFGHIJKLMNOPQRSTUVWXY"), null, null);
+            Assert.Equal(new Size(21, 21), oLow.GetDrawingSize(1));
+
+            var oHigh = new QRSymbol(QRSymbol.SymbolTypes.QR2, QRSymbol.ErrorCorrectionLevelTypes.H30,
+                QRSymbol.ModeTypes.Auto, Bytes("HELLO WORLD"), null, null);
+            Assert.Equal(new Size(25, 25), oHigh.GetDrawingSize(1));
+        }
+
+        [Fact]
         public void DataMatrix_GS1_FixedSizeWithMargin_AndTooSmallASizeIsRefused()
         {
             // 16x16 cells plus one margin cell on each side, at 2x3 pixels a cell.

@@ -34,8 +34,7 @@ namespace Telrivia.Designer.Drawing
         public enum ErrorCorrectionLevelTypes
         {
             /// <summary>
-            /// Values are offset by one because they are passed unchanged as the encoder's Ecc
-            /// field.
+            /// Values are offset by one: the encoder's Ecc field takes them less one (0:L7 to 3:H30).
             /// </summary>
             L7 = 1 + 0,
             M15 = 1 + 1,
@@ -376,7 +375,7 @@ namespace Telrivia.Designer.Drawing
         {
             //  QR シンボルを BCD32.dll で描画する
             QRS qr = new QRS();
-            qr.Ecc = (short)this.mErrorCorrectionLevel;
+            qr.Ecc = (short)(this.mErrorCorrectionLevel - ErrorCorrectionLevelTypes.L7);
             qr.Rmd = 0;
             qr.Cel = (short)cellSize;
             qr.Did = 0;
