@@ -71,8 +71,8 @@ namespace Telrivia.Designer.Drawing
         /// </summary>
         ~Bitmap2()
         {
-            // The finalizer also writes pixels back and unlocks, so changes are kept even without
-            // an explicit Dispose.
+            // The finalizer writes nothing back: the Bitmap may already be finalized, so changes are
+            // kept only by an explicit Dispose.
             this.Dispose(false);
         }
 
@@ -87,8 +87,9 @@ namespace Telrivia.Designer.Drawing
         #region Dispose
         protected virtual void Dispose(bool disposing)
         {
-            // The copy-back runs only once; later calls do nothing because mDisposed is set.
-            if (!mDisposed && mBitmapData != null)
+            // The copy-back runs only once, and only from Dispose; later calls do nothing because
+            // mDisposed is set.
+            if (disposing && !mDisposed && mBitmapData != null)
             {
                 IntPtr scan0 = GetScanHead(mBitmapData);
                 Marshal.Copy(mBytesData, 0, scan0, mBytesData.Length);
