@@ -301,7 +301,7 @@ namespace Telrivia.Designer.Drawing
                         StringBuilder buffer = new StringBuilder();
                         if (fullAnnotation.Length > 0)
                         {
-                            buffer.Append(fullAnnotation.Substring(0, 4));
+                            buffer.Append(fullAnnotation.Substring(0, Math.Min(4, fullAnnotation.Length)));
                         }
                         if (fullAnnotation.Length > 4)
                         {
@@ -311,12 +311,12 @@ namespace Telrivia.Designer.Drawing
                         if (fullAnnotation.Length > 5)
                         {
                             buffer.Append(" ");
-                            buffer.Append(fullAnnotation.Substring(5, 7));
+                            buffer.Append(fullAnnotation.Substring(5, Math.Min(7, fullAnnotation.Length - 5)));
                         }
                         if (fullAnnotation.Length > 12)
                         {
                             buffer.Append(" ");
-                            buffer.Append(fullAnnotation.Substring(12, 9));
+                            buffer.Append(fullAnnotation.Substring(12, Math.Min(9, fullAnnotation.Length - 12)));
                         }
                         if (fullAnnotation.Length > 21)
                         {
@@ -859,6 +859,7 @@ namespace Telrivia.Designer.Drawing
             this.mBarRelativePosition = Point.Empty;
             if (barWidth <= 0 || barHeight <= 0)
             {
+                this.mSymbolBitmap?.Dispose();
                 this.mSymbolBitmap = null;
             }
             else
@@ -867,6 +868,7 @@ namespace Telrivia.Designer.Drawing
                 // unchanged.
                 if (barWidth != this.mBarWidth || barHeight != this.mBarHeight)
                 {
+                    this.mSymbolBitmap?.Dispose();
                     this.mSymbolBitmap = null;
                 }
             }
@@ -968,9 +970,9 @@ namespace Telrivia.Designer.Drawing
                                 {
                                     string strAnnotation = annotation.Substring(i, 1);
                                     int x = point.X + i * this.mFontSize.Width;
-                                    if (i > 1)
+                                    if (i > 0)
                                     {
-                                        x += (i - 1) * UCC128_ANNOTATION_CHARACTER_PITCH;
+                                        x += i * UCC128_ANNOTATION_CHARACTER_PITCH;
                                     }
                                     Point location = new Point(x, point.Y);
                                     PointF locationF = new PointF((location.X + offsetX) / scaleX, location.Y / scaleY);
@@ -1161,6 +1163,7 @@ namespace Telrivia.Designer.Drawing
 
                 Rectangle newRect = new Rectangle(left, top, this.mSymbolBitmap.Width, this.mSymbolBitmap.Height);
                 g.DrawImage(this.mSymbolBitmap, newRect, 0, 0, this.mSymbolBitmap.Width, this.mSymbolBitmap.Height, GraphicsUnit.Pixel, attributes);
+                attributes.Dispose();
             }
 
             if (barWidth <= 0)
@@ -1212,11 +1215,13 @@ namespace Telrivia.Designer.Drawing
             if (this.mBarWidth != barWidth)
             {
                 this.mBarWidth = barWidth;
+                this.mSymbolBitmap?.Dispose();
                 this.mSymbolBitmap = null;
             }
             if (this.mBarHeight != barHeight)
             {
                 this.mBarHeight = barHeight;
+                this.mSymbolBitmap?.Dispose();
                 this.mSymbolBitmap = null;
             }
             this.mBarRelativePosition = new Point(left, top);
@@ -1289,15 +1294,18 @@ namespace Telrivia.Designer.Drawing
                     try
                     {
                         IntPtr hObj = this.mFont.ToHfont();
+                        IntPtr hOldObj = IntPtr.Zero;
                         try
                         {
-                            SelectObject(intPtr1, hObj);
+                            hOldObj = SelectObject(intPtr1, hObj);
                             GetTextMetrics(intPtr1, out tm);
                         }
                         finally
                         {
-                            // The HFONT from ToHfont is deleted after use whether or not the
+                            // The DC's previous font is selected back, so the HFONT from ToHfont
+                            // is no longer selected when it is deleted, whether or not the
                             // metrics call throws.
+                            SelectObject(intPtr1, hOldObj);
                             DeleteObject(hObj);
                         }
                     }
@@ -1313,11 +1321,14 @@ namespace Telrivia.Designer.Drawing
                     SizeF annotationSizeF = g.MeasureString(annotationString, this.mFont);
                     CharacterRange[] characterRanges = new CharacterRange[] { new CharacterRange(0, annotationString.Length) };
                     RectangleF annotationRectangleF = new RectangleF(0, 0, annotationSizeF.Width, annotationSizeF.Height);
-                    StringFormat stringFormat = new StringFormat();
-                    stringFormat.SetMeasurableCharacterRanges(characterRanges);
-                    Region[] regions = g.MeasureCharacterRanges(annotationString, this.mFont, annotationRectangleF, stringFormat);
-                    RectangleF newAnnotationRectangleF = regions[0].GetBounds(g);
-                    offsetX = -newAnnotationRectangleF.X;
+                    using (StringFormat stringFormat = new StringFormat())
+                    {
+                        stringFormat.SetMeasurableCharacterRanges(characterRanges);
+                        Region[] regions = g.MeasureCharacterRanges(annotationString, this.mFont, annotationRectangleF, stringFormat);
+                        RectangleF newAnnotationRectangleF = regions[0].GetBounds(g);
+                        regions[0].Dispose();
+                        offsetX = -newAnnotationRectangleF.X;
+                    }
                 }
             }
 
