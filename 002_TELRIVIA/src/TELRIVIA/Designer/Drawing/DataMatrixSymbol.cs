@@ -319,10 +319,12 @@ namespace Telrivia.Designer.Drawing
             // at the new sizes.
             if (horizontalCellSize <= 0 || verticalCellSize <= 0)
             {
+                mSymbolBitmap?.Dispose();
                 mSymbolBitmap = null;
             }
             else if (horizontalCellSize != mHorizontalCellSize || verticalCellSize != mVerticalCellSize)
             {
+                mSymbolBitmap?.Dispose();
                 mSymbolBitmap = null;
             }
 
@@ -356,6 +358,7 @@ namespace Telrivia.Designer.Drawing
                 // A failed second pass drops the half-made cache.
                 if (localSize.IsEmpty)
                 {
+                    mSymbolBitmap?.Dispose();
                     mSymbolBitmap = null;
                     return Size.Empty;
                 }
@@ -376,6 +379,7 @@ namespace Telrivia.Designer.Drawing
                             0, 0, mSymbolBitmap.Width, mSymbolBitmap.Height,
                             GraphicsUnit.Pixel,
                             imageAttributes);
+                imageAttributes.Dispose();
             }
 
             // The fitted cell size is the target size divided by the symbol size at cell size 1.
@@ -400,11 +404,13 @@ namespace Telrivia.Designer.Drawing
             if (mHorizontalCellSize != horizontalCellSize)
             {
                 mHorizontalCellSize = horizontalCellSize;
+                mSymbolBitmap?.Dispose();
                 mSymbolBitmap = null;
             }
             if (mVerticalCellSize != verticalCellSize)
             {
                 mVerticalCellSize = verticalCellSize;
+                mSymbolBitmap?.Dispose();
                 mSymbolBitmap = null;
             }
 

@@ -104,10 +104,12 @@ namespace Telrivia.Designer.Drawing
 			// The cached bitmap is reused only while both bar sizes are positive and unchanged.
 			if (barWidth <= 0 || barHeight <= 0)
 			{
+				mSymbolBitmap?.Dispose();
 				mSymbolBitmap = null;
 			}
 			else if (barWidth != mBarWidth || barHeight != mBarHeight)
 			{
+				mSymbolBitmap?.Dispose();
 				mSymbolBitmap = null;
 			}
 
@@ -138,6 +140,7 @@ namespace Telrivia.Designer.Drawing
 				}
 				if (drawingSize.IsEmpty)
 				{
+					mSymbolBitmap?.Dispose();
 					mSymbolBitmap = null;
 					return Size.Empty;
 				}
@@ -157,6 +160,7 @@ namespace Telrivia.Designer.Drawing
 				att.SetRemapTable(new ColorMap[] { map1, map2 }, ColorAdjustType.Bitmap);
 				Rectangle rect = new Rectangle(0, 0, mSymbolBitmap.Width, mSymbolBitmap.Height);
 				g.DrawImage(mSymbolBitmap, rect, 0, 0, mSymbolBitmap.Width, mSymbolBitmap.Height, GraphicsUnit.Pixel, att);
+				att.Dispose();
 			}
 
 			if (barWidth <= 0)
@@ -180,11 +184,13 @@ namespace Telrivia.Designer.Drawing
 			if (mBarWidth != barWidth)
 			{
 				mBarWidth = barWidth;
+				mSymbolBitmap?.Dispose();
 				mSymbolBitmap = null;
 			}
 			if (mBarHeight != barHeight)
 			{
 				mBarHeight = barHeight;
+				mSymbolBitmap?.Dispose();
 				mSymbolBitmap = null;
 			}
 			return result;

@@ -269,6 +269,7 @@ namespace Telrivia.Designer.Drawing
                 // A failed second pass drops the cache so it is not reused half-drawn.
                 if (localSize.IsEmpty)
                 {
+                    mSymbolBitmap?.Dispose();
                     mSymbolBitmap = null;
                     return Size.Empty;
                 }
@@ -290,6 +291,7 @@ namespace Telrivia.Designer.Drawing
                             0, 0, mSymbolBitmap.Width, mSymbolBitmap.Height,
                             GraphicsUnit.Pixel,
                             imageAttributes);
+                imageAttributes.Dispose();
             }
 
             // This is the cached bitmap's size whether or not anything was drawn to g.

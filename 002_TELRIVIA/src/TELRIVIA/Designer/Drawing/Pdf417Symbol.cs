@@ -348,10 +348,12 @@ namespace Telrivia.Designer.Drawing
             // cached bitmap so that it is built again at the new sizes.
             if (minModuleWidth <= 0 || minModulePitch <= 0)
             {
+                mSymbolBitmap?.Dispose();
                 mSymbolBitmap = null;
             }
             else if (minModuleWidth != mMinModuleWidth || minModulePitch != mMinModulePitch)
             {
+                mSymbolBitmap?.Dispose();
                 mSymbolBitmap = null;
             }
 
@@ -387,6 +389,7 @@ namespace Telrivia.Designer.Drawing
                 // not reuse it.
                 if (localSize.IsEmpty)
                 {
+                    mSymbolBitmap?.Dispose();
                     mSymbolBitmap = null;
                     return Size.Empty;
                 }
@@ -409,6 +412,7 @@ namespace Telrivia.Designer.Drawing
                             0, 0, mSymbolBitmap.Width, mSymbolBitmap.Height,
                             GraphicsUnit.Pixel,
                             imageAttributes);
+                imageAttributes.Dispose();
             }
 
             // Fit mode: the module size is the target size divided by the symbol size at module 1.
@@ -433,11 +437,13 @@ namespace Telrivia.Designer.Drawing
             if (mMinModuleWidth != minModuleWidth)
             {
                 mMinModuleWidth = minModuleWidth;
+                mSymbolBitmap?.Dispose();
                 mSymbolBitmap = null;
             }
             if (mMinModulePitch != minModulePitch)
             {
                 mMinModulePitch = minModulePitch;
+                mSymbolBitmap?.Dispose();
                 mSymbolBitmap = null;
             }
 

@@ -284,10 +284,12 @@ namespace Telrivia.Designer.Drawing
         {
             if (cellSize <= 0)
             {
+                this.mSymbolBitmap?.Dispose();
                 this.mSymbolBitmap = null;
             }
             else if (cellSize != this.mCellSize)
             {
+                this.mSymbolBitmap?.Dispose();
                 this.mSymbolBitmap = null;
             }
 
@@ -319,6 +321,7 @@ namespace Telrivia.Designer.Drawing
 
                 if (drawingSize.IsEmpty)
                 {
+                    this.mSymbolBitmap?.Dispose();
                     this.mSymbolBitmap = null;
                     return Size.Empty;
                 }
@@ -342,6 +345,7 @@ namespace Telrivia.Designer.Drawing
                     this.mSymbolBitmap, destRect,
                     0, 0, this.mSymbolBitmap.Width, this.mSymbolBitmap.Height,
                     GraphicsUnit.Pixel, imageAttributes);
+                imageAttributes.Dispose();
             }
 
             if (cellSize <= 0)
@@ -360,6 +364,7 @@ namespace Telrivia.Designer.Drawing
             if (this.mCellSize != cellSize)
             {
                 this.mCellSize = cellSize;
+                this.mSymbolBitmap?.Dispose();
                 this.mSymbolBitmap = null;
             }
 
