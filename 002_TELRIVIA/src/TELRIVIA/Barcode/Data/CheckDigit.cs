@@ -781,11 +781,15 @@ namespace Telrivia.Barcode.Data
         /// </returns>
         public static string CalculateQRParity(string data, Encoding encoding)
         {
-            // The parity stays 0 when the encoded data has fewer than two bytes, because the loop
-            // never runs.
+            // The parity stays 0 for empty data; a single byte is its own parity, as the loop
+            // below runs only from two bytes on.
             byte byteParity = 0;
             // Convert to byte[] from characters.
             byte[] arrayData = encoding.GetBytes(data);
+            if (arrayData.LongLength == 1)
+            {
+                byteParity = arrayData[0];
+            }
 
             // Calculate parity by Exclusive logical addition.
             for (long nIndex = 0; nIndex < arrayData.LongLength - 1; nIndex++)
