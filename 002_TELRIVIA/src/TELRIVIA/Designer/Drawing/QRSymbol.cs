@@ -34,8 +34,7 @@ namespace Telrivia.Designer.Drawing
         public enum ErrorCorrectionLevelTypes
         {
             /// <summary>
-            /// Values are offset by one because they are passed unchanged as the encoder's Ecc
-            /// field.
+            /// Values are offset by one: the encoder's Ecc field takes them less one (0:L7 to 3:H30).
             /// </summary>
             L7 = 1 + 0,
             M15 = 1 + 1,
@@ -285,10 +284,12 @@ namespace Telrivia.Designer.Drawing
         {
             if (cellSize <= 0)
             {
+                this.mSymbolBitmap?.Dispose();
                 this.mSymbolBitmap = null;
             }
             else if (cellSize != this.mCellSize)
             {
+                this.mSymbolBitmap?.Dispose();
                 this.mSymbolBitmap = null;
             }
 
@@ -320,6 +321,7 @@ namespace Telrivia.Designer.Drawing
 
                 if (drawingSize.IsEmpty)
                 {
+                    this.mSymbolBitmap?.Dispose();
                     this.mSymbolBitmap = null;
                     return Size.Empty;
                 }
@@ -343,6 +345,7 @@ namespace Telrivia.Designer.Drawing
                     this.mSymbolBitmap, destRect,
                     0, 0, this.mSymbolBitmap.Width, this.mSymbolBitmap.Height,
                     GraphicsUnit.Pixel, imageAttributes);
+                imageAttributes.Dispose();
             }
 
             if (cellSize <= 0)
@@ -361,6 +364,7 @@ namespace Telrivia.Designer.Drawing
             if (this.mCellSize != cellSize)
             {
                 this.mCellSize = cellSize;
+                this.mSymbolBitmap?.Dispose();
                 this.mSymbolBitmap = null;
             }
 
@@ -376,7 +380,7 @@ namespace Telrivia.Designer.Drawing
         {
             //  QR シンボルを BCD32.dll で描画する
             QRS qr = new QRS();
-            qr.Ecc = (short)this.mErrorCorrectionLevel;
+            qr.Ecc = (short)(this.mErrorCorrectionLevel - ErrorCorrectionLevelTypes.L7);
             qr.Rmd = 0;
             qr.Cel = (short)cellSize;
             qr.Did = 0;
