@@ -913,8 +913,8 @@ namespace TELRIVIA.MLV5.Common.Component
         /// <summary>
         /// Waits for an overlapped read to finish, polling every EventWaitingTime ms. The timeout
         /// is measured from the last time the received byte count grew, not from the start, so a
-        /// slow but steady reply never times out. On timeout the pending IO is cancelled and
-        /// TimeoutException is thrown; otherwise the total bytes read are returned.
+        /// slow but steady reply never times out. On timeout the pending IO is cancelled, its end
+        /// awaited, and TimeoutException is thrown; otherwise the total bytes read are returned.
         /// </summary>
         private static unsafe uint WaitIOCompletion(SafeFileHandle fileHandle, OVERLAPPED* overlapped, ManualResetEvent ioEvent,
             int dataLength, long timeout)
@@ -962,8 +962,10 @@ namespace TELRIVIA.MLV5.Common.Component
                 // is what makes the buffer-drain loops return quickly.
                 if (timeout < currentTime)
                 {
-                    // Cancel abandoned IO.
+                    // Cancel abandoned IO and wait until it has ended, since the caller frees the
+                    // OVERLAPPED, the buffer and the event once this returns.
                     CancelIo(fileHandle);
+                    GetOverlappedResult(fileHandle, overlapped, &dwIOBytes, true);
                     throw new TimeoutException();
                 }
             }
