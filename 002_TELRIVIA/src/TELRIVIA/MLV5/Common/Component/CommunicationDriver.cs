@@ -101,11 +101,13 @@ namespace TELRIVIA.MLV5.Common.Component
             catch (Exception)
             {
                 // A failure after OpenPrinter leaves a live handle, so it is released here before
-                // rethrowing.
+                // rethrowing, and reset so that a later Open starts afresh and Output and Close do
+                // not touch the closed handle.
                 if (m_hPrinter != IntPtr.Zero)
                 {
                     WinSpool.EndDocPrinter(m_hPrinter);
                     WinSpool.ClosePrinter(m_hPrinter);
+                    m_hPrinter = IntPtr.Zero;
                 }
 
                 // Every failure, whatever its Win32 cause, surfaces as the same communication
