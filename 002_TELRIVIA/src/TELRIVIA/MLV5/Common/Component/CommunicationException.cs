@@ -32,10 +32,8 @@ namespace TELRIVIA.MLV5.Common.Component
         /// </summary>
         /// <param name="message">説明</param>
         /// <param name="inner">内部での例外</param>
-        public CommunicationException(String message, Exception inner) : base(message)
+        public CommunicationException(String message, Exception inner) : base(message, inner)
         {
-            // The inner exception is accepted but not passed to the base class, so InnerException
-            // stays null.
             ErrorCode = (Int32)FoundationIF.ExceptionBase.ErrorCode.NON;
         }
 
