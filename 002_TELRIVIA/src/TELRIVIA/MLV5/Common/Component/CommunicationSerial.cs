@@ -28,10 +28,10 @@ namespace TELRIVIA.MLV5.Common.Component
             // Initialization
             Initialize();
 
-            // Uses the first port the system reports; with no serial ports present this indexing
-            // throws.
+            // Uses the first port the system reports; with no serial ports present the name stays
+            // empty, and Open then fails.
             string[] portNames = SerialPort.GetPortNames();
-            PortName = portNames[0];
+            PortName = (portNames.Length > 0) ? portNames[0] : string.Empty;
             BaudRate = 57600;
             Parity = Parity.None;
             DataBits = 8;
