@@ -130,6 +130,10 @@ namespace TELRIVIA.MLV5.Common.Component
                 outputManualResetEvent = new ManualResetEvent(false);
                 outputManualResetEvent.Reset();
 
+                // The placeholder clients of Initialize own sockets, so they are closed before
+                // being replaced (the input one is only replaced for duplex Status4).
+                outputTcpClient.Close();
+                inputTcpClient.Close();
                 outputTcpClient = new TcpClient();
                 outputTcpClient.SendTimeout   = (int)TimeOut;
                 outputTcpClient.ReceiveTimeout = (int)TimeOut;
@@ -143,6 +147,9 @@ namespace TELRIVIA.MLV5.Common.Component
                     // maps to INVALID_NOCONNECT.
                     throw (new SocketException(10060));
                 }
+                // The callback has set the event, its last use of it, so it is released here; after
+                // a timeout it stays, as the callback may still set it.
+                outputManualResetEvent.Close();
 
                 // If the callback saw a failed connect, GetStream throws InvalidOperationException
                 // here, which is also reported as INVALID_NOCONNECT.
@@ -164,6 +171,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     {
                         throw (new SocketException(10060));
                     }
+                    inputManualResetEvent.Close();
 
                     inputNetworkStream = inputTcpClient.GetStream();
                 }
