@@ -3,9 +3,11 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
+using System.Threading;
 using System.Xml;
 using TELRIVIA.MLV5.Common.App.Authenticate;
 using TELRIVIA.MLV5.Common.Data;
+using TELRIVIA.MLV5.Common.Transfer;
 using Xunit;
 
 namespace TELRIVIA.MLComponent.Tests
@@ -111,6 +113,47 @@ namespace TELRIVIA.MLComponent.Tests
                 .Select(File.ReadAllLines).Single(a => a.Any(s => s.Contains(sPath)))
                 .Select(s => s.Substring(s.IndexOf('\t') + 1)).ToArray();
             Assert.Equal(new[] { "OpenPort\t0\tFILE:" + sPath + ",1\tStatus3\t3", "GetStatus\t55\t", "ClosePort\t0", "ClosePort\t5" }, aLines);
+        }
+
+        /// <summary>
+        /// Writes 200 SAS log lines, each "System.Exception: &lt;marker&gt;_&lt;n&gt;"; the marker is the
+        /// application domain's data "Marker".
+        /// </summary>
+        static void WriteSasLines()
+        {
+            string sMarker = (string)AppDomain.CurrentDomain.GetData("Marker");
+            for (int n = 0; n < 200; n++)
+            {
+                SasLog.OutputException(new Exception(sMarker + "_" + n));
+            }
+        }
+
+        [Fact]
+        public void SasLog_TwoLoadsWritingToOneFolderAtOnce_LoseNoLine()
+        {
+            // A second load of the component in its own application domain stands for a second
+            // process logging to the same folder (named mutexes are shared across domains).
+            string sMarker = Guid.NewGuid().ToString("N");
+            AppDomain oDomain = AppDomain.CreateDomain("SasLog", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(new Uri(typeof(SasLog).Assembly.EscapedCodeBase).LocalPath) });
+            try
+            {
+                oDomain.SetData("Marker", sMarker + "B");
+                // The second load's first line, so that both write their lines at the same time.
+                oDomain.DoCallBack(() => SasLog.OutputException(new Exception("SasLog loaded")));
+                AppDomain.CurrentDomain.SetData("Marker", sMarker + "A");
+                var oThread = new Thread(() => oDomain.DoCallBack(WriteSasLines));
+                oThread.Start();
+                WriteSasLines();
+                oThread.Join();
+            }
+            finally
+            {
+                AppDomain.Unload(oDomain);
+            }
+
+            string[] aLines = Directory.GetFiles(m_oCloud.LogFolder, "MLComponent_SAS_*.log").SelectMany(File.ReadAllLines)
+                .Where(s => s.Contains(sMarker)).Select(s => s.Substring(s.LastIndexOf(sMarker))).OrderBy(s => s).ToArray();
+            Assert.Equal(new[] { "A", "B" }.SelectMany(s => Enumerable.Range(0, 200).Select(n => sMarker + s + "_" + n)).OrderBy(s => s).ToArray(), aLines);
         }
     }
 }

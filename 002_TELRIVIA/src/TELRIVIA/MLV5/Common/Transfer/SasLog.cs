@@ -89,10 +89,10 @@ namespace TELRIVIA.MLV5.Common.Transfer
         private static int m_nCurrentFileNo = 1;            // 現在のファイル.
         private static StreamWriter m_oWriter = null;        // ストリームオブジェクト.
         /// <summary>
-        /// The name gets a new GUID each time the type is initialized, so two type loads never
-        /// produce the same mutex name.
+        /// One fixed name in the global namespace, so every process and session (a service and its
+        /// clients) that writes the log and its ini file waits on the same mutex.
         /// </summary>
-        private static string m_sMutexName = "SASLog_" + Guid.NewGuid().ToString();
+        private static string m_sMutexName = @"Global\SASLog_" + Const.LogFileIni;
         private static readonly object m_oMutexGate = new object();
         private static Mutex m_oMutexObject;
         private static DateTime m_dtLastRequestTime;
