@@ -109,8 +109,10 @@ namespace TELRIVIA.MLV5.Common.Transfer
         /// </summary>
         public SasLog()
         {
-            // Creating any instance clears the shared writer reference for all users of the class.
-            m_oWriter = null;
+            // Creating any instance closes the shared writer for all users of the class, under the
+            // mutex, so a line being written by another thread is not cut off.
+            string sError;
+            this.Dispose(out sError);
         }
 
         /// <summary>
@@ -311,9 +313,9 @@ namespace TELRIVIA.MLV5.Common.Transfer
             }
             catch (Exception)
             {
-                // A read or parse failure sets the settings to null, which turns logging off for
-                // this call.
-                m_oComponentSettings = null;
+                // A read or parse failure turns logging off for this call. The shared settings stay
+                // as they are, since another thread may be writing with them.
+                return;
             }
 
             // ログ出力設定ファイルが存在しない場合は、ログを出力しない
@@ -673,12 +675,12 @@ namespace TELRIVIA.MLV5.Common.Transfer
             // 切り替え先のログファイルの情報を取得する.
             FileInfo file = new FileInfo(DoGetLogFilePath(LogFolder, nNextFileNo));
 
+            // The old file is closed before it is deleted (with MaxFileNo 1 the next file is the
+            // open one) and before the number changes, so DoOpenFile below opens the new path.
+            DoCloseFile();
+
             // 切り替え先のログファイルが存在する場合削除する
             file.Delete();
-
-            // The old file is closed before the number changes, so DoOpenFile below opens the new
-            // path.
-            DoCloseFile();
 
             // The ini file is updated before the in-memory number, so other processes reading the
             // ini under the same mutex see the new file.
@@ -759,8 +761,21 @@ namespace TELRIVIA.MLV5.Common.Transfer
 
             try
             {
-                // This closes the shared static writer, not one belonging only to this instance.
-                DoCloseFile();
+                // This closes the shared static writer, not one belonging only to this instance,
+                // so it waits for the mutex as OutPut does.
+                if (InitMutex())
+                {
+                    try
+                    {
+                        // An abandoned mutex is owned when the wait throws, so finally releases it.
+                        m_oMutexObject.WaitOne();
+                        DoCloseFile();
+                    }
+                    finally
+                    {
+                        m_oMutexObject.ReleaseMutex();
+                    }
+                }
             }
             catch (Exception e)
             {
