@@ -37,6 +37,18 @@ namespace TELRIVIA.MLComponent.Tests
         }
 
         [Fact]
+        public void OpenAndClose_RecordTheServiceStatus()
+        {
+            var oClp = new CommunicationCloudPrinter("status.txt", string.Empty, string.Empty, 101, m_oCloud.SignIn());
+
+            oClp.Open();
+            Assert.Equal("200", oClp.CloudAPIResult.Code);
+            Assert.Equal(Communication.Communication_Success, oClp.Output(new byte[] { 0x02, 0x03 }, 0));
+            Assert.True(oClp.Close());
+            Assert.Equal("200", oClp.CloudAPIResult.Code);
+        }
+
+        [Fact]
         public void Output_AfterAnMd5Mismatch_UploadsThePageAgain()
         {
             var oClp = new CommunicationCloudPrinter("retry.txt", string.Empty, string.Empty, 101, m_oCloud.SignIn());

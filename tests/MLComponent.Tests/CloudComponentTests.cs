@@ -157,6 +157,17 @@ namespace TELRIVIA.MLComponent.Tests
         }
 
         [Fact]
+        public void ClosePort_OnARequestCanceledAtTheService_Fails()
+        {
+            var oComponent = NewComponent("CLP:NAME=/HQ/P1,canceled.txt");
+            Assert.Equal(0, oComponent.OpenPort(1));
+
+            LastJob().Status = "canceled";
+
+            Assert.Equal(6, oComponent.ClosePort());
+        }
+
+        [Fact]
         public void APrinterTheServiceNoLongerKnows_Gives903_AndThePortStaysOpen()
         {
             // Run outside xunit's synchronization context: after 903 the port stays open and its

@@ -84,21 +84,22 @@ namespace TELRIVIA.MLV5.Common.Component
         }
 
         /// <summary>
-        /// Returns true on 200 or 202 and also after any exception; false when nothing was opened
-        /// or no account matched. The temp page folder is deleted in finally, except when Open
-        /// never stored upload data: that early return runs before the try.
+        /// Returns true on 200 or 202, after a successful retry of a 400 or 410, and after a
+        /// timeout; false when nothing was opened, no account matched, the service refused or
+        /// another exception occurred. The temp page folder is deleted in finally.
         /// </summary>
         public override bool Close()
         {
             bool bCloudReturn = false;
             SasClpController sasMan = SasClpController.GetInstance;
-            if (m_oULCompleteData == null)
-            {
-                return false;
-            }
 
             try
             {
+                if (m_oULCompleteData == null)
+                {
+                    return false;
+                }
+
                 // The completion request is sent before the account check, so the service is
                 // notified even when the printer lookup fails.
                 sasMan.PrintRequestComplete(m_sThreadId, m_oULCompleteData.PrintReqId, m_nPageNumber - 1, false);
@@ -120,8 +121,9 @@ namespace TELRIVIA.MLV5.Common.Component
                     case 400:
                     case 410:
                         // On 400 or 410 the named file is re-uploaded and completion is polled
-                        // again; bCloudReturn stays false even if that retry succeeds.
+                        // again; the retry returns only once the completion answered 200.
                         RetryPrintRequestCompleteError(sasMan.Data.PrintRequestCompleteResponse.error_file_name, code);
+                        bCloudReturn = true;
                         break;
                     default:
                         SetCloudAPIResult(sasMan.Data.PrintRequestCompleteResponse.Status.ToString());
@@ -142,17 +144,17 @@ namespace TELRIVIA.MLV5.Common.Component
             catch (SasException)
             {
                 SetCloudAPIResult();
-                bCloudReturn = true;
+                bCloudReturn = false;
             }
             catch (SasConnectedException)
             {
                 SetCloudAPIResult();
-                bCloudReturn = true;
+                bCloudReturn = false;
             }
             catch (Exception)
             {
                 SetCloudAPIResult();
-                bCloudReturn = true;
+                bCloudReturn = false;
             }
             finally
             {
@@ -477,7 +479,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     throw new SasConnectedException();
                 }
 
-                if (sasMan.Data.UploadCompleteResponse.Status != 200)
+                if (sasMan.Data.UploadCompleteResponse.Status != 200 && sasMan.Data.UploadCompleteResponse.Status != 400 && sasMan.Data.UploadCompleteResponse.Status != 410)
                 {
                     SetCloudAPIResult(sasMan.Data.UploadCompleteResponse?.Status.ToString());
                     throw new SasConnectedException();
@@ -863,8 +865,8 @@ namespace TELRIVIA.MLV5.Common.Component
                 }
                 else
                 {
-                    sCode = string.Empty;
-                    sMessage = string.Empty;
+                    sCode = sCode ?? string.Empty;
+                    sMessage = sMessage ?? string.Empty;
                 }
             }
 
