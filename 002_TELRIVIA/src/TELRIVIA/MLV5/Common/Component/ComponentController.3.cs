@@ -1248,6 +1248,11 @@ namespace TELRIVIA.MLV5.Common.Component
 									return nRet;
 								}
 							}
+							else
+							{
+								nRet = (int)Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
+								return nRet;
+							}
 						}
 						catch (Exception oEx)
 						{

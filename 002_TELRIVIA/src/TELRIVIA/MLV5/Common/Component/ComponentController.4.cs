@@ -160,8 +160,8 @@ namespace TELRIVIA.MLV5.Common.Component
 
                         clpDataPrinters = oCloudClp.Data.Printers;
 
-                        // An empty or missing printer list leaves nRet at OK and skips the pause
-                        // entirely, so the caller gets no error for this case.
+                        // An empty or missing printer list skips the pause and, like a printer not
+                        // in the list, gives Error_903.
                         if ( clpDataPrinters != null && clpDataPrinters.Any() ) {
 
                             // printer_nameとgroup_nameで検索
@@ -259,6 +259,9 @@ namespace TELRIVIA.MLV5.Common.Component
                                 nRet = Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
                             }
 
+                        }
+                        else {
+                            nRet = Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
                         }
 
                     }
@@ -466,8 +469,8 @@ namespace TELRIVIA.MLV5.Common.Component
 
                             List<SasClpDataPrinter> clpDataPrinters = oCloudClp.Data.Printers;
 
-                            // An empty printer list falls through with nRet still OK and empty
-                            // status values, so nothing is cancelled and no error is returned.
+                            // An empty printer list cancels nothing and, like a printer not in
+                            // the list, gives Error_903 with empty status values.
                             if ( clpDataPrinters != null && clpDataPrinters.Any() ) {
 
                                 // printer_nameとgroup_nameで検索
@@ -618,6 +621,9 @@ namespace TELRIVIA.MLV5.Common.Component
                                     sClpResultStatus = string.Empty;
                                     sClpCode = string.Empty;
                                 }
+                            }
+                            else {
+                                nRet = Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
                             }
 
                             SetCloudAPIResult( sClpResultStatus, sClpCode, false );
