@@ -18,10 +18,11 @@ namespace TELRIVIA.MLV5.Common.CloudPrinter
     public class SasClpController : SasClpManager
     {
         /// <summary>
-        /// Created lazily on first use. The check and the assignment are not locked, so two threads
-        /// that read the property at the same time can each build an instance.
+        /// Created lazily on first use. The check and the assignment run under _instanceLock, so
+        /// threads that read the property at the same time get the same instance.
         /// </summary>
         private static SasClpController _instance = null;
+        private static readonly object _instanceLock = new object();
         /// <summary>
         /// Wait limit in milliseconds for each blocking request, so 10000 is ten seconds.
         /// CheckClpTimeout hands it to Task.Wait, where -1 means wait forever and any other
@@ -40,11 +41,14 @@ namespace TELRIVIA.MLV5.Common.CloudPrinter
         {
             get
             {
-                if (_instance == null)
+                lock (_instanceLock)
                 {
-                    _instance = new SasClpController();
+                    if (_instance == null)
+                    {
+                        _instance = new SasClpController();
+                    }
+                    return _instance;
                 }
-                return _instance;
             }
         }
 
@@ -388,6 +392,7 @@ namespace TELRIVIA.MLV5.Common.CloudPrinter
                     HttpWebResponse response = _access.UploadFile(threadId, directoryUrl, filePath, bClearSession);
                     if (cancellationToken.IsCancellationRequested)
                     {
+                        response?.Close();
                         _data.UploadFileResponse = null;
                         return;
                     }

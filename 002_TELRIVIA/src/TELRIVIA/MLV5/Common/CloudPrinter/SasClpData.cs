@@ -252,6 +252,8 @@ namespace TELRIVIA.MLV5.Common.CloudPrinter
         {
             _printersResponce = null;
             _dicPrintersDeviceIdResponse = null;
+            _dicPrinters = null;
+            _SasClpDataDeviceIdAndAccountList = null;
         }
 
         /// <summary>

@@ -482,7 +482,10 @@ namespace TELRIVIA.MLV5.Common.Component
 
 						int iClpDeviceId = -1;
 						// 文字列のClpDeviceIdを数値に変換する 失敗した場合は、値は -1 が入る
-						int.TryParse (m_sClpDeviceId , out iClpDeviceId);
+						if (!int.TryParse (m_sClpDeviceId , out iClpDeviceId))
+						{
+							iClpDeviceId = -1;
+						}
 
 						oCommunication = new CommunicationCloudPrinter(m_sSpoolDocumentName,m_sClpName, m_sClpGroupName, iClpDeviceId, m_sThreadId);
 

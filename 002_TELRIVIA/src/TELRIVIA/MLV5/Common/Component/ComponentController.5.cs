@@ -325,8 +325,11 @@ namespace TELRIVIA.MLV5.Common.Component
                     return false;
                 }
                 sAddress = ssSplit[1];
-                // A port that does not parse leaves nPort at 0 without failing the analysis.
-                int.TryParse(ssSplit[2], out nPort);
+                // ポート番号が数値でなければ失敗
+                if (!int.TryParse(ssSplit[2], out nPort))
+                {
+                    return false;
+                }
                 sUserName = ssSplit[3];
                 sPassword = ssSplit[4];
             }
