@@ -1250,6 +1250,11 @@ namespace TELRIVIA.MLV5.Common.Component
 									return nRet;
 								}
 							}
+							else
+							{
+								nRet = (int)Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
+								return nRet;
+							}
 						}
 						catch (Exception oEx)
 						{
