@@ -22,15 +22,15 @@ namespace TELRIVIA.MLV5.SpecialEdit
             UInt32 uiEPC, uiTmp;
             UInt32.TryParse(sTarget, out uiEPC);
             string strCom = string.Empty;
-            string strCen, strData;
+            string strFractionPart, strData;
 
             // Numbers under 1,000 get no leading part, so the output starts with the letter A. For
             // example, 500 becomes "A5".
             if (uiEPC / 1000 > 0) //1,000で除した整数部が1以上の場合
             {
                 //整数部：「整数部の数値」
-                int iCenCounvert = (int)(uiEPC / 1000);
-                strCom = iCenCounvert.ToString("D");
+                int iIntegerPart = (int)(uiEPC / 1000);
+                strCom = iIntegerPart.ToString("D");
             }
 
             // A separates the thousands from the last three digits. For example, 12340 becomes
@@ -40,18 +40,18 @@ namespace TELRIVIA.MLV5.SpecialEdit
             //1,000で除した小数部（1,000を掛けた1,000以下の整数値）
             uiTmp = uiEPC % 1000;
             //小数部の文字列
-            strCen = uiTmp.ToString("D");
+            strFractionPart = uiTmp.ToString("D");
 
             // Padding to three digits before trimming keeps the place value. For example, 5
             // becomes "005", which trims to "005" and stays "A005".
-            if (strCen.Length < 3)
-                strCen = strCen.PadLeft(3, '0'); //3文字になるよう0を詰める
+            if (strFractionPart.Length < 3)
+                strFractionPart = strFractionPart.PadLeft(3, '0'); //3文字になるよう0を詰める
 
             //下3桁の数値の末尾の0を除去
-            strCen = strCen.TrimEnd(new char[] { '0' });
+            strFractionPart = strFractionPart.TrimEnd(new char[] { '0' });
 
             //3)：変換結果を結合
-            strData = strCom + strCen;
+            strData = strCom + strFractionPart;
 
             // PadRight only lengthens. A result longer than the input is returned unshortened.
             sOutData = strData.PadRight(sTarget.Length, ' ');

@@ -24,9 +24,9 @@ namespace TELRIVIA.MLV5.SpecialEdit
             // An argument that is not a number gives 0.
             uint value = (uint)(inY * inX / 1000);
 
-            string target = value.ToString("D");
+            string strValue = value.ToString("D");
 
-            sOutData = target.PadRight(sTarget.Length, ' ');
+            sOutData = strValue.PadRight(sTarget.Length, ' ');
 
             return true;
         }

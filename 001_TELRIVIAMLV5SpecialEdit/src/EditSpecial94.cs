@@ -25,41 +25,41 @@ namespace TELRIVIA.MLV5.SpecialEdit
             double inX;
             double.TryParse(sTarget, out inX);
 
-            double b = 0;
-            double c = 0;
+            double inFirstFactor = 0;
+            double inSecondFactor = 0;
 
             // The leading run of digits and spaces is the first factor. Everything after the one
             // separator character that follows it is the second factor.
-            string inY = SpanIncluding(sArgument, " 0123456789");
+            string strFirstFactor = SpanIncluding(sArgument, " 0123456789");
 
             // With no separator, the second factor stays 0, so the product is 0.
-            if (inY.Length >= sArgument.Length)
+            if (strFirstFactor.Length >= sArgument.Length)
             {
-                c = 0;
-                double.TryParse(inY, out b);
+                inSecondFactor = 0;
+                double.TryParse(strFirstFactor, out inFirstFactor);
             }
             else
             {
                 // An argument such as "400/3" gives 400 and 3. A leading separator, as in "/3",
                 // makes the first factor 0.
-                double.TryParse(sArgument.Substring(inY.Length + 1), out c);
-                if (string.IsNullOrEmpty(inY))
+                double.TryParse(sArgument.Substring(strFirstFactor.Length + 1), out inSecondFactor);
+                if (string.IsNullOrEmpty(strFirstFactor))
                 {
-                    b = 0;
+                    inFirstFactor = 0;
                 }
                 else
                 {
-                    double.TryParse(inY, out b);
+                    double.TryParse(strFirstFactor, out inFirstFactor);
                 }
             }
 
             // For example, target 2500 with "400/3" gives 2500*400/1000*3 = 3000, which is output
             // as "0003".
-            uint value = (uint)(inX * b / 1000 * c);
+            uint value = (uint)(inX * inFirstFactor / 1000 * inSecondFactor);
 
-            string target = value.ToString("D");
+            string strValue = value.ToString("D");
 
-            string reverseString = new string(target.ToCharArray().Reverse().ToArray());
+            string reverseString = new string(strValue.ToCharArray().Reverse().ToArray());
 
             sOutData = reverseString.PadRight(sTarget.Length, ' ');
 
