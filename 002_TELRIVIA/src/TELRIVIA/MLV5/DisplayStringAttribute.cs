@@ -49,10 +49,10 @@ namespace TELRIVIA.MLV5
         /// <summary>
         /// クラスのコンストラクタ
         /// </summary>
-        /// <param name="v"> 文字列 </param>
-        public DisplayStringAttribute(string v)
+        /// <param name="sValue"> 文字列 </param>
+        public DisplayStringAttribute(string sValue)
         {
-            this.m_sValue = v;
+            this.m_sValue = sValue;
         }
         #endregion
 
