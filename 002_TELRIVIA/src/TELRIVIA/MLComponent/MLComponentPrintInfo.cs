@@ -39,7 +39,7 @@ namespace TELRIVIA.MLComponent
         /// <param name="formoverlayType">0 なし、1 保存、2 呼出し、3 自動</param>
         /// <param name="outCut">0 Off、1 On、2 None</param>
         /// <param name="commonSettings">共通設定（読めなかったときは null）</param>
-        public MLComponentPrintInfo(int prcType, int intStatusID, string jobName, string darkness, string speed,
+        public MLComponentPrintInfo(int prcType, int statusID, string jobName, string darkness, string speed,
             double offsetX, double offsetY, int multiCut, bool sortMark, bool ejectCut, bool headerTailCommands,
             int formoverlayType, string layoutNameCaption, int totalQtyCaption, string taxRate, int outCut,
             CommonSettings commonSettings, string portType, string alternativeFont, bool isFileForwardCompatibleError,

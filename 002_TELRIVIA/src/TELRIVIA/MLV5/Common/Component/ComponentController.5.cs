@@ -770,7 +770,7 @@ namespace TELRIVIA.MLV5.Common.Component
                             ListDividePrintJobPrintQtys = this.ListDividePrintJobPrintQtys,
                             MLComponentPrintInfo = new MLComponentPrintInfo(
                                 prcType: ((eOutputType == OutputTypes.Header) ? 1 : ((eOutputType == OutputTypes.Layout) ? 0 : 2)),
-                                intStatusID: oOutputParam.StatusID,
+                                statusID: oOutputParam.StatusID,
                                 jobName: oOutputParam.JobName,
                                 darkness: oOutputParam.Darkness,
                                 speed: oOutputParam.Speed,
