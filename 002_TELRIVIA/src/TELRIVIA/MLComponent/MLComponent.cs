@@ -734,18 +734,18 @@ namespace TELRIVIA.MLComponent
 
         public static int ConvertCommunicationError(int nCommunicationError)
         {
-            if (nCommunicationError == -99)
+            if (nCommunicationError == Communication.Communication_unsupported)
                 return ReturnCode.CODE_DONOT_SUPORT;
 
             switch (nCommunicationError)
             {
-                case -1: return ReturnCode.COMMUNICATION_OPEN;
-                case -2: return ReturnCode.COMMUNICATION_SEND;
-                case -20: return ReturnCode.COMMUNICATION_SENDTIMEOUT;
-                case -3: return ReturnCode.COMMUNICATION_RECV;
-                case -18:
-                case -4: return ReturnCode.COMMUNICATION_RECVTIMEOUT;
-                case -5: return ReturnCode.COMMUNICATION_NAK_RECV;
+                case Communication.Communication_ErrorOpen: return ReturnCode.COMMUNICATION_OPEN;
+                case Communication.Communication_ErrorSend: return ReturnCode.COMMUNICATION_SEND;
+                case Communication.Communication_ErrorSendTimeOut: return ReturnCode.COMMUNICATION_SENDTIMEOUT;
+                case Communication.Communication_ErrorReceived: return ReturnCode.COMMUNICATION_RECV;
+                case Communication.Communication_ErrorReceiveZero:
+                case Communication.Communication_ErrorReceiveTimeOut: return ReturnCode.COMMUNICATION_RECVTIMEOUT;
+                case Communication.Communication_ErrorReceivedNak: return ReturnCode.COMMUNICATION_NAK_RECV;
                 default:
                     {
                         return ReturnCode.CODE_UNKNOWN_ERROR1;
