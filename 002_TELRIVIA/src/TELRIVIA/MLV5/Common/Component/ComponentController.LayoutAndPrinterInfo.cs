@@ -71,7 +71,7 @@ namespace TELRIVIA.MLV5.Common.Component
 						// 通信管理クラスチェック
 						if (m_oCommunication == null)
 						{
-							nRet = (int)Const.Error.COMMUNICATION_UNOPEN;
+							nRet = Const.Error.COMMUNICATION_UNOPEN;
 							return nRet;
 						}
 						ComponentController.OutputParam oParam = this.CreateOutputParam();
@@ -142,7 +142,7 @@ namespace TELRIVIA.MLV5.Common.Component
 						// 通信管理クラスチェック
 						if (m_oCommunication == null)
 						{
-							nRet = (int)Const.Error.COMMUNICATION_UNOPEN;
+							nRet = Const.Error.COMMUNICATION_UNOPEN;
 							return nRet;
 						}
 						if (m_bSync)
@@ -306,7 +306,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (oMLFile == null)
 					{
 						HeadLayout = string.Empty;
-						return (int)Const.Error.CODE_LOAD_LAYOUT;
+						return Const.Error.CODE_LOAD_LAYOUT;
 					}
 
 					// A layout without header output returns ParameterError, the same code as a
@@ -314,7 +314,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (!oMLFile.InputSettings.PrintOperationSettings.HeaderTailSettings.HasHeaderOutput)
 					{
 						HeadLayout = string.Empty;
-						return (int)Const.Error.CODE_LOAD_LAYOUT;
+						return Const.Error.CODE_LOAD_LAYOUT;
 					}
 					EnumMLFileFormat fileType = EnumMLFileFormat.MLV5;
 					Enum.TryParse<EnumMLFileFormat>(oMLFile.CreatorProductName, out fileType);
@@ -329,7 +329,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (oAppFileVersion < oFileVersion && m_oMLComponentSettings.IsFileForwardCompatibleError)
 					{
 						HeadLayout = string.Empty;
-						return (int)Const.Error.CODE_INVALID_FILEVER;
+						return Const.Error.CODE_INVALID_FILEVER;
 					}
 
 					try
@@ -344,12 +344,12 @@ namespace TELRIVIA.MLV5.Common.Component
 						}
 
 						HeadLayout = sHeadLayout;
-						return (int)Const.Error.SUCCEED;
+						return Const.Error.SUCCEED;
 					}
 					catch
 					{
 						HeadLayout = string.Empty;
-						return (int)Const.Error.CODE_LOAD_LAYOUT;
+						return Const.Error.CODE_LOAD_LAYOUT;
 					}
 				}
 				finally
@@ -380,13 +380,13 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (oMLFile == null)
 					{
 						TailLayout = string.Empty;
-						return (int)Const.Error.CODE_LOAD_LAYOUT;
+						return Const.Error.CODE_LOAD_LAYOUT;
 					}
 
 					if (!oMLFile.InputSettings.PrintOperationSettings.HeaderTailSettings.HasTailOutput)
 					{
 						TailLayout = string.Empty;
-						return (int)Const.Error.CODE_LOAD_LAYOUT;
+						return Const.Error.CODE_LOAD_LAYOUT;
 					}
 					EnumMLFileFormat fileType = EnumMLFileFormat.MLV5;
 					Enum.TryParse<EnumMLFileFormat>(oMLFile.CreatorProductName, out fileType);
@@ -401,7 +401,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (oAppFileVersion < oFileVersion && m_oMLComponentSettings.IsFileForwardCompatibleError)
 					{
 						TailLayout = string.Empty;
-						return (int)Const.Error.CODE_INVALID_FILEVER;
+						return Const.Error.CODE_INVALID_FILEVER;
 					}
 
 					try
@@ -416,12 +416,12 @@ namespace TELRIVIA.MLV5.Common.Component
 						}
 
 						TailLayout = sTailLayout;
-						return (int)Const.Error.SUCCEED;
+						return Const.Error.SUCCEED;
 					}
 					catch
 					{
 						TailLayout = string.Empty;
-						return (int)Const.Error.CODE_LOAD_LAYOUT;
+						return Const.Error.CODE_LOAD_LAYOUT;
 					}
 				}
 				finally
@@ -463,7 +463,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					// レイアウトファイルクラスチェック
 					if (oMLFile == null)
 					{
-						return (int)Const.Error.CODE_LOAD_LAYOUT;
+						return Const.Error.CODE_LOAD_LAYOUT;
 					}
 					EnumMLFileFormat fileType = EnumMLFileFormat.MLV5;
 					Enum.TryParse<EnumMLFileFormat>(oMLFile.CreatorProductName, out fileType);
@@ -477,7 +477,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					}
 					if (oAppFileVersion < oFileVersion && m_oMLComponentSettings.IsFileForwardCompatibleError)
 					{
-						return (int)Const.Error.CODE_INVALID_FILEVER;
+						return Const.Error.CODE_INVALID_FILEVER;
 					}
 					// Only plain input objects are listed, ordered by InputOrder, so the index of
 					// each entry matches the order in which the user enters data.
@@ -487,7 +487,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					}
 					InputCount = oList.Count;
 					InputStatus = oList.ToArray();
-					return (int)Const.Error.SUCCEED;
+					return Const.Error.SUCCEED;
 				}
 				finally
 				{
@@ -518,7 +518,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					// レイアウトファイルクラスチェック
 					if (oMLFile == null)
 					{
-						return (int)Const.Error.CODE_LOAD_LAYOUT;
+						return Const.Error.CODE_LOAD_LAYOUT;
 					}
 					EnumMLFileFormat fileType = EnumMLFileFormat.MLV5;
 					Enum.TryParse<EnumMLFileFormat>(oMLFile.CreatorProductName, out fileType);
@@ -532,7 +532,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					}
 					if (oAppFileVersion < oFileVersion && m_oMLComponentSettings.IsFileForwardCompatibleError)
 					{
-						return (int)Const.Error.CODE_INVALID_FILEVER;
+						return Const.Error.CODE_INVALID_FILEVER;
 					}
 					PrintFieldInfos oPrintFieldInfos = PrintFieldInfos.Create(oMLFile.InputSettings.InputObjects);
 
@@ -544,14 +544,14 @@ namespace TELRIVIA.MLV5.Common.Component
 						.FirstOrDefault();
 					if (oInput == null)
 					{
-						return (int)Const.Error.CODE_LOAD_LAYOUT;
+						return Const.Error.CODE_LOAD_LAYOUT;
 					}
 					int oLineNo = 0;
 					// An input that has no print line assigned is rejected, since there is no line
 					// to write the data to.
 					if (!oPrintFieldInfos.Fields.ContainsKey(oInput.ObjectID))
 					{
-						return (int)Const.Error.CODE_LOAD_LAYOUT;
+						return Const.Error.CODE_LOAD_LAYOUT;
 					}
 					oLineNo = oPrintFieldInfos.Fields[oInput.ObjectID];
 
@@ -597,7 +597,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					// Setting field data invalidates any array supplied through SetPrnDataArray,
 					// so the two sources are never both active.
 					m_oPrnDataArray = null;
-					return (int)Const.Error.SUCCEED;
+					return Const.Error.SUCCEED;
 				}
 				finally
 				{
@@ -674,7 +674,7 @@ namespace TELRIVIA.MLV5.Common.Component
 						m_oCultureController.RestoreCurrentThreadCulture();
 					}
 				}
-				return (int)Const.Error.SUCCEED;
+				return Const.Error.SUCCEED;
 			}
 		}
 
@@ -809,7 +809,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (m_oCommunication != null)
 					{
 						// 通信管理クラスが使用中の場合
-						return (int)Const.Error.COMMUNICATION_OPENED;
+						return Const.Error.COMMUNICATION_OPENED;
 					}
 
 					nRet = CommunicationBluetooth.Authenticate(Address, PIN, Timeout);
@@ -844,7 +844,7 @@ namespace TELRIVIA.MLV5.Common.Component
 		/// </returns>
 		public int GetDriverNameList(int PrinterDriverType, ref string DriverNameList)
 		{
-			int nRet = (int)Const.Error.SUCCEED;
+			int nRet = Const.Error.SUCCEED;
 
 			lock (m_oLock)
 			{
@@ -858,7 +858,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (PrinterDriverType < 0 || 2 < PrinterDriverType)
 					{
 						//印刷ドライバータイプ エラー
-						nRet = (int)Const.Error.CODE_PRINTER_INVALID_DRIVERTYPE;
+						nRet = Const.Error.CODE_PRINTER_INVALID_DRIVERTYPE;
 						return nRet;
 					}
 
@@ -883,7 +883,7 @@ namespace TELRIVIA.MLV5.Common.Component
 						catch (Exception)
 						{
 							//管理オブジェクト エラー
-							nRet = (int)Const.Error.CODE_INVALID_GETDRVNAMELIST;
+							nRet = Const.Error.CODE_INVALID_GETDRVNAMELIST;
 							return nRet;
 						}
 					}
@@ -892,7 +892,7 @@ namespace TELRIVIA.MLV5.Common.Component
 						try
 						{
 							nRet = SetSasClpManager();
-							if (nRet != (int)Const.Error.SUCCEED)
+							if (nRet != Const.Error.SUCCEED)
 							{
 								return nRet;
 							}
@@ -903,7 +903,7 @@ namespace TELRIVIA.MLV5.Common.Component
 							}
 							catch (TimeoutException)
 							{
-								nRet = (int)Const.Error.CODE_SAS_TIMEOUT;
+								nRet = Const.Error.CODE_SAS_TIMEOUT;
 								return nRet;
 							}
 							finally
@@ -937,19 +937,19 @@ namespace TELRIVIA.MLV5.Common.Component
 							if (oSasEx != null)
 							{
 								// CloudPrinter通信エラー
-								nRet = (int)Const.Error.CODE_SAS_ERROR;
+								nRet = Const.Error.CODE_SAS_ERROR;
 								SetCloudAPIResult(oSasEx.ErrorResponse.Status.ToString(), oSasEx.DetailMessage, false);
 							}
 							else if (oEx is WebException)
 							{
 								// CloudPrinterアクセスエラー
-								nRet = (int)Const.Error.CODE_SAS_EXCEPTION;
+								nRet = Const.Error.CODE_SAS_EXCEPTION;
 								SetCloudAPIResult(string.Empty, string.Empty, true);
 							}
 							else
 							{
 								//その他の例外
-								nRet = (int)Const.Error.CODE_UNKNOWN_ERROR1;
+								nRet = Const.Error.CODE_UNKNOWN_ERROR1;
 								MLComponent.EventLog.TryWriteEntry(this.LastError, System.Diagnostics.EventLogEntryType.Warning);
 							}
 							return nRet;
@@ -997,7 +997,7 @@ namespace TELRIVIA.MLV5.Common.Component
 		/// </returns>
 		public int GetPrinterSpoolStatus(int PrinterDriverType, string PrinterDriverName, ref string PrinterSpoolStatus)
 		{
-			int nRet = (int)Const.Error.SUCCEED;
+			int nRet = Const.Error.SUCCEED;
 
 			lock (m_oLock)
 			{
@@ -1009,13 +1009,13 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (PrinterDriverType < 0 || 2 < PrinterDriverType)
 					{
 						//印刷ドライバータイプ エラー
-						nRet = (int)Const.Error.CODE_PRINTER_INVALID_DRIVERTYPE;
+						nRet = Const.Error.CODE_PRINTER_INVALID_DRIVERTYPE;
 						return nRet;
 					}
 					if (string.IsNullOrWhiteSpace(PrinterDriverName))
 					{
 						//印刷ドライバー名 エラー
-						nRet = (int)Const.Error.CODE_PRINTER_UNSPECIFIED_DRIVERNAME;
+						nRet = Const.Error.CODE_PRINTER_UNSPECIFIED_DRIVERNAME;
 						return nRet;
 					}
 
@@ -1029,13 +1029,13 @@ namespace TELRIVIA.MLV5.Common.Component
 						{
 							// A null queue with a Normal code means the name did not match any
 							// queue; any other code comes from the lookup itself.
-							nRet = (nQueueRet == (int)Const.Error.SUCCEED) ? (int)Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME : nQueueRet;
+							nRet = (nQueueRet == Const.Error.SUCCEED) ? Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME : nQueueRet;
 							return nRet;
 						}
 						else if (PrinterDriverType == 0 && !m_oPrinterManager.IsTelriviaPrinterDriver(oPrintQueue.QueueDriver.Name))
 						{
 							//プリンタドライバー 自社ドライバー以外 エラー
-							nRet = (int)Const.Error.CODE_PRINTER_SPECIFIEDDRIVERNAME_NOT_SATOPRINTER;
+							nRet = Const.Error.CODE_PRINTER_SPECIFIEDDRIVERNAME_NOT_SATOPRINTER;
 							return nRet;
 						}
 						// The queue is refreshed before the jobs are read, so status and job list
@@ -1074,14 +1074,14 @@ namespace TELRIVIA.MLV5.Common.Component
 						if (!this.AnalyzeCloudPrinterDriverName(PrinterDriverName, out sClpPrinterName, out sClpGroupName, out nDeviceId))
 						{
 							// 指定されたドライバーの形式が正しくない
-							nRet = (int)Const.Error.CODE_PRINTER_INVALID_DRIVERNAME;
+							nRet = Const.Error.CODE_PRINTER_INVALID_DRIVERNAME;
 							return nRet;
 						}
 
 						try
 						{
 							nRet = SetSasClpManager();
-							if (nRet != (int)Const.Error.SUCCEED)
+							if (nRet != Const.Error.SUCCEED)
 							{
 								return nRet;
 							}
@@ -1091,7 +1091,7 @@ namespace TELRIVIA.MLV5.Common.Component
 							}
 							catch (TimeoutException)
 							{
-								nRet = (int)Const.Error.CODE_SAS_TIMEOUT;
+								nRet = Const.Error.CODE_SAS_TIMEOUT;
 								return nRet;
 							}
 							finally
@@ -1146,7 +1146,7 @@ namespace TELRIVIA.MLV5.Common.Component
 									var oSelectPrinters = oPrinters.Where(p => string.Equals(sClpPrinterName, p.PrinterName ?? ""));
 									if (oSelectPrinters.Count() == 0)
 									{
-										nRet = (int)Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
+										nRet = Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
 										return nRet;
 									}
 									if (!string.IsNullOrWhiteSpace(sClpGroupName))
@@ -1178,7 +1178,7 @@ namespace TELRIVIA.MLV5.Common.Component
 									}
 									catch (TimeoutException)
 									{
-										nRet = (int)Const.Error.CODE_SAS_TIMEOUT;
+										nRet = Const.Error.CODE_SAS_TIMEOUT;
 										return nRet;
 									}
 									finally
@@ -1246,13 +1246,13 @@ namespace TELRIVIA.MLV5.Common.Component
 								}
 								else
 								{
-									nRet = (int)Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
+									nRet = Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
 									return nRet;
 								}
 							}
 							else
 							{
-								nRet = (int)Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
+								nRet = Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
 								return nRet;
 							}
 						}
@@ -1262,12 +1262,12 @@ namespace TELRIVIA.MLV5.Common.Component
 							if (oEx is WebException)
 							{
 								// CloudPrinter通信エラー
-								nRet = oEx is SasException ? (int)Const.Error.CODE_SAS_ERROR : (int)Const.Error.CODE_SAS_EXCEPTION;
+								nRet = oEx is SasException ? Const.Error.CODE_SAS_ERROR : Const.Error.CODE_SAS_EXCEPTION;
 							}
 							else
 							{
 								//その他の例外
-								nRet = (int)Const.Error.CODE_UNKNOWN_ERROR1;
+								nRet = Const.Error.CODE_UNKNOWN_ERROR1;
 								MLComponent.EventLog.TryWriteEntry(this.LastError, System.Diagnostics.EventLogEntryType.Warning);
 							}
 							return nRet;
