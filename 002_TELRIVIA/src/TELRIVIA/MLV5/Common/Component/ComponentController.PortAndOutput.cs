@@ -342,14 +342,14 @@ namespace TELRIVIA.MLV5.Common.Component
 					//既にオープンしていたら異常終了
 					if (m_oCommunication != null)
 					{
-						nReturn = 3;
+						nReturn = Const.Error.COMMUNICATION_OPENED;
 						return nReturn;
 					}
 
 					//設定値解析
 					if (AnalyzeSetting (m_sSetting) == false)
 					{
-						nReturn = 1;
+						nReturn = Const.Error.COMMUNICATION_SETTING;
 						return nReturn;
 					}
 
@@ -379,14 +379,14 @@ namespace TELRIVIA.MLV5.Common.Component
 					//USB不正エラー
 					if (m_sPortType == "USB" && m_eProtocol != Protocols.Status4)
 					{
-						nReturn = 12;
+						nReturn = Const.Error.COMMUNICATION_PROTOCOL;
 						return nReturn;
 					}
 
 					//LAN不正エラー
 					if (m_sPortType == "LAN" && m_eProtocol == Protocols.Status3 && m_nLanPort2 != -1)
 					{
-						nReturn = 12;
+						nReturn = Const.Error.COMMUNICATION_PROTOCOL;
 						return nReturn;
 					}
 
@@ -468,7 +468,7 @@ namespace TELRIVIA.MLV5.Common.Component
 						if (SyncMode == 0)
 						{
 							// 同期実行では実行できない機能です
-							nReturn = 55;
+							nReturn = Const.Error.CODE_DONOT_SUPORT;
 							return nReturn;
 						}
 
@@ -493,7 +493,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					else
 					{
 						//通信コードが未定義
-						nReturn = 2;
+						nReturn = Const.Error.COMMUNICATION_DONOTDEVICE;
 						return nReturn;
 					}
 
@@ -512,19 +512,19 @@ namespace TELRIVIA.MLV5.Common.Component
 					catch (CommunicationException)
 					{
 						//ポートオープンエラー
-						nReturn = 4;
+						nReturn = Const.Error.COMMUNICATION_OPEN;
 						return nReturn;
 					}
 					catch(TimeoutException)
 					{
 						// クラウドプリンタ接続の際、応答が規定時間内にかえってこなかった場合は、タイムアウトにする
-						nReturn = 221;
+						nReturn = Const.Error.CODE_SAS_TIMEOUT;
 						return nReturn;
 					}
 					catch(SasException ex)
 					{
 						// クラウドプリンタ接続の際、SASの例外が発生した場合
-						nReturn = 220;
+						nReturn = Const.Error.CODE_SAS_ERROR;
 
 						SetCloudAPIResult(ex.ErrorResponse.Status.ToString(),ex.DetailMessage, false);
 						return nReturn;
@@ -568,7 +568,7 @@ namespace TELRIVIA.MLV5.Common.Component
 						}
 
 						//ポートオープンエラー
-						nReturn = 4;
+						nReturn = Const.Error.COMMUNICATION_OPEN;
 						return nReturn;
 					}
 
@@ -659,7 +659,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (m_oCommunication == null)
 					{
 						//未オープンエラー
-						nReturn = 5;
+						nReturn = Const.Error.COMMUNICATION_UNOPEN;
 						return nReturn;
 					}
 
@@ -674,12 +674,12 @@ namespace TELRIVIA.MLV5.Common.Component
 							//クラウドプリンタが見つからねない場合
 							if(oCloudPrinter.CloudPrinterFound == false)
 							{
-								nReturn = 903;
+								nReturn = Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
 								return nReturn;
 							}
 						}
 
-						nReturn = 6;
+						nReturn = Const.Error.COMMUNICATION_CLOSE;
 					}
 					//非同期動作状態の場合は、非同期処理を終了させる。
 					if(m_bSync == false && m_oWorker != null && m_oWorker.IsBusy == true)
@@ -724,13 +724,13 @@ namespace TELRIVIA.MLV5.Common.Component
 				catch (SasException)
 				{
 					// クラウドプリンタ切断時にSASの例外が発生した場合
-					nReturn = 220;
+					nReturn = Const.Error.CODE_SAS_ERROR;
 					return nReturn;
 				}
 				catch (CommunicationException)
 				{
 					//ポートクローズエラー
-					nReturn = 6;
+					nReturn = Const.Error.COMMUNICATION_CLOSE;
 					return nReturn;
 				}
 				finally
@@ -786,7 +786,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (m_oCommunication == null)
 					{
 						//未オープンエラー
-						nReturn = 5;
+						nReturn = Const.Error.COMMUNICATION_UNOPEN;
 						return nReturn;
 					}
 
@@ -879,7 +879,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 if (m_oCommunication == null)
                 {
                     //未オープンエラー
-                    nReturn = 5;
+                    nReturn = Const.Error.COMMUNICATION_UNOPEN;
                 }
                 else
                 {
@@ -919,7 +919,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (m_oCommunication == null)
 					{
 						//未オープンエラー
-						nReturn = 5;
+						nReturn = Const.Error.COMMUNICATION_UNOPEN;
 						return nReturn;
 					}
 
@@ -1012,7 +1012,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (m_oCommunication == null)
 					{
 						//未オープンエラー
-						nReturn = 5;
+						nReturn = Const.Error.COMMUNICATION_UNOPEN;
 						return nReturn;
 					}
 
@@ -1104,7 +1104,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (m_oCommunication == null)
 					{
 						//未オープンエラー
-						nReturn = 5;
+						nReturn = Const.Error.COMMUNICATION_UNOPEN;
 						return nReturn;
 					}
 					else
@@ -1167,7 +1167,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (m_oCommunication == null)
 					{
 						//未オープンエラー
-						nReturn = 5;
+						nReturn = Const.Error.COMMUNICATION_UNOPEN;
 						return nReturn;
 					}
 					else
@@ -1180,9 +1180,9 @@ namespace TELRIVIA.MLV5.Common.Component
 							// In the synchronous binary path, code 54 from the shared send routine
 							// is reported as 56, so the caller can tell a binary send apart from a
 							// string send.
-							if (nReturn == 54)
+							if (nReturn == Const.Error.CODE_COMMAND_EMPTY)
 							{
-								nReturn = 56;
+								nReturn = Const.Error.CODE_INVALID_ARRAY;
 							}
 						}
 						else
@@ -1385,7 +1385,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (m_oCommunication == null)
 					{
 						//未オープンエラー
-						nReturn = 5;
+						nReturn = Const.Error.COMMUNICATION_UNOPEN;
 					}
 					else
 					{
@@ -1473,7 +1473,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (m_oCommunication == null)
 					{
 						//未オープンエラー
-						nReturn = 5;
+						nReturn = Const.Error.COMMUNICATION_UNOPEN;
 					}
 					else
 					{
@@ -1482,9 +1482,9 @@ namespace TELRIVIA.MLV5.Common.Component
 						{
 							//同時実行
 							nReturn = SendDataPrc (Command , Length , EndChar , out result);
-							if (nReturn == 54)
+							if (nReturn == Const.Error.CODE_COMMAND_EMPTY)
 							{
-								nReturn = 56;
+								nReturn = Const.Error.CODE_INVALID_ARRAY;
 							}
 						}
 						else
@@ -1566,7 +1566,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (m_oCommunication == null)
 					{
 						//未オープンエラー
-						nReturn = 5;
+						nReturn = Const.Error.COMMUNICATION_UNOPEN;
 						return nReturn;
 					}
 
@@ -1575,7 +1575,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					if (m_oCommunication is CommunicationDriver || m_oCommunication is CommunicationDocument || m_oCommunication is CommunicationFile)
 					{
 						//この通信方式では実行できない機能です
-						nReturn = 55;
+						nReturn = Const.Error.CODE_DONOT_SUPORT;
 						return nReturn;
 					}
 
