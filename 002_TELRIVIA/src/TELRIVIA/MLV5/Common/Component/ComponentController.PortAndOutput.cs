@@ -1291,10 +1291,10 @@ namespace TELRIVIA.MLV5.Common.Component
 								}
 								else
 								{
-									int t = result.Length;
+									int nOldLength = result.Length;
 
 									Array.Resize (ref result , result.Length + tmp.Length);
-									tmp.CopyTo (result , t);
+									tmp.CopyTo (result , nOldLength);
 								}
 							}
 						}

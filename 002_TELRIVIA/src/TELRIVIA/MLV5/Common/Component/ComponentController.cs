@@ -332,8 +332,8 @@ namespace TELRIVIA.MLV5.Common.Component
 						// ConvertNullString.
 						if (!String.IsNullOrEmpty(value))
 						{
-							int num = this.m_oMLEncoding.Encoding.GetByteCount(value);
-							if (num > 16)
+							int nByteCount = this.m_oMLEncoding.Encoding.GetByteCount(value);
+							if (nByteCount > 16)
 							{
 								throw new ArgumentException("The value of JobName property is invalid. The length of this property must be within 16 bytes.", "JobName");
 							}
@@ -626,32 +626,32 @@ namespace TELRIVIA.MLV5.Common.Component
 					try
 					{
 						blnChange = m_oCultureController.ChangeCurrentThreadCultureToMLCulture();
-						string strOfferX = "";
+						string strOffsetX = "";
 						// An X offset above 5000 is the sentinel stored when the setter received
 						// "S", so it is reported back as "S" rather than as 9999.
 						if (this.m_nOffsetX > 5000.0)
 						{
-							strOfferX = "S";
+							strOffsetX = "S";
 						}
 						else
 						{
 							// The format "0.####" drops trailing zeros and keeps up to four
 							// decimals, so 12.5 reads as "12.5" and 3.0 reads as "3". The decimal
 							// separator follows the thread culture switched in above.
-							strOfferX = this.m_nOffsetX.ToString("0.####");
+							strOffsetX = this.m_nOffsetX.ToString("0.####");
 						}
-						string strOfferY = "";
+						string strOffsetY = "";
 						// Same sentinel rule as for X: any Y value above 5000 came from "S" and is
 						// shown as "S".
 						if (this.m_nOffsetY > 5000.0)
 						{
-							strOfferY = "S";
+							strOffsetY = "S";
 						}
 						else
 						{
-							strOfferY = this.m_nOffsetY.ToString("0.####");
+							strOffsetY = this.m_nOffsetY.ToString("0.####");
 						}
-						return strOfferX + "," + strOfferY;
+						return strOffsetX + "," + strOffsetY;
 					}
 					finally
 					{
