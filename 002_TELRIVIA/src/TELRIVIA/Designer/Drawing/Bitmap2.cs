@@ -415,15 +415,14 @@ namespace Telrivia.Designer.Drawing
                 byte[] bytesData = new byte[(srcHeight) * Math.Abs(srcBitmapData.Stride)];
                 Marshal.Copy(scan0, bytesData, 0, bytesData.Length);
 
-                // Brightness buffer laid out row-major as x + y * width; the loop variable names
-                // are swapped but the index is consistent.
+                // Brightness buffer laid out row-major as x + y * width.
                 int[] bmpBuf = new int[srcHeight * srcWidth];
-                for (int bmpY = 0; bmpY < srcWidth; bmpY++)
+                for (int bmpX = 0; bmpX < srcWidth; bmpX++)
                 {
-                    for (int bmpX = 0; bmpX < srcHeight; bmpX++)
+                    for (int bmpY = 0; bmpY < srcHeight; bmpY++)
                     {
-                        Color color = GetPixelFrom24BppBitmapData(srcBitmapData, bytesData, bmpY, bmpX);
-                        bmpBuf[bmpY + bmpX * srcWidth] = GetBrightnessInt(color);
+                        Color color = GetPixelFrom24BppBitmapData(srcBitmapData, bytesData, bmpX, bmpY);
+                        bmpBuf[bmpX + bmpY * srcWidth] = GetBrightnessInt(color);
                     }
                 }
 
