@@ -269,9 +269,7 @@ namespace Telrivia.Designer.Drawing
             min = Math.Min(min, color.G);
             min = Math.Min(min, color.R);
 
-            int lightness = (min + max) / 2;
-
-            return lightness;
+            return (min + max) / 2;
         }
 
         /// <summary>
@@ -283,9 +281,7 @@ namespace Telrivia.Designer.Drawing
         {
             // Weighted luma scaled by 1000, so the range is 0 to 255000 and integer arithmetic
             // stays exact; mid-grey (128,128,128) gives 128000.
-            int brightness = (299 * color.R + 587 * color.G + 114 * color.B);
-
-            return brightness;
+            return (299 * color.R + 587 * color.G + 114 * color.B);
         }
         #endregion
         #region DLL Import
@@ -543,12 +539,10 @@ namespace Telrivia.Designer.Drawing
             // Three bytes per pixel stored in B, G, R order.
             bitmapByteIndex += x * 3;
 
-            Color color = Color.FromArgb(
+            return Color.FromArgb(
                 bytesData[bitmapByteIndex + 2],     //  R
                 bytesData[bitmapByteIndex + 1],     //  G
                 bytesData[bitmapByteIndex]);        //  B
-
-            return color;
         }
     }
 }

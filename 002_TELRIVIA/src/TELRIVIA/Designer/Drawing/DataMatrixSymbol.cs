@@ -260,8 +260,7 @@ namespace Telrivia.Designer.Drawing
             Size symbolSize = Draw(0, 0, size, null, Color.Black);
             // Success means only that the symbol could be encoded at cell size 1. It is not a
             // check that the symbol fits the target size.
-            bool result = !symbolSize.IsEmpty;
-            return result;
+            return !symbolSize.IsEmpty;
         }
         /// <summary>
         /// 指定したモジュールサイズから、2次元シンボルを描画した場合のサイズを取得します
@@ -278,8 +277,7 @@ namespace Telrivia.Designer.Drawing
                 return Size.Empty;
             }
 
-            Size size = Draw(horizontalCellSize, verticalCellSize, Size.Empty, null, Color.Black);
-            return size;
+            return Draw(horizontalCellSize, verticalCellSize, Size.Empty, null, Color.Black);
         }
 
         /// <summary>
@@ -298,9 +296,7 @@ namespace Telrivia.Designer.Drawing
                 return false;
             }
 
-            Size size = Draw(horizontalCellSize, verticalCellSize, Size.Empty, g, foreColor);
-            bool result = !size.IsEmpty;
-            return result;
+            return !Draw(horizontalCellSize, verticalCellSize, Size.Empty, g, foreColor).IsEmpty;
         }
 
         /// <summary>

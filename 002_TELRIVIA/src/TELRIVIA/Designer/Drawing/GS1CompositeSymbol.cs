@@ -75,8 +75,7 @@ namespace Telrivia.Designer.Drawing
 		{
 			// Bar sizes of 0 ask for fitting to size; on success BarWidth and BarHeight hold the
 			// fitted values.
-			bool result = !Draw(0, 0, size, null, Color.Black).IsEmpty;
-			return result;
+			return !Draw(0, 0, size, null, Color.Black).IsEmpty;
 		}
 
 		public Size GetDrawingSize(int barWidth, int barHeight)
@@ -85,8 +84,7 @@ namespace Telrivia.Designer.Drawing
 			{
 				return Size.Empty;
 			}
-			Size result = Draw(barWidth, barHeight, Size.Empty, null, Color.Black);
-			return result;
+			return Draw(barWidth, barHeight, Size.Empty, null, Color.Black);
 		}
 
 		public bool Draw(int barWidth, int barHeight, Graphics g, Color foreColor)
@@ -95,8 +93,7 @@ namespace Telrivia.Designer.Drawing
 			{
 				return false;
 			}
-			bool result = !Draw(barWidth, barHeight, Size.Empty, g, foreColor).IsEmpty;
-			return result;
+			return !Draw(barWidth, barHeight, Size.Empty, g, foreColor).IsEmpty;
 		}
 
 		private Size Draw(int barWidth, int barHeight, Size size, Graphics g, Color foreColor)

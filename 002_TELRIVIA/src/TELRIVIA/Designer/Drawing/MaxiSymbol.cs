@@ -214,8 +214,7 @@ namespace Telrivia.Designer.Drawing
         {
             // No module size is passed in. The symbol size comes only from what the encoder
             // reports.
-            Size size = Draw(Size.Empty, null, Color.Black);
-            return size;
+            return Draw(Size.Empty, null, Color.Black);
         }
 
         /// <summary>
@@ -226,9 +225,7 @@ namespace Telrivia.Designer.Drawing
         /// <returns>成功の場合は true</returns>
         public bool Draw(Graphics g, Color foreColor)
         {
-            Size size = Draw(Size.Empty, g, foreColor);
-            bool result = !size.IsEmpty;
-            return result;
+            return !Draw(Size.Empty, g, foreColor).IsEmpty;
         }
 
         /// <summary>
@@ -295,8 +292,7 @@ namespace Telrivia.Designer.Drawing
             }
 
             // This is the cached bitmap's size whether or not anything was drawn to g.
-            var result = mSymbolBitmap.Size;
-            return result;
+            return mSymbolBitmap.Size;
         }
 
         /// <summary>

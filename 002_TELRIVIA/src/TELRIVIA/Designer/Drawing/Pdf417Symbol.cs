@@ -289,8 +289,7 @@ namespace Telrivia.Designer.Drawing
             Size symbolSize = Draw(0, 0, size, null, Color.Black);
             // Success means only that the encoder produced a symbol at module size 1; it does not
             // check that the symbol fits inside the target size.
-            bool result = !symbolSize.IsEmpty;
-            return result;
+            return !symbolSize.IsEmpty;
         }
         /// <summary>
         /// 指定したモジュールの幅とピッチから、2次元シンボルを描画した場合のサイズを取得します
@@ -307,8 +306,7 @@ namespace Telrivia.Designer.Drawing
                 return Size.Empty;
             }
 
-            Size size = Draw(minModuleWidth, minModulePitch, Size.Empty, null, Color.Black);
-            return size;
+            return Draw(minModuleWidth, minModulePitch, Size.Empty, null, Color.Black);
         }
 
         /// <summary>
@@ -327,9 +325,7 @@ namespace Telrivia.Designer.Drawing
                 return false;
             }
 
-            Size size = Draw(minModuleWidth, minModulePitch, Size.Empty, g, foreColor);
-            bool result = !size.IsEmpty;
-            return result;
+            return !Draw(minModuleWidth, minModulePitch, Size.Empty, g, foreColor).IsEmpty;
         }
 
         /// <summary>

@@ -248,9 +248,7 @@ namespace Telrivia.Designer.Drawing
         /// </summary>
         public bool OptimizeSize(Size size)
         {
-            Size drawingSize = Draw(0, size, null, Color.Black);
-            bool result = (!drawingSize.IsEmpty);
-            return result;
+            return !Draw(0, size, null, Color.Black).IsEmpty;
         }
 
         public Size GetDrawingSize(int cellSize)
@@ -260,8 +258,7 @@ namespace Telrivia.Designer.Drawing
                 return Size.Empty;
             }
 
-            Size drawingSize = Draw(cellSize, Size.Empty, null, Color.Black);
-            return drawingSize;
+            return Draw(cellSize, Size.Empty, null, Color.Black);
         }
 
         public bool Draw(int cellSize, Graphics g, Color foreColor)
@@ -271,9 +268,7 @@ namespace Telrivia.Designer.Drawing
                 return false;
             }
 
-            Size drawingSize = Draw(cellSize, Size.Empty, g, foreColor);
-            bool result = (!drawingSize.IsEmpty);
-            return result;
+            return !Draw(cellSize, Size.Empty, g, foreColor).IsEmpty;
         }
 
         /// <summary>
