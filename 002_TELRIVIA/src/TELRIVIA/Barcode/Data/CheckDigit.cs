@@ -84,9 +84,8 @@ namespace Telrivia.Barcode.Data
             // With modulus 10 and complement, a remainder of 0 becomes 10. LastDigit turns that 10
             // back into "0". Example: "12345678" gives 1 + 6 + 3 + 12 + 5 + 18 + 7 + 24 = 76, 76 %
             // 10 = 6, and 10 - 6 = 4.
-            string result = CheckDigit.Calculate(data, weights,
+            return CheckDigit.Calculate(data, weights,
                 AdditionMethodTypes.All, 10, true, OverflowBehaviorTypes.LastDigit);
-            return result;
         }
         /// <summary>
         /// Results of Modulus10Weight3 calculating.
@@ -113,8 +112,7 @@ namespace Telrivia.Barcode.Data
             string strResult = CalculateModulus10Weight3(strData);
 
             // Convert to byte[] from string.
-            byte[] result = Encoding.ASCII.GetBytes(strResult);
-            return result;
+            return Encoding.ASCII.GetBytes(strResult);
         }
         /// <summary>
         /// Results of Modulus11Weight3 calculating.
@@ -151,9 +149,8 @@ namespace Telrivia.Barcode.Data
             // After the complement, the value lies in 1 to 11. Remainder 1 gives 10 and remainder
             // 0 gives 11, and the Zero option reports both as "0". Example: "123456789012" gives
             // 92, 92 % 11 = 4, and 11 - 4 = 7.
-            string result = CheckDigit.Calculate(data, weights,
+            return CheckDigit.Calculate(data, weights,
                 AdditionMethodTypes.All, 11, true, OverflowBehaviorTypes.Zero);
-            return result;
         }
         /// <summary>
         /// Results of Modulus11Weight3 calculating.
@@ -180,8 +177,7 @@ namespace Telrivia.Barcode.Data
             string strResult = CalculateModulus11Weight3(strData);
 
             // Convert to byte[] from string.
-            byte[] result = Encoding.ASCII.GetBytes(strResult);
-            return result;
+            return Encoding.ASCII.GetBytes(strResult);
         }
         /// <summary>
         /// Results of Modulus10Weight3 calculating. (For UPC-E numbers system)
@@ -238,8 +234,7 @@ namespace Telrivia.Barcode.Data
             }
 
             // Calculate check digit.
-            string result = CalculateModulus10Weight3(strMaunifacturer);
-            return result;
+            return CalculateModulus10Weight3(strMaunifacturer);
         }
         /// <summary>
         /// Results of Modulus10Weight3 calculating. (For UPC-E numbers system)
@@ -266,8 +261,7 @@ namespace Telrivia.Barcode.Data
             string strResult = CalculateModulus10Weight3ForUpcE(strData);
 
             // Convert to byte[] from string.
-            byte[] result = Encoding.ASCII.GetBytes(strResult);
-            return result;
+            return Encoding.ASCII.GetBytes(strResult);
         }
         /// <summary>
         /// Results of Modulus43 calculating.
@@ -412,8 +406,7 @@ namespace Telrivia.Barcode.Data
             string strResult = CalculateModulus43(strData);
 
             // Convert to byte[] from string.
-            byte[] result = Encoding.ASCII.GetBytes(strResult);
-            return result;
+            return Encoding.ASCII.GetBytes(strResult);
         }
         /// <summary>
         /// Results of Modulus16 calculating.
@@ -558,8 +551,7 @@ namespace Telrivia.Barcode.Data
             string strResult = CalculateModulus16(strData);
 
             // Convert to byte[] from string.
-            byte[] result = Encoding.ASCII.GetBytes(strResult);
-            return result;
+            return Encoding.ASCII.GetBytes(strResult);
         }
         /// <summary>
         /// Results of Check7DR calculating.
@@ -582,9 +574,8 @@ namespace Telrivia.Barcode.Data
             // Passing null weights selects the running-remainder path in Calculate, which
             // effectively computes the whole number mod 7. There is no complement here. Example:
             // 1234567 % 7 = 5.
-            string result = CheckDigit.Calculate(data, null,
+            return CheckDigit.Calculate(data, null,
                 AdditionMethodTypes.All, 7, false, OverflowBehaviorTypes.LastDigit);
-            return result;
         }
         /// <summary>
         /// Results of Check7DR calculating.
@@ -611,8 +602,7 @@ namespace Telrivia.Barcode.Data
             string strResult = CalculateCheck7DR(strData);
 
             // Convert to byte[] from string.
-            byte[] result = Encoding.ASCII.GetBytes(strResult);
-            return result;
+            return Encoding.ASCII.GetBytes(strResult);
         }
         /// <summary>
         /// Results of Check7DSR calculating.
@@ -635,9 +625,8 @@ namespace Telrivia.Barcode.Data
             // This is the same remainder with the complement applied. Example: 123456 % 7 = 4, so
             // the result is 7 - 4 = 3. A remainder of 0 yields "7", which is under 10 and
             // therefore returned as is.
-            string result = CheckDigit.Calculate(data, null,
+            return CheckDigit.Calculate(data, null,
                 AdditionMethodTypes.All, 7, true, OverflowBehaviorTypes.LastDigit);
-            return result;
         }
         /// <summary>
         /// Results of Check7DSR calculating.
@@ -664,8 +653,7 @@ namespace Telrivia.Barcode.Data
             string strResult = CalculateCheck7DSR(strData);
 
             // Convert to byte[] from string.
-            byte[] result = Encoding.ASCII.GetBytes(strResult);
-            return result;
+            return Encoding.ASCII.GetBytes(strResult);
         }
         /// <summary>
         /// Results of Check9DR calculating.
@@ -687,9 +675,8 @@ namespace Telrivia.Barcode.Data
         {
             // This is the number mod 9 without a complement. Example: 1234567 has digit sum 28, so
             // 1234567 % 9 = 1.
-            string result = CheckDigit.Calculate(data, null,
+            return CheckDigit.Calculate(data, null,
                 AdditionMethodTypes.All, 9, false, OverflowBehaviorTypes.LastDigit);
-            return result;
         }
         /// <summary>
         /// Results of Check9DR calculating.
@@ -716,8 +703,7 @@ namespace Telrivia.Barcode.Data
             string strResult = CalculateCheck9DR(strData);
 
             // Convert to byte[] from string.
-            byte[] result = Encoding.ASCII.GetBytes(strResult);
-            return result;
+            return Encoding.ASCII.GetBytes(strResult);
         }
         /// <summary>
         /// Results of Check9DSR calculating.
@@ -739,9 +725,8 @@ namespace Telrivia.Barcode.Data
         {
             // This is mod 9 with the complement. Example: 123456 % 9 = 3, so the result is 9 - 3 =
             // 6. A remainder of 0 yields "9".
-            string result = CheckDigit.Calculate(data, null,
+            return CheckDigit.Calculate(data, null,
                 AdditionMethodTypes.All, 9, true, OverflowBehaviorTypes.LastDigit);
-            return result;
         }
         /// <summary>
         /// Results of Check9DSR calculating.
@@ -768,8 +753,7 @@ namespace Telrivia.Barcode.Data
             string strResult = CalculateCheck9DSR(strData);
 
             // Convert to byte[] from string.
-            byte[] result = Encoding.ASCII.GetBytes(strResult);
-            return result;
+            return Encoding.ASCII.GetBytes(strResult);
         }
         /// <summary>
         /// Calculate QR-Code parity.
@@ -890,8 +874,7 @@ namespace Telrivia.Barcode.Data
             string strResult = CalculatePrice(strData);
 
             // Convert to byte[] from string.
-            byte[] result = Encoding.ASCII.GetBytes(strResult);
-            return result;
+            return Encoding.ASCII.GetBytes(strResult);
 		}
 
         /// <summary>
