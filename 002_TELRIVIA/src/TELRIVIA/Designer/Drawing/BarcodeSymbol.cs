@@ -1206,9 +1206,9 @@ namespace Telrivia.Designer.Drawing
 
             // The size is taken from the bitmap as it was drawn, before any fitted values below
             // replace it.
-            Size size2 = this.mSymbolBitmap.Size;
-            size2.Width += left + right;
-            size2.Height += top + bottom;
+            Size drawingSize = this.mSymbolBitmap.Size;
+            drawingSize.Width += left + right;
+            drawingSize.Height += top + bottom;
 
             // Fitted values are stored and the bitmap is dropped, so the next Draw rebuilds it at
             // the new size.
@@ -1226,7 +1226,7 @@ namespace Telrivia.Designer.Drawing
             }
             this.mBarRelativePosition = new Point(left, top);
 
-            return size2;
+            return drawingSize;
         }
 
         /// <summary>
@@ -1283,35 +1283,35 @@ namespace Telrivia.Designer.Drawing
             }
 
             TEXTMETRIC tm = new TEXTMETRIC();
-            using (Bitmap bitmap1 = new Bitmap(1, 1))
+            using (Bitmap bitmap = new Bitmap(1, 1))
             {
-                using (Graphics g = Graphics.FromImage(bitmap1))
+                using (Graphics g = Graphics.FromImage(bitmap))
                 {
                     // The HDC is obtained with the display page unit so GetTextMetrics reports
                     // device pixels.
                     g.PageUnit = GraphicsUnit.Display;
-                    IntPtr intPtr1 = g.GetHdc();
+                    IntPtr hdc = g.GetHdc();
                     try
                     {
                         IntPtr hObj = this.mFont.ToHfont();
                         IntPtr hOldObj = IntPtr.Zero;
                         try
                         {
-                            hOldObj = SelectObject(intPtr1, hObj);
-                            GetTextMetrics(intPtr1, out tm);
+                            hOldObj = SelectObject(hdc, hObj);
+                            GetTextMetrics(hdc, out tm);
                         }
                         finally
                         {
                             // The DC's previous font is selected back, so the HFONT from ToHfont
                             // is no longer selected when it is deleted, whether or not the
                             // metrics call throws.
-                            SelectObject(intPtr1, hOldObj);
+                            SelectObject(hdc, hOldObj);
                             DeleteObject(hObj);
                         }
                     }
                     finally
                     {
-                        g.ReleaseHdc(intPtr1);
+                        g.ReleaseHdc(hdc);
                     }
 
 
