@@ -1049,7 +1049,7 @@ namespace Telrivia.Designer.Drawing
                         // width 2, bitmap width 190 and left 15: startX1 = 23, startX2 = 95 + 6 +
                         // 15 = 116, and draw1Wide = 116 - 23 - 12 = 81.
                         int startX1 = 4 * this.mBarWidth + left;
-                        int startX2 = (int)(this.mSymbolBitmap.Width / 2 + 3 * this.mBarWidth + left);
+                        int startX2 = this.mSymbolBitmap.Width / 2 + 3 * this.mBarWidth + left;
                         int startX3 = this.mSymbolBitmap.Width + left;
                         int draw1Wide = startX2 - startX1 - (3 * this.mBarWidth * 2);
                         int draw2Wide = this.mSymbolBitmap.Width - startX2 - (4 * this.mBarWidth) + left;
