@@ -269,9 +269,7 @@ namespace Telrivia.Designer.Drawing
             min = Math.Min(min, color.G);
             min = Math.Min(min, color.R);
 
-            int lightness = (min + max) / 2;
-
-            return lightness;
+            return (min + max) / 2;
         }
 
         /// <summary>
@@ -283,9 +281,7 @@ namespace Telrivia.Designer.Drawing
         {
             // Weighted luma scaled by 1000, so the range is 0 to 255000 and integer arithmetic
             // stays exact; mid-grey (128,128,128) gives 128000.
-            int brightness = (299 * color.R + 587 * color.G + 114 * color.B);
-
-            return brightness;
+            return (299 * color.R + 587 * color.G + 114 * color.B);
         }
         #endregion
         #region DLL Import
@@ -415,15 +411,14 @@ namespace Telrivia.Designer.Drawing
                 byte[] bytesData = new byte[(srcHeight) * Math.Abs(srcBitmapData.Stride)];
                 Marshal.Copy(scan0, bytesData, 0, bytesData.Length);
 
-                // Brightness buffer laid out row-major as x + y * width; the loop variable names
-                // are swapped but the index is consistent.
+                // Brightness buffer laid out row-major as x + y * width.
                 int[] bmpBuf = new int[srcHeight * srcWidth];
-                for (int bmpY = 0; bmpY < srcWidth; bmpY++)
+                for (int bmpX = 0; bmpX < srcWidth; bmpX++)
                 {
-                    for (int bmpX = 0; bmpX < srcHeight; bmpX++)
+                    for (int bmpY = 0; bmpY < srcHeight; bmpY++)
                     {
-                        Color color = GetPixelFrom24BppBitmapData(srcBitmapData, bytesData, bmpY, bmpX);
-                        bmpBuf[bmpY + bmpX * srcWidth] = GetBrightnessInt(color);
+                        Color color = GetPixelFrom24BppBitmapData(srcBitmapData, bytesData, bmpX, bmpY);
+                        bmpBuf[bmpX + bmpY * srcWidth] = GetBrightnessInt(color);
                     }
                 }
 
@@ -544,12 +539,10 @@ namespace Telrivia.Designer.Drawing
             // Three bytes per pixel stored in B, G, R order.
             bitmapByteIndex += x * 3;
 
-            Color color = Color.FromArgb(
+            return Color.FromArgb(
                 bytesData[bitmapByteIndex + 2],     //  R
                 bytesData[bitmapByteIndex + 1],     //  G
                 bytesData[bitmapByteIndex]);        //  B
-
-            return color;
         }
     }
 }
