@@ -121,8 +121,8 @@ namespace TELRIVIA.MLV5.Common.Component
         /// </summary>
         public override bool Close()
         {
-            bool blnResultBeginPage = true;
-            bool blnResultOpenPrinter = true;
+            bool blnResultEndDoc = true;
+            bool blnResultClosePrinter = true;
 
             try
             {
@@ -133,11 +133,11 @@ namespace TELRIVIA.MLV5.Common.Component
                     // EndDocPrinter needs the handle that ClosePrinter invalidates.
                     WinSpool.EndDocPrinter(m_hPrinter);
                 }
-                blnResultBeginPage = true;
+                blnResultEndDoc = true;
             }
             catch (Exception)
             {
-                blnResultBeginPage = false;
+                blnResultEndDoc = false;
             }
 
             try
@@ -150,13 +150,13 @@ namespace TELRIVIA.MLV5.Common.Component
                     // touching a closed handle and lets Open start afresh.
                     m_hPrinter = IntPtr.Zero;
                 }
-                blnResultOpenPrinter = true;
+                blnResultClosePrinter = true;
             }
             catch (Exception)
             {
-                blnResultOpenPrinter = false;
+                blnResultClosePrinter = false;
             }
-            return (blnResultBeginPage && blnResultOpenPrinter);
+            return (blnResultEndDoc && blnResultClosePrinter);
         }
 
         /// <summary>
@@ -202,20 +202,20 @@ namespace TELRIVIA.MLV5.Common.Component
                     // the reported count until all bytes are written; e.g. 1000 bytes written as
                     // 600 then 400.
                     int length = byteArray.Length;
-                    int reading = 0;
-                    while (reading < length)
+                    int written = 0;
+                    while (written < length)
                     {
-                        int read = 0;
+                        int writtenNow = 0;
 
                         // The array is pinned by fixed, so this pointer into it stays valid across
                         // the native call.
-                        IntPtr ptr = new IntPtr((void*)(dataPtr + reading));
+                        IntPtr ptr = new IntPtr((void*)(dataPtr + written));
 
-                        if (!WinSpool.WritePrinter(this.m_hPrinter, ptr, length - reading, out read))
+                        if (!WinSpool.WritePrinter(this.m_hPrinter, ptr, length - written, out writtenNow))
                         {
                             throw new Win32Exception(Marshal.GetLastWin32Error());
                         }
-                        reading += read;
+                        written += writtenNow;
                     }
                 }
                 return (result);
