@@ -648,14 +648,14 @@ namespace TELRIVIA.MLV5.Common.Component
         private static void DevicePathCheck(ref string devicePath, string[] devicePathPart,
             string productId, string serialNo)
         {
-            const string devicePathAtoPart = "vid_0828";
+            const string devicePathVidPart = "vid_0828";
 
             if (productId != null)
             {
-                var devicePathToPart = "vid_0828&pid_" + productId;
+                var devicePathVidPidPart = "vid_0828&pid_" + productId;
 
                 if ((string.Compare(
-                    devicePathPart[1], devicePathToPart, StringComparison.OrdinalIgnoreCase) != 0)
+                    devicePathPart[1], devicePathVidPidPart, StringComparison.OrdinalIgnoreCase) != 0)
                     || (string.Compare(
                     devicePathPart[2], serialNo, StringComparison.OrdinalIgnoreCase) != 0))
                 {
@@ -665,7 +665,7 @@ namespace TELRIVIA.MLV5.Common.Component
             else
             {
                 if ((string.Compare(
-                    devicePathPart[1].Split('&')[0], devicePathAtoPart, StringComparison.OrdinalIgnoreCase) != 0)
+                    devicePathPart[1].Split('&')[0], devicePathVidPart, StringComparison.OrdinalIgnoreCase) != 0)
                     || (string.Compare(
                         devicePathPart[2], serialNo, StringComparison.OrdinalIgnoreCase) != 0))
                 {
@@ -941,26 +941,26 @@ namespace TELRIVIA.MLV5.Common.Component
                 }
                 dwReadTotalBytes = dwIOBytes;
 
-                long currentTime;
-                var chk = Environment.TickCount;
+                long elapsedTime;
+                var currentTick = Environment.TickCount;
                 // Environment.TickCount is a signed int that wraps from int.MaxValue to
                 // int.MinValue after about 24.9 days, so a smaller current tick means a wrap
                 // occurred.
-                if (stayTime <= chk)
+                if (stayTime <= currentTick)
                 {
-                    currentTime = (long)chk - stayTime;
+                    elapsedTime = (long)currentTick - stayTime;
                 }
                 else
                 {
                     // Elapsed time across the wrap, computed in long to avoid overflow. For
-                    // example stayTime = int.MaxValue - 10 and chk = int.MinValue + 5 gives 10 + 5
+                    // example stayTime = int.MaxValue - 10 and currentTick = int.MinValue + 5 gives 10 + 5
                     // = 15.
-                    currentTime = (int.MaxValue - (long)stayTime) + (chk - (long)int.MinValue);
+                    elapsedTime = (int.MaxValue - (long)stayTime) + (currentTick - (long)int.MinValue);
                 }
 
                 // With timeout 0, any elapsed tick after the first 100 ms poll ends the wait. This
                 // is what makes the buffer-drain loops return quickly.
-                if (timeout < currentTime)
+                if (timeout < elapsedTime)
                 {
                     // Cancel abandoned IO and wait until it has ended, since the caller frees the
                     // OVERLAPPED, the buffer and the event once this returns.
