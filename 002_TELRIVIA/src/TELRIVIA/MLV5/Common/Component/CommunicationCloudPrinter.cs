@@ -335,9 +335,9 @@ namespace TELRIVIA.MLV5.Common.Component
             if (sasMan.GetSasAccessException != null)
             {
 
-                if (sasMan.GetSasAccessException is SasException SasException)
+                if (sasMan.GetSasAccessException is SasException sasException)
                 {
-                    SetCloudAPIResult(SasException.ErrorResponse.Status.ToString(), SasException.DetailMessage);
+                    SetCloudAPIResult(sasException.ErrorResponse.Status.ToString(), sasException.DetailMessage);
                 }
                 // The controller reports failures through GetSasAccessException rather than by
                 // throwing, so it is rethrown here for Open to map.
