@@ -383,7 +383,7 @@ namespace TELRIVIA.MLV5.Common.Component
             SasClpController sasMan = SasClpController.GetInstance;
 
             bool bStatusOk = false;
-            List<int> errorWorkList = new List<int>() { (int)nErrorStatus };
+            List<int> errorWorkList = new List<int>() { nErrorStatus };
 
             // Without a file name there is nothing to re-upload, so this is treated as a
             // connection failure.
@@ -506,7 +506,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 {
                     sasMan.PrintRequestComplete(m_sThreadId, m_oULCompleteData.PrintReqId, m_nPageNumber - 1, false);
 
-                    switch ((int)sasMan.Data.PrintRequestCompleteResponse.Status)
+                    switch (sasMan.Data.PrintRequestCompleteResponse.Status)
                     {
                         case 200:
                             bPrintRequestRun = true;
@@ -599,7 +599,7 @@ namespace TELRIVIA.MLV5.Common.Component
             //SasKei上でプリント情報を削除する
             foreach (var ReqID in LstReqID)
             {
-                sasMan.PrintCancel(string.Empty, (int)ReqID, true);
+                sasMan.PrintCancel(string.Empty, ReqID, true);
 
                 if (sasMan.GetSasAccessException != null)
                 {
@@ -698,7 +698,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     //デバイスIDから名前を探す
                     foreach (SasClpDataDeviceIdAndAccount printResponsePrinter in sasMan.Data.SasClpDataDeviceIdAndAccountList)
                     {
-                        if (printResponsePrinter.DeviceId == (int)m_nCloudPrintDeviceID && m_nCloudPrintDeviceID != -1)
+                        if (printResponsePrinter.DeviceId == m_nCloudPrintDeviceID && m_nCloudPrintDeviceID != -1)
                         {
                             m_bAccountFound = true;
                             nDeviceId = printResponsePrinter.DeviceId;

@@ -404,7 +404,7 @@ namespace TELRIVIA.MLV5.Common.Component
         /// </summary>
         public override int GetInputCount()
         {
-            return ((int)serialPort.BytesToRead);
+            return (serialPort.BytesToRead);
         }
 
         /// <summary>
