@@ -344,7 +344,7 @@ namespace TELRIVIA.MLV5.Common.Component
             // Command output
             byte[] statusRequestData = new Byte[1];
             // 0x05 (ENQ) asks the printer for its status; the reply is parsed as an STX/ETX frame.
-            statusRequestData[0] = 0x05;
+            statusRequestData[0] = ENQ;
             try
             {
                 serialPort.Write(statusRequestData, 0, statusRequestData.Length);
@@ -439,11 +439,11 @@ namespace TELRIVIA.MLV5.Common.Component
                 return (-3);
             }
 
-            if (0x06 == readData[0])
+            if (ACK == readData[0])
             {
                 result = (int)ErrorCode.NON;
             }
-            else if (0x15 == readData[0])
+            else if (NAK == readData[0])
             {
                 result = (int)ErrorCode.NACK;
             }
@@ -507,7 +507,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 for (int i = 0; i < readData.Length; i++)
                 {
                     // Detection of ETX
-                    if (blnReadStxStart && (0x03 == readData[i]))
+                    if (blnReadStxStart && (ETX == readData[i]))
                     {
                         blnReadEtxEnd = true;
                     }
@@ -519,7 +519,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     }
 
                     // Detection of STX
-                    if (0x02 == readData[i])
+                    if (STX == readData[i])
                     {
                         blnReadStxStart = true;
                     }

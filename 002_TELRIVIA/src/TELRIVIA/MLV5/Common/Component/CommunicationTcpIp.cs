@@ -430,7 +430,7 @@ namespace TELRIVIA.MLV5.Common.Component
         {
             // Status request
             byte[] statusRequestData = new Byte[1];
-            statusRequestData[0] = 0x05;
+            statusRequestData[0] = ENQ;
 
             // Clearing the buffer
             ReceiveBufferClear();
@@ -664,11 +664,11 @@ namespace TELRIVIA.MLV5.Common.Component
             {
                 result = (-3);
             }
-            else if (0x06 == readData[0])
+            else if (ACK == readData[0])
             {
                 result = (int)ErrorCode.NON;
             }
-            else if (0x15 == readData[0])
+            else if (NAK == readData[0])
             {
                 result = (int)ErrorCode.NACK;
             }
@@ -769,7 +769,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 for (int i = 0; i < readData.Length; i++)
                 {
                     // Detection of ETX
-                    if (blnReadStxStart && (0x03 == readData[i]))
+                    if (blnReadStxStart && (ETX == readData[i]))
                     {
                         blnReadEtxEnd = true;
                     }
@@ -781,7 +781,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     }
 
                     // Detection of STX
-                    if (0x02 == readData[i])
+                    if (STX == readData[i])
                     {
                         blnReadStxStart = true;
                     }
