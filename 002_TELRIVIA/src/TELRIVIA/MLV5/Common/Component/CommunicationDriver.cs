@@ -112,7 +112,7 @@ namespace TELRIVIA.MLV5.Common.Component
 
                 // Every failure, whatever its Win32 cause, surfaces as the same communication
                 // error code -4; the original cause is dropped.
-                throw new CommunicationException(new IOException().Message, -4);
+                throw new CommunicationException(new IOException().Message, Communication_ErrorFoundAccessPoint);
             }
         }
 

@@ -85,7 +85,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 {
                     // Open errors map to codes: access denied is -1, a bad path or name is
                     // INVALID_TELNOINFO, other I/O failures are -3.
-                    throw (new CommunicationException(e.Message, -1));
+                    throw (new CommunicationException(e.Message, Communication_ErrorAccess));
                 }
                 catch (ArgumentException e)
                 {

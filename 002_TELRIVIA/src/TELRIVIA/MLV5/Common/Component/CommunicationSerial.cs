@@ -139,7 +139,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 }
                 catch (UnauthorizedAccessException e)
                 {
-                    throw (new CommunicationException(e.Message, -1));
+                    throw (new CommunicationException(e.Message, Communication_ErrorAccess));
                 }
                 catch (ArgumentOutOfRangeException e)
                 {
@@ -151,11 +151,11 @@ namespace TELRIVIA.MLV5.Common.Component
                 }
                 catch (System.InvalidOperationException e)
                 {
-                    throw (new CommunicationException(e.Message, -3));
+                    throw (new CommunicationException(e.Message, Communication_ErrorAlreadyOpen));
                 }
                 catch (System.IO.IOException e)
                 {
-                    throw (new CommunicationException(e.Message, -4));
+                    throw (new CommunicationException(e.Message, Communication_ErrorFoundAccessPoint));
                 }
 
                 // DTR and RTS are raised only after a successful open, since setting them needs an

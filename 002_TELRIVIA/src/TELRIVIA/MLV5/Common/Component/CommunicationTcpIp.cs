@@ -194,7 +194,7 @@ namespace TELRIVIA.MLV5.Common.Component
             {
                 Close();
 
-                throw (new CommunicationException(e.Message, -4));
+                throw (new CommunicationException(e.Message, (int)ErrorCode.INVALID_NOCONNECT));
             }
             catch (System.InvalidOperationException e)
             {
