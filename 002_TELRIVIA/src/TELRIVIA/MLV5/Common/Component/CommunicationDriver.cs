@@ -173,7 +173,7 @@ namespace TELRIVIA.MLV5.Common.Component
             // writes nothing.
             if (m_hPrinter == IntPtr.Zero)
             {
-                return (-1);
+                return (Communication_ErrorOpen);
             }
 
             bool blnResult = false;

@@ -133,7 +133,7 @@ namespace TELRIVIA.MLV5.Common.Component
             // Output returns -1 when the file was never opened or has been closed.
             if (null == fileStream)
             {
-                return (-1);
+                return (Communication_ErrorOpen);
             }
 
             try

@@ -210,7 +210,7 @@ namespace TELRIVIA.MLV5.Common.Component
             int result = (int)ErrorCode.NON;
             if (false == serialPort.IsOpen)
             {
-                return (-1);
+                return (Communication_ErrorOpen);
             }
 
             // Clearing the serial port buffer
@@ -224,7 +224,7 @@ namespace TELRIVIA.MLV5.Common.Component
             }
             catch (TimeoutException)
             {
-                return (-20);
+                return (Communication_ErrorSendTimeOut);
             }
             catch (Exception)
             {
@@ -241,9 +241,9 @@ namespace TELRIVIA.MLV5.Common.Component
                     {
                         result = StatusOfOutput();
                     }
-                    while ((result != (int)ErrorCode.NON) && (result != (int)ErrorCode.NACK) && (result != -4) && (result != -3));
+                    while ((result != (int)ErrorCode.NON) && (result != (int)ErrorCode.NACK) && (result != Communication_ErrorReceiveTimeOut) && (result != Communication_ErrorReceived));
 
-                    if ((result == (int)ErrorCode.NACK) || (result == -4) || (result == -3))
+                    if ((result == (int)ErrorCode.NACK) || (result == Communication_ErrorReceiveTimeOut) || (result == Communication_ErrorReceived))
                     {
                         break;
                     }
@@ -252,13 +252,13 @@ namespace TELRIVIA.MLV5.Common.Component
                 {
                     return ((int)ErrorCode.NACK);
                 }
-                else if (result == -4)
+                else if (result == Communication_ErrorReceiveTimeOut)
                 {
-                    return (-4);
+                    return (Communication_ErrorReceiveTimeOut);
                 }
-                else if (result == -3)
+                else if (result == Communication_ErrorReceived)
                 {
-                    return (-3);
+                    return (Communication_ErrorReceived);
                 }
             }
             // When the ack check is off or ackCount is 0 or less, the result stays NON after a
@@ -279,7 +279,7 @@ namespace TELRIVIA.MLV5.Common.Component
             if (false == serialPort.IsOpen)
             {
                 status = new Byte[1];
-                return (-1);
+                return (Communication_ErrorOpen);
             }
 
             // Status acquisition
@@ -307,7 +307,7 @@ namespace TELRIVIA.MLV5.Common.Component
             }
             catch (TimeoutException)
             {
-                return (-20);
+                return (Communication_ErrorSendTimeOut);
             }
             catch (Exception)
             {
@@ -334,7 +334,7 @@ namespace TELRIVIA.MLV5.Common.Component
             if (false == serialPort.IsOpen)
             {
                 status = new Byte[1];
-                return (-1);
+                return (Communication_ErrorOpen);
             }
 
             // Clearing the serial port buffer
@@ -352,7 +352,7 @@ namespace TELRIVIA.MLV5.Common.Component
             catch (TimeoutException)
             {
                 status = new Byte[1];
-                return (-20);
+                return (Communication_ErrorSendTimeOut);
             }
             catch (Exception)
             {
@@ -432,11 +432,11 @@ namespace TELRIVIA.MLV5.Common.Component
             }
             catch (TimeoutException)
             {
-                return (-4);
+                return (Communication_ErrorReceiveTimeOut);
             }
             catch (Exception)
             {
-                return (-3);
+                return (Communication_ErrorReceived);
             }
 
             if (ACK == readData[0])
@@ -449,7 +449,7 @@ namespace TELRIVIA.MLV5.Common.Component
             }
             else
             {
-                result = (-17);
+                result = (Communication_ErrorOther);
             }
             return (result);
         }
@@ -497,11 +497,11 @@ namespace TELRIVIA.MLV5.Common.Component
                 }
                 catch (TimeoutException)
                 {
-                    return (-4);
+                    return (Communication_ErrorReceiveTimeOut);
                 }
                 catch (Exception)
                 {
-                    return (-3);
+                    return (Communication_ErrorReceived);
                 }
 
                 for (int i = 0; i < readData.Length; i++)
@@ -538,7 +538,7 @@ namespace TELRIVIA.MLV5.Common.Component
             }
             else
             {
-                result = (-3);
+                result = (Communication_ErrorReceived);
             }
             return (result);
         }
@@ -569,7 +569,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     // Timeout check
                     if (stopwatch.ElapsedMilliseconds > TimeOut)
                     {
-                        return (-4);
+                        return (Communication_ErrorReceiveTimeOut);
                     }
                     stopwatch.Start();
                 }

@@ -318,7 +318,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 {
                     if ((ex2.ErrorCode == 10060) || (ex2.SocketErrorCode == SocketError.WouldBlock))
                     {
-                        return (-20);
+                        return (Communication_ErrorSendTimeOut);
                     }
                     else
                     {
@@ -345,9 +345,9 @@ namespace TELRIVIA.MLV5.Common.Component
                     {
                         result = StatusOfOutput();
                     }
-                    while ((result != (int)ErrorCode.NON) && (result != (int)ErrorCode.NACK) && (result != -4) && (result != -3));
+                    while ((result != (int)ErrorCode.NON) && (result != (int)ErrorCode.NACK) && (result != Communication_ErrorReceiveTimeOut) && (result != Communication_ErrorReceived));
 
-                    if ((result == (int)ErrorCode.NACK) || (result == -4) || (result == -3))
+                    if ((result == (int)ErrorCode.NACK) || (result == Communication_ErrorReceiveTimeOut) || (result == Communication_ErrorReceived))
                     {
                         break;
                     }
@@ -356,13 +356,13 @@ namespace TELRIVIA.MLV5.Common.Component
                 {
                     return ((int)ErrorCode.NACK);
                 }
-                else if (result == -4)
+                else if (result == Communication_ErrorReceiveTimeOut)
                 {
-                    return (-4);
+                    return (Communication_ErrorReceiveTimeOut);
                 }
-                else if (result == -3)
+                else if (result == Communication_ErrorReceived)
                 {
-                    return (-3);
+                    return (Communication_ErrorReceived);
                 }
             }
             return (result);
@@ -459,7 +459,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     {
                         status = new Byte[1];
 
-                        return (-20);
+                        return (Communication_ErrorSendTimeOut);
                     }
                     else
                     {
@@ -641,28 +641,28 @@ namespace TELRIVIA.MLV5.Common.Component
                 {
                     if ((ex2.ErrorCode == 10060) || (ex2.SocketErrorCode == SocketError.WouldBlock))
                     {
-                        return (-4);
+                        return (Communication_ErrorReceiveTimeOut);
                     }
                     else
                     {
-                        return (-3);
+                        return (Communication_ErrorReceived);
                     }
                 }
                 else
                 {
-                    return (-3);
+                    return (Communication_ErrorReceived);
                 }
             }
             catch (Exception)
             {
-                return (-3);
+                return (Communication_ErrorReceived);
             }
 
             // A zero-byte read means the peer closed the connection, reported as -3 like other
             // read failures.
             if (0 == readSize)
             {
-                result = (-3);
+                result = (Communication_ErrorReceived);
             }
             else if (ACK == readData[0])
             {
@@ -674,7 +674,7 @@ namespace TELRIVIA.MLV5.Common.Component
             }
             else
             {
-                result = (-17);
+                result = (Communication_ErrorOther);
             }
             return (result);
         }
@@ -739,7 +739,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     // loop forever waiting for ETX.
                     if (0 == readSize)
                     {
-                        return (-3);
+                        return (Communication_ErrorReceived);
                     }
                 }
                 catch (IOException ex)
@@ -749,21 +749,21 @@ namespace TELRIVIA.MLV5.Common.Component
                     {
                         if ((ex2.ErrorCode == 10060) || (ex2.SocketErrorCode == SocketError.WouldBlock))
                         {
-                            return (-4);
+                            return (Communication_ErrorReceiveTimeOut);
                         }
                         else
                         {
-                            return (-3);
+                            return (Communication_ErrorReceived);
                         }
                     }
                     else
                     {
-                        return (-3);
+                        return (Communication_ErrorReceived);
                     }
                 }
                 catch (Exception)
                 {
-                    return (-3);
+                    return (Communication_ErrorReceived);
                 }
 
                 for (int i = 0; i < readData.Length; i++)
@@ -800,7 +800,7 @@ namespace TELRIVIA.MLV5.Common.Component
             }
             else
             {
-                result = (-3);
+                result = (Communication_ErrorReceived);
             }
             return (result);
         }
@@ -874,7 +874,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     // Check Time Out
                     if (stopwatch.ElapsedMilliseconds > TimeOut)
                     {
-                        return (-4);
+                        return (Communication_ErrorReceiveTimeOut);
                     }
                     stopwatch.Start();
                 }
