@@ -85,7 +85,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 {
                     // Open errors map to codes: access denied is -1, a bad path or name is
                     // INVALID_TELNOINFO, other I/O failures are -3.
-                    throw (new CommunicationException(e.Message, -1));
+                    throw (new CommunicationException(e.Message, Communication_ErrorAccess));
                 }
                 catch (ArgumentException e)
                 {
@@ -133,7 +133,7 @@ namespace TELRIVIA.MLV5.Common.Component
             // Output returns -1 when the file was never opened or has been closed.
             if (null == fileStream)
             {
-                return (-1);
+                return (Communication_ErrorOpen);
             }
 
             try

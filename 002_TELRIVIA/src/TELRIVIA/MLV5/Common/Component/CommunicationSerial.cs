@@ -139,7 +139,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 }
                 catch (UnauthorizedAccessException e)
                 {
-                    throw (new CommunicationException(e.Message, -1));
+                    throw (new CommunicationException(e.Message, Communication_ErrorAccess));
                 }
                 catch (ArgumentOutOfRangeException e)
                 {
@@ -151,11 +151,11 @@ namespace TELRIVIA.MLV5.Common.Component
                 }
                 catch (System.InvalidOperationException e)
                 {
-                    throw (new CommunicationException(e.Message, -3));
+                    throw (new CommunicationException(e.Message, Communication_ErrorAlreadyOpen));
                 }
                 catch (System.IO.IOException e)
                 {
-                    throw (new CommunicationException(e.Message, -4));
+                    throw (new CommunicationException(e.Message, Communication_ErrorFoundAccessPoint));
                 }
 
                 // DTR and RTS are raised only after a successful open, since setting them needs an
@@ -210,7 +210,7 @@ namespace TELRIVIA.MLV5.Common.Component
             int result = (int)ErrorCode.NON;
             if (false == serialPort.IsOpen)
             {
-                return (-1);
+                return (Communication_ErrorOpen);
             }
 
             // Clearing the serial port buffer
@@ -224,7 +224,7 @@ namespace TELRIVIA.MLV5.Common.Component
             }
             catch (TimeoutException)
             {
-                return (-20);
+                return (Communication_ErrorSendTimeOut);
             }
             catch (Exception)
             {
@@ -241,9 +241,9 @@ namespace TELRIVIA.MLV5.Common.Component
                     {
                         result = StatusOfOutput();
                     }
-                    while ((result != (int)ErrorCode.NON) && (result != (int)ErrorCode.NACK) && (result != -4) && (result != -3));
+                    while ((result != (int)ErrorCode.NON) && (result != (int)ErrorCode.NACK) && (result != Communication_ErrorReceiveTimeOut) && (result != Communication_ErrorReceived));
 
-                    if ((result == (int)ErrorCode.NACK) || (result == -4) || (result == -3))
+                    if ((result == (int)ErrorCode.NACK) || (result == Communication_ErrorReceiveTimeOut) || (result == Communication_ErrorReceived))
                     {
                         break;
                     }
@@ -252,13 +252,13 @@ namespace TELRIVIA.MLV5.Common.Component
                 {
                     return ((int)ErrorCode.NACK);
                 }
-                else if (result == -4)
+                else if (result == Communication_ErrorReceiveTimeOut)
                 {
-                    return (-4);
+                    return (Communication_ErrorReceiveTimeOut);
                 }
-                else if (result == -3)
+                else if (result == Communication_ErrorReceived)
                 {
-                    return (-3);
+                    return (Communication_ErrorReceived);
                 }
             }
             // When the ack check is off or ackCount is 0 or less, the result stays NON after a
@@ -279,7 +279,7 @@ namespace TELRIVIA.MLV5.Common.Component
             if (false == serialPort.IsOpen)
             {
                 status = new Byte[1];
-                return (-1);
+                return (Communication_ErrorOpen);
             }
 
             // Status acquisition
@@ -307,7 +307,7 @@ namespace TELRIVIA.MLV5.Common.Component
             }
             catch (TimeoutException)
             {
-                return (-20);
+                return (Communication_ErrorSendTimeOut);
             }
             catch (Exception)
             {
@@ -334,7 +334,7 @@ namespace TELRIVIA.MLV5.Common.Component
             if (false == serialPort.IsOpen)
             {
                 status = new Byte[1];
-                return (-1);
+                return (Communication_ErrorOpen);
             }
 
             // Clearing the serial port buffer
@@ -344,7 +344,7 @@ namespace TELRIVIA.MLV5.Common.Component
             // Command output
             byte[] statusRequestData = new Byte[1];
             // 0x05 (ENQ) asks the printer for its status; the reply is parsed as an STX/ETX frame.
-            statusRequestData[0] = 0x05;
+            statusRequestData[0] = ENQ;
             try
             {
                 serialPort.Write(statusRequestData, 0, statusRequestData.Length);
@@ -352,7 +352,7 @@ namespace TELRIVIA.MLV5.Common.Component
             catch (TimeoutException)
             {
                 status = new Byte[1];
-                return (-20);
+                return (Communication_ErrorSendTimeOut);
             }
             catch (Exception)
             {
@@ -404,7 +404,7 @@ namespace TELRIVIA.MLV5.Common.Component
         /// </summary>
         public override int GetInputCount()
         {
-            return ((int)serialPort.BytesToRead);
+            return (serialPort.BytesToRead);
         }
 
         /// <summary>
@@ -432,24 +432,24 @@ namespace TELRIVIA.MLV5.Common.Component
             }
             catch (TimeoutException)
             {
-                return (-4);
+                return (Communication_ErrorReceiveTimeOut);
             }
             catch (Exception)
             {
-                return (-3);
+                return (Communication_ErrorReceived);
             }
 
-            if (0x06 == readData[0])
+            if (ACK == readData[0])
             {
                 result = (int)ErrorCode.NON;
             }
-            else if (0x15 == readData[0])
+            else if (NAK == readData[0])
             {
                 result = (int)ErrorCode.NACK;
             }
             else
             {
-                result = (-17);
+                result = (Communication_ErrorOther);
             }
             return (result);
         }
@@ -497,17 +497,17 @@ namespace TELRIVIA.MLV5.Common.Component
                 }
                 catch (TimeoutException)
                 {
-                    return (-4);
+                    return (Communication_ErrorReceiveTimeOut);
                 }
                 catch (Exception)
                 {
-                    return (-3);
+                    return (Communication_ErrorReceived);
                 }
 
                 for (int i = 0; i < readData.Length; i++)
                 {
                     // Detection of ETX
-                    if (blnReadStxStart && (0x03 == readData[i]))
+                    if (blnReadStxStart && (ETX == readData[i]))
                     {
                         blnReadEtxEnd = true;
                     }
@@ -519,7 +519,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     }
 
                     // Detection of STX
-                    if (0x02 == readData[i])
+                    if (STX == readData[i])
                     {
                         blnReadStxStart = true;
                     }
@@ -538,7 +538,7 @@ namespace TELRIVIA.MLV5.Common.Component
             }
             else
             {
-                result = (-3);
+                result = (Communication_ErrorReceived);
             }
             return (result);
         }
@@ -569,7 +569,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     // Timeout check
                     if (stopwatch.ElapsedMilliseconds > TimeOut)
                     {
-                        return (-4);
+                        return (Communication_ErrorReceiveTimeOut);
                     }
                     stopwatch.Start();
                 }
