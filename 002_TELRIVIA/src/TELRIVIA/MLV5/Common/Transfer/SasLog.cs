@@ -700,8 +700,8 @@ namespace TELRIVIA.MLV5.Common.Transfer
             {
                 // The values read from the ini replace the defaults and are not range-checked
                 // here. Zero or a negative number disables writing.
-                m_nMaxFileNo = (int)LibIniFile.GetPrivateProfileInt(Const.IniSection, Const.IniKeyMaxFileNo, m_nMaxFileNo, LogIniFile);
-                m_nCurrentFileNo = (int)LibIniFile.GetPrivateProfileInt(Const.IniSection, Const.IniKeyCurrentFileNo, m_nCurrentFileNo, LogIniFile);
+                m_nMaxFileNo = LibIniFile.GetPrivateProfileInt(Const.IniSection, Const.IniKeyMaxFileNo, m_nMaxFileNo, LogIniFile);
+                m_nCurrentFileNo = LibIniFile.GetPrivateProfileInt(Const.IniSection, Const.IniKeyCurrentFileNo, m_nCurrentFileNo, LogIniFile);
             }
             else
             {
