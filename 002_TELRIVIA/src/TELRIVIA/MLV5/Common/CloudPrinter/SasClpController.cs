@@ -454,9 +454,9 @@ namespace TELRIVIA.MLV5.Common.CloudPrinter
             // caller.
             if (GetSasAccessException != null)
             {
-                if (GetSasAccessException is SasException SasException)
+                if (GetSasAccessException is SasException sasException)
                 {
-                    throw SasException;
+                    throw sasException;
                 }
                 else if (GetSasAccessException is WebException webException)
                 {
