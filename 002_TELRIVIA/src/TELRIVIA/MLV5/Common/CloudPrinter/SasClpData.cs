@@ -179,9 +179,9 @@ namespace TELRIVIA.MLV5.Common.CloudPrinter
         /// SASプリンタリストを保存
         /// </summary>
         /// <param name="result"></param>
-        public void SetPrintersResponse(ArrayOfPrinterListItem PrinterList)
+        public void SetPrintersResponse(ArrayOfPrinterListItem printerList)
         {
-            _dicPrinters = GetCplPrinters(PrinterList);
+            _dicPrinters = GetCplPrinters(printerList);
             RemoveDuplicatedData();
         }
 
@@ -266,7 +266,7 @@ namespace TELRIVIA.MLV5.Common.CloudPrinter
             string groupName = String.Empty;
             // The cached list is loaded once per call, and that includes each recursive call for a
             // child group.
-            SASPrinterListInfo sASPrinterListInfo = SASPrinterListInfo.Load();
+            SASPrinterListInfo printerListInfo = SASPrinterListInfo.Load();
 
             if (groups != null)
             {
@@ -285,9 +285,9 @@ namespace TELRIVIA.MLV5.Common.CloudPrinter
                         {
                             bool isRootGroup = String.IsNullOrEmpty(parentGroupName);
                             TELRIVIA.MLV5.Common.App.Data.PrinterListItem printerListItem = null;
-                            if (sASPrinterListInfo != null && sASPrinterListInfo.PrinterList != null)
+                            if (printerListInfo != null && printerListInfo.PrinterList != null)
                             {
-                                foreach (TELRIVIA.MLV5.Common.App.Data.PrinterListItem cache_printerListItem in sASPrinterListInfo.PrinterList)
+                                foreach (TELRIVIA.MLV5.Common.App.Data.PrinterListItem cache_printerListItem in printerListInfo.PrinterList)
                                 {
                                     // There is no break, so if the cache holds duplicate IDs the
                                     // last matching entry wins.
@@ -325,13 +325,13 @@ namespace TELRIVIA.MLV5.Common.CloudPrinter
             return dictionary;
         }
 
-        private Dictionary<int, SasClpDataPrinter> GetCplPrinters(ArrayOfPrinterListItem PrinterList)
+        private Dictionary<int, SasClpDataPrinter> GetCplPrinters(ArrayOfPrinterListItem printerList)
         {
             Dictionary<int, SasClpDataPrinter> dictionary = new Dictionary<int, SasClpDataPrinter>();
-            foreach (var PrinterListItem in PrinterList)
+            foreach (var printerListItem in printerList)
             {
                 // Add throws on a duplicate DeviceId, so the input list must hold unique IDs.
-                dictionary.Add(PrinterListItem.DeviceId, new SasClpDataPrinter(PrinterListItem));
+                dictionary.Add(printerListItem.DeviceId, new SasClpDataPrinter(printerListItem));
             }
             return dictionary;
         }
