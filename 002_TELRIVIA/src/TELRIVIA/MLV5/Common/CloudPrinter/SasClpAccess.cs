@@ -53,42 +53,42 @@ namespace TELRIVIA.MLV5.Common.CloudPrinter
 
         public PrintersResponse GetPrinterList(string threadId, bool bClearSession)
         {
-            return Call(threadId, bClearSession, (string s, out string n) => m_oTransfer.GetPrinterList(threadId, s, out n));
+            return Call(threadId, bClearSession, (string sSessionId, out string sNextSessionId) => m_oTransfer.GetPrinterList(threadId, sSessionId, out sNextSessionId));
         }
 
         public PrintersDeviceIdResponse GetPrinterJobList(string threadId, int deviceId, bool bClearSession)
         {
-            return Call(threadId, bClearSession, (string s, out string n) => m_oTransfer.GetPrinterDetail(threadId, s, out n, deviceId));
+            return Call(threadId, bClearSession, (string sSessionId, out string sNextSessionId) => m_oTransfer.GetPrinterDetail(threadId, sSessionId, out sNextSessionId, deviceId));
         }
 
         public PrintRequestResponse PrintRequest(string threadId, int saveFile, int deviceId, string documentName, bool bClearSession)
         {
-            return Call(threadId, bClearSession, (string s, out string n) => m_oTransfer.PrintRequest(threadId, s, out n, saveFile, deviceId, documentName));
+            return Call(threadId, bClearSession, (string sSessionId, out string sNextSessionId) => m_oTransfer.PrintRequest(threadId, sSessionId, out sNextSessionId, saveFile, deviceId, documentName));
         }
 
         public UploadCompleteResponse UploadCompleteRequest(string threadId, int printReqId, List<UploadCompleteResponseFileInfo> fileInfos, bool bClearSession)
         {
-            return Call(threadId, bClearSession, (string s, out string n) => m_oTransfer.UploadCompleteRequest(threadId, s, out n, printReqId, fileInfos));
+            return Call(threadId, bClearSession, (string sSessionId, out string sNextSessionId) => m_oTransfer.UploadCompleteRequest(threadId, sSessionId, out sNextSessionId, printReqId, fileInfos));
         }
 
         public PrintRequestCompleteResponse PrintRequestComplete(string threadId, int printReqId, int fileCount, bool bClearSession)
         {
-            return Call(threadId, bClearSession, (string s, out string n) => m_oTransfer.PrintRequestComplete(threadId, s, out n, printReqId, fileCount));
+            return Call(threadId, bClearSession, (string sSessionId, out string sNextSessionId) => m_oTransfer.PrintRequestComplete(threadId, sSessionId, out sNextSessionId, printReqId, fileCount));
         }
 
         public PrintPauseResponse PrintPause(string threadId, int deviceId, bool bClearSession)
         {
-            return Call(threadId, bClearSession, (string s, out string n) => m_oTransfer.PrintPause(threadId, s, out n, deviceId));
+            return Call(threadId, bClearSession, (string sSessionId, out string sNextSessionId) => m_oTransfer.PrintPause(threadId, sSessionId, out sNextSessionId, deviceId));
         }
 
         public PrintResumeResponse PrintResume(string threadId, int deviceId, bool bClearSession)
         {
-            return Call(threadId, bClearSession, (string s, out string n) => m_oTransfer.PrintResume(threadId, s, out n, deviceId));
+            return Call(threadId, bClearSession, (string sSessionId, out string sNextSessionId) => m_oTransfer.PrintResume(threadId, sSessionId, out sNextSessionId, deviceId));
         }
 
         public PrintCancelResponse PrintCancel(string threadId, int printReqId, bool bClearSession)
         {
-            return Call(threadId, bClearSession, (string s, out string n) => m_oTransfer.PrintCancel(threadId, s, out n, printReqId));
+            return Call(threadId, bClearSession, (string sSessionId, out string sNextSessionId) => m_oTransfer.PrintCancel(threadId, sSessionId, out sNextSessionId, printReqId));
         }
 
         /// <summary>
