@@ -170,20 +170,20 @@ namespace TELRIVIA.MLV5.Common.Transfer
             nextSessionId = string.Empty;
 
             // Request生成.
-            PrintersDeviceIdRequest requestFolder = new PrintersDeviceIdRequest();
+            PrintersDeviceIdRequest request = new PrintersDeviceIdRequest();
 
-            requestFolder.SetValues(this.SASTransferSettings, this.mDeviceInfo);
-            requestFolder.AccessToken = authenticateResponse.AccessToken;
-            requestFolder.SessionId = sessionId;
+            request.SetValues(this.SASTransferSettings, this.mDeviceInfo);
+            request.AccessToken = authenticateResponse.AccessToken;
+            request.SessionId = sessionId;
             // The device ID is sent as given; no range check happens on this side.
-            requestFolder.clp_device_id = deviceId;
+            request.clp_device_id = deviceId;
             (string HeaderSoftware, string HeaderSoftwareVersion) headerInfo = this.GetSoftwareInfo(threadId); // ★★★Ver 6.1.0 ヘッダー情報をここで得る★★★
-            requestFolder.HeaderSoftware = headerInfo.HeaderSoftware;
-            requestFolder.HeaderSoftwareVersion = headerInfo.HeaderSoftwareVersion;
+            request.HeaderSoftware = headerInfo.HeaderSoftware;
+            request.HeaderSoftwareVersion = headerInfo.HeaderSoftwareVersion;
 
             // A new ClpApi is made for each call, so no state is carried between requests on the
             // API object.
-            PrintersDeviceIdResponse response = new ClpApi() { ThreadId = threadId }.PrintersDeviceId(requestFolder);
+            PrintersDeviceIdResponse response = new ClpApi() { ThreadId = threadId }.PrintersDeviceId(request);
 
             // Pass this ID as sessionId on the following call.
             nextSessionId = response.NextSessionId;
