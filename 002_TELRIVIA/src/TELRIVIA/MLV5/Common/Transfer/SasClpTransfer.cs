@@ -652,9 +652,7 @@ namespace TELRIVIA.MLV5.Common.Transfer
             request.HeaderSoftwareVersion = headerInfo.HeaderSoftwareVersion;
 
             // No response is stored here; the caller decides what to keep from it.
-            PasscodeResponse response = new ClpApi() { ThreadId = threadId }.Passcode(request);
-
-            return response;
+            return new ClpApi() { ThreadId = threadId }.Passcode(request);
         }
 
         /// <summary>
