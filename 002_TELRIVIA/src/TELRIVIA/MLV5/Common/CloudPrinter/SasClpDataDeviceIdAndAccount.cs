@@ -130,7 +130,7 @@ namespace TELRIVIA.MLV5.Common.CloudPrinter
         {
             // -1 stands for "no device id yet", since real ids are not set until DeviceId is
             // assigned.
-            m_nDeviceId = -1;
+            m_nDeviceId = (int)ApplicationSas.Clp.DeviceId.UNAVAILABLE;
             // Strings start empty rather than null, so they can be read without null checks until
             // a setter stores null.
             m_sAccountName = string.Empty;
