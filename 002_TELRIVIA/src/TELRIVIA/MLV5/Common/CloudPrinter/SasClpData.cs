@@ -35,7 +35,6 @@ namespace TELRIVIA.MLV5.Common.CloudPrinter
         /// <summary>
         /// PrintersResponse
         /// </summary>
-        /// </summary>
         public PrintersResponse PrintersResponse
         {
             get { return _printersResponce; }
@@ -43,7 +42,6 @@ namespace TELRIVIA.MLV5.Common.CloudPrinter
 
         /// <summary>
         /// SasClpDataDeviceIdAndAccount
-        /// </summary>
         /// </summary>
         public List<SasClpDataDeviceIdAndAccount> SasClpDataDeviceIdAndAccountList
         {
@@ -71,11 +69,11 @@ namespace TELRIVIA.MLV5.Common.CloudPrinter
         public PrintPauseResponse PrintPauseResponse { get; set; }
         /// <summary>
         /// PrintResumeResponse
-        /// /// </summary>
+        /// </summary>
         public PrintResumeResponse PrintResumeResponse { get; set; }
         /// <summary>
         /// PrintCancelResponse
-        /// // </summary>
+        /// </summary>
         public PrintCancelResponse PrintCancelResponse { get; set; }
         /// <summary>
         /// PasscodeResponse
