@@ -118,7 +118,7 @@ namespace TELRIVIA.MLV5.Common.Print
 							string[] aFields = MemoryMappedStreamController.ReadFields( oReader );
 
 							//レイアウトファイル変数の加工
-							int x = 14;
+							int x = VARIABLE_FIELD_INDEX;
 
 							//通番
 							foreach( VariableItem oVariableItem in m_oLayoutFile.Variables )
@@ -137,7 +137,7 @@ namespace TELRIVIA.MLV5.Common.Print
 							{
 								// Global variables take the field positions after the layout's
 								// local variables. Layout fields start at index 14.
-								x = 14 + LocalVariableCount;
+								x = VARIABLE_FIELD_INDEX + LocalVariableCount;
 
 								//通番
 								foreach( VariableItem oVariableItem in m_oGlobalFile.Variables )
