@@ -118,7 +118,7 @@ namespace TELRIVIA.MLV5.Common.Print
 							string[] aFields = MemoryMappedStreamController.ReadFields( oReader );
 
 							//レイアウトファイル変数の加工
-							int x = VARIABLE_FIELD_INDEX;
+							int nFieldIndex = VARIABLE_FIELD_INDEX;
 
 							//通番
 							foreach( VariableItem oVariableItem in m_oLayoutFile.Variables )
@@ -128,7 +128,7 @@ namespace TELRIVIA.MLV5.Common.Print
 									// Sequence fields are numbered per input record before any
 									// split. Every split row of that record therefore shares one
 									// sequence value.
-									SetSequenceValueOfRecord( bFisrtRecord, x, true, oVariableItem, m_oLayoutFile.Variables, aFields );
+									SetSequenceValueOfRecord( bFisrtRecord, nFieldIndex, true, oVariableItem, m_oLayoutFile.Variables, aFields );
 								}
 							}
 
@@ -137,14 +137,14 @@ namespace TELRIVIA.MLV5.Common.Print
 							{
 								// Global variables take the field positions after the layout's
 								// local variables. Layout fields start at index 14.
-								x = VARIABLE_FIELD_INDEX + LocalVariableCount;
+								nFieldIndex = VARIABLE_FIELD_INDEX + LocalVariableCount;
 
 								//通番
 								foreach( VariableItem oVariableItem in m_oGlobalFile.Variables )
 								{
 									if( m_oTargetVariableInfos.CanEdit( EnumPrintVariableReference.Global, oVariableItem.Number ) == true )
 									{
-										SetSequenceValueOfRecord( bFisrtRecord, x, false, oVariableItem, m_oGlobalFile.Variables, aFields );
+										SetSequenceValueOfRecord( bFisrtRecord, nFieldIndex, false, oVariableItem, m_oGlobalFile.Variables, aFields );
 									}
 								}
 							}
