@@ -245,7 +245,7 @@ namespace TELRIVIA.MLV5.Common.Print
                         ReplaceBodyParam("[ErrorCollectionLevel]", ref sCommand, new object[] { qr1.ErrorCorrectionLevel }, null);
                         ReplaceBodyParam("[CellSize]", ref sCommand, new object[] { qr1.CellSize }, null);
                         ReplaceBodyParam("[DataMode]", ref sCommand, new object[] { qr1.InputMode }, null);
-                        ReplaceBodyParam("[Version]", ref sCommand, new object[] { (int)qr1.Version }, null);
+                        ReplaceBodyParam("[Version]", ref sCommand, new object[] { qr1.Version }, null);
                         break;
 
                     case PrinterLibrary.EnumSymbolTypes.QrCode_Model2:
@@ -253,7 +253,7 @@ namespace TELRIVIA.MLV5.Common.Print
                         ReplaceBodyParam("[ErrorCollectionLevel]", ref sCommand, new object[] { qr2.ErrorCorrectionLevel }, null);
                         ReplaceBodyParam("[CellSize]", ref sCommand, new object[] { qr2.CellSize }, null);
                         ReplaceBodyParam("[DataMode]", ref sCommand, new object[] { qr2.InputMode }, null);
-                        ReplaceBodyParam("[Version]", ref sCommand, new object[] { (int)qr2.Version }, null);
+                        ReplaceBodyParam("[Version]", ref sCommand, new object[] { qr2.Version }, null);
                         break;
 
                     case PrinterLibrary.EnumSymbolTypes.SecurityQr:
@@ -273,7 +273,7 @@ namespace TELRIVIA.MLV5.Common.Print
                         ReplaceBodyParam("[MicroQRErrorCollectionLevel]", ref sCommand, new object[] { uqr.ErrorCorrectionLevel }, null);
                         ReplaceBodyParam("[CellSize]", ref sCommand, new object[] { uqr.CellSize }, null);
                         ReplaceBodyParam("[DataMode]", ref sCommand, new object[] { uqr.InputMode }, null);
-                        ReplaceBodyParam("[Version]", ref sCommand, new object[] { (int)uqr.Version }, null);
+                        ReplaceBodyParam("[Version]", ref sCommand, new object[] { uqr.Version }, null);
                         break;
 
                     case PrinterLibrary.EnumSymbolTypes.MaxiCode:
@@ -297,7 +297,7 @@ namespace TELRIVIA.MLV5.Common.Print
                         DesignData.GS1QRSettings gqr = oTwoDimensionCode.TwoDimensionCodeSettings as DesignData.GS1QRSettings;
                         ReplaceBodyParam("[ErrorCollectionLevel]", ref sCommand, new object[] { gqr.ErrorCorrectionLevel }, null);
                         ReplaceBodyParam("[CellSize]", ref sCommand, new object[] { gqr.CellSize }, null);
-                        ReplaceBodyParam("[Version]", ref sCommand, new object[] { (int)gqr.Version }, null);
+                        ReplaceBodyParam("[Version]", ref sCommand, new object[] { gqr.Version }, null);
                         break;
 
                     case PrinterLibrary.EnumSymbolTypes.RmQr:

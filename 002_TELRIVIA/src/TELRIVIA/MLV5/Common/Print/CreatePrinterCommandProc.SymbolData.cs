@@ -298,27 +298,27 @@ namespace TELRIVIA.MLV5.Common.Print
                             if (oSetting is QRModelOneSettings)
                             {
                                 nCellSize = ((QRModelOneSettings)oSetting).CellSize;
-                                nVersion = (int)((QRModelOneSettings)oSetting).Version;
+                                nVersion = ((QRModelOneSettings)oSetting).Version;
                             }
                             else if (oSetting is QRModelTwoSettings)
                             {
                                 nCellSize = ((QRModelTwoSettings)oSetting).CellSize;
-                                nVersion = (int)((QRModelTwoSettings)oSetting).Version;
+                                nVersion = ((QRModelTwoSettings)oSetting).Version;
                             }
                             else if (oSetting is MicroQRSettings)
                             {
                                 nCellSize = ((MicroQRSettings)oSetting).CellSize;
-                                nVersion = (int)((MicroQRSettings)oSetting).Version;
+                                nVersion = ((MicroQRSettings)oSetting).Version;
                             }
                             else if (oSetting is SecurityQRSettings)
                             {
                                 nCellSize = ((SecurityQRSettings)oSetting).CellSize;
-                                nVersion = (int)((SecurityQRSettings)oSetting).Version;
+                                nVersion = ((SecurityQRSettings)oSetting).Version;
                             }
                             else if (oSetting is GS1QRSettings)
                             {
                                 nCellSize = ((GS1QRSettings)oSetting).CellSize;
-                                nVersion = (int)((GS1QRSettings)oSetting).Version;
+                                nVersion = ((GS1QRSettings)oSetting).Version;
                             }
                             else if (oSetting is RMQRSettings)
                             {

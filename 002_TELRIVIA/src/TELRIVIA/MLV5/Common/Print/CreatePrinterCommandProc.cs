@@ -167,7 +167,7 @@ namespace TELRIVIA.MLV5.Common.Print
 
 								// This write makes PrintSettings.PrintNumber current before the
 								// zero check below reads it.
-								m_oPrintOperationSettings.PrintSettings.SortingMarkCutType = (EnumSortingMarkCutType)eSortingMarkCutType;
+								m_oPrintOperationSettings.PrintSettings.SortingMarkCutType = eSortingMarkCutType;
 								m_oPrintOperationSettings.PrintSettings.PrintNumber = nPrintNumber;
 							}
 
