@@ -50,10 +50,10 @@ namespace TELRIVIA.MLV5.Common.Print
             try
             {
                 //フォルダが無い場合は作成する
-                string sFilePath = System.IO.Path.GetDirectoryName(m_sFilePath);
-                if (!System.IO.Directory.Exists(sFilePath))
+                string sFolderPath = System.IO.Path.GetDirectoryName(m_sFilePath);
+                if (!System.IO.Directory.Exists(sFolderPath))
                 {
-                    TELRIVIA.MLV5.Common.File.Library.CreateFolder(sFilePath);
+                    TELRIVIA.MLV5.Common.File.Library.CreateFolder(sFolderPath);
                 }
 
                 //ストリーム作成
