@@ -194,7 +194,7 @@ namespace TELRIVIA.MLV5.Common.Print
                 ReplaceLocateCommand(oTwoDimensionCode.Rotation, oTwoDimensionCode.X, oTwoDimensionCode.Y, oDesignSettings, ref sCommand, ref objSbpl);
 
                 //以下個別パラメータ置き換え
-                int iMicroPdfMaximumNumberOfNullCharacters = 0;
+                int iAutoNullCount = 0;
                 // This stays empty for every type except Security QR. The separator split below
                 // runs only when cipher data was detected for Security QR.
                 string sSQRSeparatorSymbol = string.Empty;
@@ -228,7 +228,7 @@ namespace TELRIVIA.MLV5.Common.Print
                         ReplaceBodyParam("[CellLines]", ref sCommand, new object[] { dmatrix.LineCount }, null);
                         // For DataMatrix, AutoNullCount sets the target length used for zero
                         // padding below. It is also passed into the length placeholders.
-                        iMicroPdfMaximumNumberOfNullCharacters = dmatrix.AutoNullCount;
+                        iAutoNullCount = dmatrix.AutoNullCount;
                         break;
 
                     case PrinterLibrary.EnumSymbolTypes.Gs1_DataMatrix:
@@ -237,7 +237,7 @@ namespace TELRIVIA.MLV5.Common.Print
                         ReplaceBodyParam("[CellSizeY]", ref sCommand, new object[] { gs1dmatrix.CellSizeV }, null);
                         ReplaceBodyParam("[CellNumber]", ref sCommand, new object[] { gs1dmatrix.CellParLine }, null);
                         ReplaceBodyParam("[CellLines]", ref sCommand, new object[] { gs1dmatrix.LineCount }, null);
-                        iMicroPdfMaximumNumberOfNullCharacters = gs1dmatrix.AutoNullCount;
+                        iAutoNullCount = gs1dmatrix.AutoNullCount;
                         break;
 
                     case PrinterLibrary.EnumSymbolTypes.QrCode_Model1:
@@ -371,16 +371,16 @@ namespace TELRIVIA.MLV5.Common.Print
 
                     // Only placeholders present in the chosen template are affected. The
                     // DataMatrix length fields also receive the padding count.
-                    ReplaceBodyParam("[DataLengthDataMatrix]", ref sCommand, new object[] { sDataMatrixData, iMicroPdfMaximumNumberOfNullCharacters }, null);
-                    ReplaceBodyParam("[DataLengthGS1DataMatrix]", ref sCommand, new object[] { sDataMatrixData, iMicroPdfMaximumNumberOfNullCharacters }, null);
+                    ReplaceBodyParam("[DataLengthDataMatrix]", ref sCommand, new object[] { sDataMatrixData, iAutoNullCount }, null);
+                    ReplaceBodyParam("[DataLengthGS1DataMatrix]", ref sCommand, new object[] { sDataMatrixData, iAutoNullCount }, null);
 
                 }
                 else
                 {
                     ReplaceBodyParam("[DataLength]", ref sCommand, new object[] { sDesignObjectData }, encData);
 
-                    ReplaceBodyParam("[DataLengthDataMatrix]", ref sCommand, new object[] { sDesignObjectData, iMicroPdfMaximumNumberOfNullCharacters }, null);
-                    ReplaceBodyParam("[DataLengthGS1DataMatrix]", ref sCommand, new object[] { sDesignObjectData, iMicroPdfMaximumNumberOfNullCharacters }, null);
+                    ReplaceBodyParam("[DataLengthDataMatrix]", ref sCommand, new object[] { sDesignObjectData, iAutoNullCount }, null);
+                    ReplaceBodyParam("[DataLengthGS1DataMatrix]", ref sCommand, new object[] { sDesignObjectData, iAutoNullCount }, null);
                 }
 
                 // The template is turned into bytes with the ASCII encoding, so each character
@@ -445,9 +445,9 @@ namespace TELRIVIA.MLV5.Common.Print
                         // AutoNullCount 10 and 6 bytes of data, 4 zeros are added. Nothing is
                         // added when the count is 0 or the data is already long enough. Only the
                         // DataMatrix types set this count.
-                        if (iMicroPdfMaximumNumberOfNullCharacters > lLength)
+                        if (iAutoNullCount > lLength)
                         {
-                            byte[] arData3 = new byte[iMicroPdfMaximumNumberOfNullCharacters - lLength];
+                            byte[] arData3 = new byte[iAutoNullCount - lLength];
                             for (long lIndex = 0; lIndex < arData3.Length; lIndex++)
                             {
                                 arData3[lIndex] = 0;
