@@ -312,7 +312,7 @@ namespace TELRIVIA.MLV5.Common.Print
                 #region " Build Data to Command "
 
                 string sCipherData = string.Empty;
-                string sDataMatrixData = string.Empty;
+                string sPlainData = string.Empty;
                 if (bSQRManual || bSQRAuto)
                 {
                     if (!string.IsNullOrEmpty(sDesignObjectData) && sDesignObjectData.Contains(sSQRSeparatorSymbol))
@@ -328,7 +328,7 @@ namespace TELRIVIA.MLV5.Common.Print
                         }
                         if (iCipherIndex < 0)
                         {
-                            sDataMatrixData = sDesignObjectData;
+                            sPlainData = sDesignObjectData;
                         }
                         else
                         {
@@ -336,7 +336,7 @@ namespace TELRIVIA.MLV5.Common.Print
                             // the separator is the last character, the data stays empty.
                             if (iCipherIndex + 1 < sDesignObjectData.Length)
                             {
-                                sDataMatrixData = sDesignObjectData.Substring(iCipherIndex + 1);
+                                sPlainData = sDesignObjectData.Substring(iCipherIndex + 1);
                             }
                         }
                     }
@@ -344,7 +344,7 @@ namespace TELRIVIA.MLV5.Common.Print
                     {
                         // Without a separator, the whole value is treated as plain data and the
                         // cipher part stays empty.
-                        sDataMatrixData = sDesignObjectData;
+                        sPlainData = sDesignObjectData;
                     }
                     // The cipher length must be measured in the same encoding that is later used
                     // to write the [Cipher] bytes. Otherwise the length field would not match the
@@ -367,12 +367,12 @@ namespace TELRIVIA.MLV5.Common.Print
                     ReplaceBodyParam("[CipherLength]", ref sCommand, new object[] { string.IsNullOrEmpty(sCipherData) ? 0 : cipherDataLength }, null);
                     // [DataLength] covers only the plain part after the separator, not the whole
                     // value.
-                    ReplaceBodyParam("[DataLength]", ref sCommand, new object[] { sDataMatrixData }, encData);
+                    ReplaceBodyParam("[DataLength]", ref sCommand, new object[] { sPlainData }, encData);
 
                     // Only placeholders present in the chosen template are affected. The
                     // DataMatrix length fields also receive the padding count.
-                    ReplaceBodyParam("[DataLengthDataMatrix]", ref sCommand, new object[] { sDataMatrixData, iAutoNullCount }, null);
-                    ReplaceBodyParam("[DataLengthGS1DataMatrix]", ref sCommand, new object[] { sDataMatrixData, iAutoNullCount }, null);
+                    ReplaceBodyParam("[DataLengthDataMatrix]", ref sCommand, new object[] { sPlainData, iAutoNullCount }, null);
+                    ReplaceBodyParam("[DataLengthGS1DataMatrix]", ref sCommand, new object[] { sPlainData, iAutoNullCount }, null);
 
                 }
                 else
@@ -396,19 +396,19 @@ namespace TELRIVIA.MLV5.Common.Print
                     {
                         if (encData == Encoding.UTF8)
                         {
-                            arData2 = GetByteDataUTF8(sDataMatrixData);
+                            arData2 = GetByteDataUTF8(sPlainData);
                         }
                         else if (encData == Encoding.GetEncoding("shift_jis"))
                         {
-                            arData2 = GetByteDataShiftJIS(sDataMatrixData);
+                            arData2 = GetByteDataShiftJIS(sPlainData);
                         }
                         else if (encData == Encoding.GetEncoding("IBM00858"))
                         {
-                            arData2 = GetByteDataIBM00858(sDataMatrixData);
+                            arData2 = GetByteDataIBM00858(sPlainData);
                         }
                         else
                         {
-                            arData2 = GetByteData(sDataMatrixData);
+                            arData2 = GetByteData(sPlainData);
                         }
                     }
                     else
