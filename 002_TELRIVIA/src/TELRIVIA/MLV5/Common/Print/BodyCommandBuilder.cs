@@ -194,7 +194,7 @@ namespace TELRIVIA.MLV5.Common.Print
                 ReplaceLocateCommand(oTwoDimensionCode.Rotation, oTwoDimensionCode.X, oTwoDimensionCode.Y, oDesignSettings, ref sCommand, ref objSbpl);
 
                 //以下個別パラメータ置き換え
-                int iMicroPdfMaximumNumberOfNullCharacters = 0;
+                int iAutoNullCount = 0;
                 // This stays empty for every type except Security QR. The separator split below
                 // runs only when cipher data was detected for Security QR.
                 string sSQRSeparatorSymbol = string.Empty;
@@ -228,7 +228,7 @@ namespace TELRIVIA.MLV5.Common.Print
                         ReplaceBodyParam("[CellLines]", ref sCommand, new object[] { dmatrix.LineCount }, null);
                         // For DataMatrix, AutoNullCount sets the target length used for zero
                         // padding below. It is also passed into the length placeholders.
-                        iMicroPdfMaximumNumberOfNullCharacters = dmatrix.AutoNullCount;
+                        iAutoNullCount = dmatrix.AutoNullCount;
                         break;
 
                     case PrinterLibrary.EnumSymbolTypes.Gs1_DataMatrix:
@@ -237,7 +237,7 @@ namespace TELRIVIA.MLV5.Common.Print
                         ReplaceBodyParam("[CellSizeY]", ref sCommand, new object[] { gs1dmatrix.CellSizeV }, null);
                         ReplaceBodyParam("[CellNumber]", ref sCommand, new object[] { gs1dmatrix.CellParLine }, null);
                         ReplaceBodyParam("[CellLines]", ref sCommand, new object[] { gs1dmatrix.LineCount }, null);
-                        iMicroPdfMaximumNumberOfNullCharacters = gs1dmatrix.AutoNullCount;
+                        iAutoNullCount = gs1dmatrix.AutoNullCount;
                         break;
 
                     case PrinterLibrary.EnumSymbolTypes.QrCode_Model1:
@@ -245,7 +245,7 @@ namespace TELRIVIA.MLV5.Common.Print
                         ReplaceBodyParam("[ErrorCollectionLevel]", ref sCommand, new object[] { qr1.ErrorCorrectionLevel }, null);
                         ReplaceBodyParam("[CellSize]", ref sCommand, new object[] { qr1.CellSize }, null);
                         ReplaceBodyParam("[DataMode]", ref sCommand, new object[] { qr1.InputMode }, null);
-                        ReplaceBodyParam("[Version]", ref sCommand, new object[] { (int)qr1.Version }, null);
+                        ReplaceBodyParam("[Version]", ref sCommand, new object[] { qr1.Version }, null);
                         break;
 
                     case PrinterLibrary.EnumSymbolTypes.QrCode_Model2:
@@ -253,7 +253,7 @@ namespace TELRIVIA.MLV5.Common.Print
                         ReplaceBodyParam("[ErrorCollectionLevel]", ref sCommand, new object[] { qr2.ErrorCorrectionLevel }, null);
                         ReplaceBodyParam("[CellSize]", ref sCommand, new object[] { qr2.CellSize }, null);
                         ReplaceBodyParam("[DataMode]", ref sCommand, new object[] { qr2.InputMode }, null);
-                        ReplaceBodyParam("[Version]", ref sCommand, new object[] { (int)qr2.Version }, null);
+                        ReplaceBodyParam("[Version]", ref sCommand, new object[] { qr2.Version }, null);
                         break;
 
                     case PrinterLibrary.EnumSymbolTypes.SecurityQr:
@@ -273,7 +273,7 @@ namespace TELRIVIA.MLV5.Common.Print
                         ReplaceBodyParam("[MicroQRErrorCollectionLevel]", ref sCommand, new object[] { uqr.ErrorCorrectionLevel }, null);
                         ReplaceBodyParam("[CellSize]", ref sCommand, new object[] { uqr.CellSize }, null);
                         ReplaceBodyParam("[DataMode]", ref sCommand, new object[] { uqr.InputMode }, null);
-                        ReplaceBodyParam("[Version]", ref sCommand, new object[] { (int)uqr.Version }, null);
+                        ReplaceBodyParam("[Version]", ref sCommand, new object[] { uqr.Version }, null);
                         break;
 
                     case PrinterLibrary.EnumSymbolTypes.MaxiCode:
@@ -297,7 +297,7 @@ namespace TELRIVIA.MLV5.Common.Print
                         DesignData.GS1QRSettings gqr = oTwoDimensionCode.TwoDimensionCodeSettings as DesignData.GS1QRSettings;
                         ReplaceBodyParam("[ErrorCollectionLevel]", ref sCommand, new object[] { gqr.ErrorCorrectionLevel }, null);
                         ReplaceBodyParam("[CellSize]", ref sCommand, new object[] { gqr.CellSize }, null);
-                        ReplaceBodyParam("[Version]", ref sCommand, new object[] { (int)gqr.Version }, null);
+                        ReplaceBodyParam("[Version]", ref sCommand, new object[] { gqr.Version }, null);
                         break;
 
                     case PrinterLibrary.EnumSymbolTypes.RmQr:
@@ -312,7 +312,7 @@ namespace TELRIVIA.MLV5.Common.Print
                 #region " Build Data to Command "
 
                 string sCipherData = string.Empty;
-                string sDataMatrixData = string.Empty;
+                string sPlainData = string.Empty;
                 if (bSQRManual || bSQRAuto)
                 {
                     if (!string.IsNullOrEmpty(sDesignObjectData) && sDesignObjectData.Contains(sSQRSeparatorSymbol))
@@ -328,7 +328,7 @@ namespace TELRIVIA.MLV5.Common.Print
                         }
                         if (iCipherIndex < 0)
                         {
-                            sDataMatrixData = sDesignObjectData;
+                            sPlainData = sDesignObjectData;
                         }
                         else
                         {
@@ -336,7 +336,7 @@ namespace TELRIVIA.MLV5.Common.Print
                             // the separator is the last character, the data stays empty.
                             if (iCipherIndex + 1 < sDesignObjectData.Length)
                             {
-                                sDataMatrixData = sDesignObjectData.Substring(iCipherIndex + 1);
+                                sPlainData = sDesignObjectData.Substring(iCipherIndex + 1);
                             }
                         }
                     }
@@ -344,7 +344,7 @@ namespace TELRIVIA.MLV5.Common.Print
                     {
                         // Without a separator, the whole value is treated as plain data and the
                         // cipher part stays empty.
-                        sDataMatrixData = sDesignObjectData;
+                        sPlainData = sDesignObjectData;
                     }
                     // The cipher length must be measured in the same encoding that is later used
                     // to write the [Cipher] bytes. Otherwise the length field would not match the
@@ -367,20 +367,20 @@ namespace TELRIVIA.MLV5.Common.Print
                     ReplaceBodyParam("[CipherLength]", ref sCommand, new object[] { string.IsNullOrEmpty(sCipherData) ? 0 : cipherDataLength }, null);
                     // [DataLength] covers only the plain part after the separator, not the whole
                     // value.
-                    ReplaceBodyParam("[DataLength]", ref sCommand, new object[] { sDataMatrixData }, encData);
+                    ReplaceBodyParam("[DataLength]", ref sCommand, new object[] { sPlainData }, encData);
 
                     // Only placeholders present in the chosen template are affected. The
                     // DataMatrix length fields also receive the padding count.
-                    ReplaceBodyParam("[DataLengthDataMatrix]", ref sCommand, new object[] { sDataMatrixData, iMicroPdfMaximumNumberOfNullCharacters }, null);
-                    ReplaceBodyParam("[DataLengthGS1DataMatrix]", ref sCommand, new object[] { sDataMatrixData, iMicroPdfMaximumNumberOfNullCharacters }, null);
+                    ReplaceBodyParam("[DataLengthDataMatrix]", ref sCommand, new object[] { sPlainData, iAutoNullCount }, null);
+                    ReplaceBodyParam("[DataLengthGS1DataMatrix]", ref sCommand, new object[] { sPlainData, iAutoNullCount }, null);
 
                 }
                 else
                 {
                     ReplaceBodyParam("[DataLength]", ref sCommand, new object[] { sDesignObjectData }, encData);
 
-                    ReplaceBodyParam("[DataLengthDataMatrix]", ref sCommand, new object[] { sDesignObjectData, iMicroPdfMaximumNumberOfNullCharacters }, null);
-                    ReplaceBodyParam("[DataLengthGS1DataMatrix]", ref sCommand, new object[] { sDesignObjectData, iMicroPdfMaximumNumberOfNullCharacters }, null);
+                    ReplaceBodyParam("[DataLengthDataMatrix]", ref sCommand, new object[] { sDesignObjectData, iAutoNullCount }, null);
+                    ReplaceBodyParam("[DataLengthGS1DataMatrix]", ref sCommand, new object[] { sDesignObjectData, iAutoNullCount }, null);
                 }
 
                 // The template is turned into bytes with the ASCII encoding, so each character
@@ -396,19 +396,19 @@ namespace TELRIVIA.MLV5.Common.Print
                     {
                         if (encData == Encoding.UTF8)
                         {
-                            arData2 = GetByteDataUTF8(sDataMatrixData);
+                            arData2 = GetByteDataUTF8(sPlainData);
                         }
                         else if (encData == Encoding.GetEncoding("shift_jis"))
                         {
-                            arData2 = GetByteDataShiftJIS(sDataMatrixData);
+                            arData2 = GetByteDataShiftJIS(sPlainData);
                         }
                         else if (encData == Encoding.GetEncoding("IBM00858"))
                         {
-                            arData2 = GetByteDataIBM00858(sDataMatrixData);
+                            arData2 = GetByteDataIBM00858(sPlainData);
                         }
                         else
                         {
-                            arData2 = GetByteData(sDataMatrixData);
+                            arData2 = GetByteData(sPlainData);
                         }
                     }
                     else
@@ -445,9 +445,9 @@ namespace TELRIVIA.MLV5.Common.Print
                         // AutoNullCount 10 and 6 bytes of data, 4 zeros are added. Nothing is
                         // added when the count is 0 or the data is already long enough. Only the
                         // DataMatrix types set this count.
-                        if (iMicroPdfMaximumNumberOfNullCharacters > lLength)
+                        if (iAutoNullCount > lLength)
                         {
-                            byte[] arData3 = new byte[iMicroPdfMaximumNumberOfNullCharacters - lLength];
+                            byte[] arData3 = new byte[iAutoNullCount - lLength];
                             for (long lIndex = 0; lIndex < arData3.Length; lIndex++)
                             {
                                 arData3[lIndex] = 0;
