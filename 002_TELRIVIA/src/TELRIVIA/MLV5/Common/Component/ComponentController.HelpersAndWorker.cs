@@ -551,21 +551,21 @@ namespace TELRIVIA.MLV5.Common.Component
             // Returns an empty string for any result without a message here, including success.
             switch (nResult)
             {
-                case (int)Const.Error.COMMUNICATION_UNOPEN:
+                case Const.Error.COMMUNICATION_UNOPEN:
                     return "Port is not open.";
-                case (int)Const.Error.COMMUNICATION_SEND:
+                case Const.Error.COMMUNICATION_SEND:
                     return "An error occurred while sending command.";
-                case (int)Const.Error.COMMUNICATION_SENDTIMEOUT:
+                case Const.Error.COMMUNICATION_SENDTIMEOUT:
                     return "An timeout occurred while sending command.";
-                case (int)Const.Error.COMMUNICATION_RECV:
+                case Const.Error.COMMUNICATION_RECV:
                     return "An error occurred while receiving response.";
-                case (int)Const.Error.COMMUNICATION_RECVTIMEOUT:
+                case Const.Error.COMMUNICATION_RECVTIMEOUT:
                     return "An timeout occurred while receiving response.";
-                case (int)Const.Error.CODE_COMMAND_EMPTY:
+                case Const.Error.CODE_COMMAND_EMPTY:
                     return "Command is empty.";
-                case (int)Const.Error.CODE_DONOT_SUPORT:
+                case Const.Error.CODE_DONOT_SUPORT:
                     return "Not Support.";
-                case (int)Const.Error.CODE_INVALID_ARRAY:
+                case Const.Error.CODE_INVALID_ARRAY:
                     return "Command is invalid array.";
             }
 
@@ -684,7 +684,7 @@ namespace TELRIVIA.MLV5.Common.Component
         /// <returns>プリントキュー</returns>
         private PrintQueue GetPrintQueue(string PrinterDriverName, out int nResult)
         {
-            nResult = (int)Const.Error.SUCCEED;
+            nResult = Const.Error.SUCCEED;
             LocalPrintServer oLocalPrinterServer = null;
             oLocalPrinterServer = new LocalPrintServer();
 
@@ -709,12 +709,12 @@ namespace TELRIVIA.MLV5.Common.Component
                     if ((uint)ePr.HResult == 0x80070005)
                     {
                         // アクセス権限エラー
-                        nResult = (int)Const.Error.CODE_PRINTER_ACCESS_FAILED;
+                        nResult = Const.Error.CODE_PRINTER_ACCESS_FAILED;
                     }
                     else
                     {
                         // ドライバ名取得失敗
-                        nResult = (int)Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
+                        nResult = Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
                     }
                 }
             }
@@ -1064,7 +1064,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     }
 
                     // 実行結果を戻す
-                    oWorker.ReportProgress((int)Const.Event.CancelStatus, nResult);
+                    oWorker.ReportProgress(Const.Event.CancelStatus, nResult);
                 }
 
                 /*******************************
@@ -1120,7 +1120,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // コールバック処理を実行
-                        oWorker.ReportProgress((int)Const.Event.OutputStatus, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID, JobName = oOutParam.OutputParam.JobName, Result = nRs });
+                        oWorker.ReportProgress(Const.Event.OutputStatus, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID, JobName = oOutParam.OutputParam.JobName, Result = nRs });
                     }
                     // ヘッダーファイルの出力処理を行う場合
                     else if (oOutParam.MethodType == MethodTypes.OutputHeader)
@@ -1152,7 +1152,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // コールバック処理実行
-                        oWorker.ReportProgress((int)Const.Event.OutputStatus, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID, JobName = oOutParam.OutputParam.JobName, Result = nRs });
+                        oWorker.ReportProgress(Const.Event.OutputStatus, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID, JobName = oOutParam.OutputParam.JobName, Result = nRs });
                     }
                     // テールファイルの出力処理を行う場合
                     else if (oOutParam.MethodType == MethodTypes.OutputTail)
@@ -1184,7 +1184,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // コールバック処理実行
-                        oWorker.ReportProgress((int)Const.Event.OutputStatus, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID,
+                        oWorker.ReportProgress(Const.Event.OutputStatus, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID,
                                                JobName = oOutParam.OutputParam.JobName, Result = nRs });
                     }
                     //拡張コマンド送信処理を実行
@@ -1199,7 +1199,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)Const.Event.ExOutputStatus, nRs);
+                        oWorker.ReportProgress(Const.Event.ExOutputStatus, nRs);
                     }
                     //拡張コマンド送信処理を実行
                     else if (oOutParam.MethodType == MethodTypes.ExOutputB)
@@ -1209,9 +1209,9 @@ namespace TELRIVIA.MLV5.Common.Component
                         // callers.
                         int nRs = this.ExOutputPrc(oOutParam.ByteCommand);
                         //エラー(NoneCommand)のリターンコードをInvalidCommandByteに置き換え
-                        if (nRs == (int)Const.Error.CODE_COMMAND_EMPTY)
+                        if (nRs == Const.Error.CODE_COMMAND_EMPTY)
                         {
-                            nRs = (int)Const.Error.CODE_INVALID_ARRAY;
+                            nRs = Const.Error.CODE_INVALID_ARRAY;
                         }
 
                         //ログファイルを書き出す
@@ -1222,7 +1222,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)Const.Event.ExOutputStatus, nRs);
+                        oWorker.ReportProgress(Const.Event.ExOutputStatus, nRs);
                     }
                     // データ送信処理が有った場合
                     else if (oOutParam.MethodType == MethodTypes.SendStringData)
@@ -1239,7 +1239,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)Const.Event.SendDataStatus, new SendDataStatusParam { Result = nRs, InputDataType = oOutParam.InputDataType, InputData = bSendData });
+                        oWorker.ReportProgress(Const.Event.SendDataStatus, new SendDataStatusParam { Result = nRs, InputDataType = oOutParam.InputDataType, InputData = bSendData });
                     }
                     // データ送信処理が有った場合
                     else if (oOutParam.MethodType == MethodTypes.SendRawData)
@@ -1250,9 +1250,9 @@ namespace TELRIVIA.MLV5.Common.Component
                         // raw byte sends.
                         int nRs = this.SendDataPrc(oOutParam.ByteCommand, oOutParam.Length, oOutParam.EndChar, out bSendData);
                         //エラー(NoneCommand)のリターンコードをInvalidCommandByteに置き換え
-                        if (nRs == (int)Const.Error.CODE_COMMAND_EMPTY)
+                        if (nRs == Const.Error.CODE_COMMAND_EMPTY)
                         {
-                            nRs = (int)Const.Error.CODE_INVALID_ARRAY;
+                            nRs = Const.Error.CODE_INVALID_ARRAY;
                         }
 
                         //ログファイルを書き出す
@@ -1263,7 +1263,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)Const.Event.SendDataStatus, new SendDataStatusParam { Result = nRs, InputDataType = oOutParam.InputDataType, InputData = bSendData });
+                        oWorker.ReportProgress(Const.Event.SendDataStatus, new SendDataStatusParam { Result = nRs, InputDataType = oOutParam.InputDataType, InputData = bSendData });
                     }
                     // ステータス取得が有った場合
                     else if (oOutParam.MethodType == MethodTypes.GetStatus)
@@ -1282,7 +1282,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)Const.Event.RecvStatus, new RecvStatusParam { Status = sStatus, Result = nRs });
+                        oWorker.ReportProgress(Const.Event.RecvStatus, new RecvStatusParam { Status = sStatus, Result = nRs });
                     }
                     // カット処理が有った場合
                     else if (oOutParam.MethodType == MethodTypes.Cut)
@@ -1297,7 +1297,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)Const.Event.CutStatus, nRs);
+                        oWorker.ReportProgress(Const.Event.CutStatus, nRs);
                     }
                 }
 

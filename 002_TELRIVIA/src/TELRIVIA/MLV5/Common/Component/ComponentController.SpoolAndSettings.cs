@@ -147,7 +147,7 @@ namespace TELRIVIA.MLV5.Common.Component
                             oCloudClp.GetPrintersOnlyPrinterList( sThreadId, true, false );
                         }
                         catch ( TimeoutException ) {
-                            nRet = ( int )Const.Error.CODE_SAS_TIMEOUT;
+                            nRet = Const.Error.CODE_SAS_TIMEOUT;
                             return nRet;
                         }
                         finally {
@@ -220,7 +220,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                         // On timeout the method returns at once, skipping the
                                         // SetCloudAPIResult call after this block, so the status
                                         // from the list request is the one left recorded.
-                                        nRet = (int)Const.Error.CODE_SAS_TIMEOUT;
+                                        nRet = Const.Error.CODE_SAS_TIMEOUT;
                                         return nRet;
                                     }
                                     catch (Exception) {
@@ -242,7 +242,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                         }
                                     }
                                     catch ( TimeoutException ) {
-                                        nRet = ( int )Const.Error.CODE_SAS_TIMEOUT;
+                                        nRet = Const.Error.CODE_SAS_TIMEOUT;
                                         return nRet;
                                     }
                                     catch ( Exception ) {
@@ -463,7 +463,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                 sClpCode = string.Empty;
                                 SetCloudAPIResult( sClpResultStatus, sClpCode, false );
 
-                                nRet = ( int )Const.Error.CODE_SAS_TIMEOUT;
+                                nRet = Const.Error.CODE_SAS_TIMEOUT;
                                 return nRet;
                             }
 
@@ -515,7 +515,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                         sClpCode = string.Empty;
                                         SetCloudAPIResult( sClpResultStatus, sClpCode, false );
 
-                                        nRet = ( int )Const.Error.CODE_SAS_TIMEOUT;
+                                        nRet = Const.Error.CODE_SAS_TIMEOUT;
                                         return nRet;
                                     }
 
@@ -551,7 +551,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                                     sClpResultStatus = cancel.Status.ToString();
                                                 }
                                                 else {
-                                                    nRet = (int)Const.Error.CODE_PRINTER_JOB_CLEAR_PARTIALLY_FAILED;
+                                                    nRet = Const.Error.CODE_PRINTER_JOB_CLEAR_PARTIALLY_FAILED;
                                                     sClpResultStatus = cancel.Status.ToString();
                                                     break;
                                                 }
@@ -562,7 +562,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                             sClpCode = string.Empty;
                                             SetCloudAPIResult( sClpResultStatus, sClpCode, false );
 
-                                            nRet = ( int )Const.Error.CODE_SAS_TIMEOUT;
+                                            nRet = Const.Error.CODE_SAS_TIMEOUT;
                                             return nRet;
                                         }
                                     }
@@ -589,7 +589,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                                         sClpResultStatus = cancel.Status.ToString();
                                                     }
                                                     else {
-                                                        nRet = (int)Const.Error.CODE_PRINTER_SPECIFIED_JOB_CLEAR_FAILED;
+                                                        nRet = Const.Error.CODE_PRINTER_SPECIFIED_JOB_CLEAR_FAILED;
                                                         sClpResultStatus = cancel.Status.ToString();
                                                         break;
                                                     }
@@ -601,7 +601,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                                 sClpCode = string.Empty;
                                                 SetCloudAPIResult( sClpResultStatus, sClpCode, false );
 
-                                                nRet = ( int )Const.Error.CODE_SAS_TIMEOUT;
+                                                nRet = Const.Error.CODE_SAS_TIMEOUT;
                                                 return nRet;
                                             }
                                         }
