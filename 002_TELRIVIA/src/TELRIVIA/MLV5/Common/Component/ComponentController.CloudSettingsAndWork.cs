@@ -469,7 +469,7 @@ namespace TELRIVIA.MLV5.Common.Component
             {
                 this.LastError = oEx;
                 EventLog.TryWriteEntry(this.LastError, EventLogEntryType.Warning);
-                oArg.Result = 201;			// プリンタ転送に失敗 内部エラー
+                oArg.Result = Const.Error.CODE_UNKNOWN_ERROR1;			// プリンタ転送に失敗 内部エラー
             }
         }
 
@@ -484,11 +484,11 @@ namespace TELRIVIA.MLV5.Common.Component
             // 印刷
             if (this.m_oCommunication == null)
             {
-                return 5;
+                return Const.Error.COMMUNICATION_UNOPEN;
             }
             if (!System.IO.File.Exists(oOutputParam.LayoutPath) || oOutputParam.LayoutFile == null)
             {
-                return 51;			// レイアウトファイルが不正
+                return Const.Error.CODE_LOAD_LAYOUT;			// レイアウトファイルが不正
             }
 
             // ML*文書作成アプリケーションとメジャーバージョンが同じだったらMLFileの最大値を使用する
@@ -509,12 +509,12 @@ namespace TELRIVIA.MLV5.Common.Component
             // IsFileForwardCompatibleError is set. Otherwise printing continues.
             if (nMLFileVersion < nFileVersion && this.m_oMLComponentSettings.IsFileForwardCompatibleError)
             {
-                return 61;
+                return Const.Error.CODE_INVALID_FILEVER;
             }
 
             if (!MLV5.Common.Design.Library.CheckCreateSymbolObject() && this.m_oCommunication is CommunicationDocument)
             {
-                return 150;			// オブジェクト作成に失敗
+                return Const.Error.CODE_CANNOT_USE_BDC32;			// オブジェクト作成に失敗
             }
 
             // Color layouts must go through document printing, and label layouts through command
@@ -532,15 +532,15 @@ namespace TELRIVIA.MLV5.Common.Component
             {
                 if (eOutputType == OutputTypes.Layout)
                 {
-                    return 151;			// 印刷データ種別がレイアウト以外
+                    return Const.Error.CODE_MISMATCH_SETTINGS_LAYOUT;			// 印刷データ種別がレイアウト以外
                 }
                 else if (eOutputType == OutputTypes.Header)
                 {
-                    return 152;			// 印刷データ種別がヘッダー以外
+                    return Const.Error.CODE_MISMATCH_SETTINGS_HEADER;			// 印刷データ種別がヘッダー以外
                 }
                 else if (eOutputType == OutputTypes.Tail)
                 {
-                    return 153;			// 印刷データ種別がテール以外
+                    return Const.Error.CODE_MISMATCH_SETTINGS_TAIL;			// 印刷データ種別がテール以外
                 }
                 else
                 {
@@ -555,7 +555,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         this.LastError = oEx;
                         EventLog.TryWriteEntry(this.LastError, EventLogEntryType.Warning);
                     }
-                    return 201;
+                    return Const.Error.CODE_UNKNOWN_ERROR1;
                 }
             }
 
@@ -565,13 +565,13 @@ namespace TELRIVIA.MLV5.Common.Component
                 bool bResult = oOutputParam.LayoutFile.InputSettings.PrintOperationSettings.HeaderTailSettings.HasHeaderOutput;
                 if (!bResult)
                 {
-                    return 820;
+                    return Const.Error.CODE_EMPTY_HEAD;
                 }
 
                 string headerName = oOutputParam.LayoutFile.InputSettings.PrintOperationSettings.HeaderTailSettings.HeaderFileName;
                 if (string.IsNullOrEmpty(headerName))
                 {
-                    return 820;
+                    return Const.Error.CODE_EMPTY_HEAD;
                 }
 
                 // RootedPathに変換
@@ -581,7 +581,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 }
                 if (!System.IO.File.Exists(headerName))
                 {
-                    return 101;			// 挿入Header指定ファイルが見つからない				
+                    return Const.Error.CODE_LOAD_HEAD;			// 挿入Header指定ファイルが見つからない				
                 }
             }        
 
@@ -591,13 +591,13 @@ namespace TELRIVIA.MLV5.Common.Component
                 bool bResult = oOutputParam.LayoutFile.InputSettings.PrintOperationSettings.HeaderTailSettings.HasTailOutput;
                 if (!bResult)
                 {
-                    return 821;
+                    return Const.Error.CODE_EMPTY_TAIL;
                 }
 
                 string tailName = oOutputParam.LayoutFile.InputSettings.PrintOperationSettings.HeaderTailSettings.TailFileName;
                 if (string.IsNullOrEmpty(tailName))
                 {
-                    return 821;
+                    return Const.Error.CODE_EMPTY_TAIL;
                 }
 
                 // RootedPathに変換
@@ -607,7 +607,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 }
                 if (!System.IO.File.Exists(tailName))
                 {
-                    return 102;			// 挿入Tail指定ファイルが見つからない					
+                    return Const.Error.CODE_LOAD_TAIL;			// 挿入Tail指定ファイルが見つからない					
                 }
             }
 
@@ -619,11 +619,11 @@ namespace TELRIVIA.MLV5.Common.Component
                 {
                     if (oOutputParam.LayoutFile.DesignSettings.PrinterBothSide)
                     {
-                        return 803;		// 制約事項に違反
+                        return Const.Error.CODE_FORMOVERLAY_TYPE;		// 制約事項に違反
                     }
                     else if (oOutputParam.LayoutFile.DesignSettings.MultipleSettings.IsMultiple)
                     {
-                        return 803;		// 制約事項に違反
+                        return Const.Error.CODE_FORMOVERLAY_TYPE;		// 制約事項に違反
                     }
                 }
 
@@ -637,7 +637,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         {
                             if (!oOutputParam.LayoutFile.DesignSettings.MultipleSettings.IsMultiple)
                             {
-                                return 804;		// 制約事項に違反
+                                return Const.Error.CODE_INVALID_PRNDATAARRAY;		// 制約事項に違反
                             }
                         }
                     }
@@ -667,7 +667,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 }
                 if (oPrinter == null)
                 {
-                    return 52;			// プリンタ情報の取得に失敗
+                    return Const.Error.CODE_LOAD_PRINTER;			// プリンタ情報の取得に失敗
                 }
 
                 // PrintDocument()を利用する項目とコマンド生成の共用項目は外部から情報を付加する
@@ -809,7 +809,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                 {
                                     var sLastPrintErrorCorection = oCreatePrinterCommandProc.PrintErrorCorection[oCreatePrinterCommandProc.PrintErrorCorection.Count - 1];
                                     int nErrorCode = MLComponentErrorConverter.ConvertPrintError(sLastPrintErrorCorection);
-                                    if (nErrorCode == 201 || nErrorCode == 202)
+                                    if (nErrorCode == Const.Error.CODE_UNKNOWN_ERROR1 || nErrorCode == Const.Error.CODE_UNKNOWN_ERROR2)
                                     {
                                         try
                                         {
@@ -834,7 +834,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                         this.LastError = oEx;
                                         EventLog.TryWriteEntry(this.LastError, EventLogEntryType.Warning);
                                     }    
-                                    return 202;
+                                    return Const.Error.CODE_UNKNOWN_ERROR2;
                                 }
 
                             case EnumResult.OK:
@@ -942,7 +942,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     {
                         this.LastError = oEx;
                         EventLog.TryWriteEntry(this.LastError, EventLogEntryType.Warning);
-                        return 202;			// 印刷処理が正しく動作してない。内部エラー
+                        return Const.Error.CODE_UNKNOWN_ERROR2;			// 印刷処理が正しく動作してない。内部エラー
                     }
                 }
                 finally
@@ -1017,7 +1017,7 @@ namespace TELRIVIA.MLV5.Common.Component
             {
                 this.LastError = oEx;
                 EventLog.TryWriteEntry(this.LastError, EventLogEntryType.Warning);
-                return 201;			// プリンタ転送に失敗 内部エラー
+                return Const.Error.CODE_UNKNOWN_ERROR1;			// プリンタ転送に失敗 内部エラー
             }
         }
 
@@ -1031,11 +1031,11 @@ namespace TELRIVIA.MLV5.Common.Component
         {
             if (this.m_oCommunication == null)
             {
-                return 5;   // コマンド転送に失敗
+                return Const.Error.COMMUNICATION_UNOPEN;   // コマンド転送に失敗
             }
             if (this.m_oCommunication is CommunicationDocument)
             {
-                return 55;  // 制約事項
+                return Const.Error.CODE_DONOT_SUPORT;  // 制約事項
             }
 
             byte[] buffer = null;
@@ -1051,7 +1051,7 @@ namespace TELRIVIA.MLV5.Common.Component
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return 54;  // Commandの指定が不正
+                return Const.Error.CODE_COMMAND_EMPTY;  // Commandの指定が不正
             }
 
             if (this.m_oCommunication is CommunicationUsb)
@@ -1102,11 +1102,11 @@ namespace TELRIVIA.MLV5.Common.Component
             // 判定
             if (this.m_oCommunication == null)
             {
-                return 5;
+                return Const.Error.COMMUNICATION_UNOPEN;
             }
             if (this.m_oCommunication is CommunicationDocument)
             {
-                return 55;
+                return Const.Error.CODE_DONOT_SUPORT;
             }
 
             byte[] buffer = null;
@@ -1120,7 +1120,7 @@ namespace TELRIVIA.MLV5.Common.Component
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return 54;
+                return Const.Error.CODE_COMMAND_EMPTY;
             }
 
             // returnで抜ける時にタイムアウト値を戻してくれる如意棒
@@ -1253,7 +1253,7 @@ namespace TELRIVIA.MLV5.Common.Component
                             if (checkMaxMilliseconds < checkMilliseconds)
                             {
                                 // タイムアウト
-                                return 10;
+                                return Const.Error.COMMUNICATION_RECVTIMEOUT;
                             }
 
                             // データがまだ到着していないのでスレッドのスケジュールに余裕を与えて受信を待つ
@@ -1289,7 +1289,7 @@ namespace TELRIVIA.MLV5.Common.Component
             // communication return 55.
             if (this.m_oCommunication is CommunicationDriver || this.m_oCommunication is CommunicationDocument || this.m_oCommunication is CommunicationFile)
             {
-                return 55;	// 制約事項
+                return Const.Error.CODE_DONOT_SUPORT;	// 制約事項
             }
 
             byte[] abyStatus;
@@ -1329,11 +1329,11 @@ namespace TELRIVIA.MLV5.Common.Component
         {
             if (this.m_oCommunication == null)
             {
-                return 5;   //	カットコマンド転送に失敗
+                return Const.Error.COMMUNICATION_UNOPEN;   //	カットコマンド転送に失敗
             }
             if (this.m_oCommunication is CommunicationDocument)
             {
-                return 55;	// 制約事項
+                return Const.Error.CODE_DONOT_SUPORT;	// 制約事項
             }
 
             TELRIVIA.MLV5.Common.Printer.Printer oPrinter = null;
@@ -1354,13 +1354,13 @@ namespace TELRIVIA.MLV5.Common.Component
 
                 if (nMLFileVersion < nFileVersion && this.m_oMLComponentSettings.IsFileForwardCompatibleError)
                 {
-                    return 61;
+                    return Const.Error.CODE_INVALID_FILEVER;
                 }
 
                 // Color-printer layouts have no cut command and return 55.
                 if (oOutputParam.LayoutFile.DesignSettings.DeviceType == EnumDeviceType.ColorPrinter)
                 {
-                    return 55;
+                    return Const.Error.CODE_DONOT_SUPORT;
                 }
 
                 this.m_oPrinterManager.EnablePrinterDriver = false;
@@ -1374,12 +1374,12 @@ namespace TELRIVIA.MLV5.Common.Component
             if (oPrinter == null)
             {
                 // プリンタ情報の取得に失敗
-                return 53;
+                return Const.Error.CODE_FIND_CUT_COMMAND;
             }
             sCutCommand = oPrinter.PrinterInfo.MLComponent.CutCommand;
             if (string.IsNullOrEmpty(sCutCommand))
             {
-                return 53;  // プリンタ情報の取得に失敗
+                return Const.Error.CODE_FIND_CUT_COMMAND;  // プリンタ情報の取得に失敗
             }
 
             // In the stored cut command, '^', '{' and '}' are placeholders for ESC (27), STX (2)
@@ -1441,13 +1441,13 @@ namespace TELRIVIA.MLV5.Common.Component
             // プリンタへ転送
             if (this.m_oCommunication == null)
             {
-                return 5;   // コマンド転送に失敗
+                return Const.Error.COMMUNICATION_UNOPEN;   // コマンド転送に失敗
             }
             // Driver communication is allowed for cancel, but document and file communication are
             // not.
             if (this.m_oCommunication is CommunicationDocument || this.m_oCommunication is CommunicationFile)
             {
-                return 55;  // 制約事項
+                return Const.Error.CODE_DONOT_SUPORT;  // 制約事項
             }
 
             // Cancel is the single byte 0x18. Unlike the other sends, USB is not special-cased

@@ -525,7 +525,7 @@ namespace TELRIVIA.MLV5.Common.Component
 			{
 				this.LastError = lastError;
                 EventLog.TryWriteEntry(this.LastError, System.Diagnostics.EventLogEntryType.Warning);
-                result2 = 201;
+                result2 = Const.Error.CODE_UNKNOWN_ERROR1;
 				return result2;
 			}
 			result2 = result;
@@ -599,7 +599,7 @@ namespace TELRIVIA.MLV5.Common.Component
 			{
 				this.LastError = lastError;
                 EventLog.TryWriteEntry(this.LastError, System.Diagnostics.EventLogEntryType.Warning);
-                result2 = 201;
+                result2 = Const.Error.CODE_UNKNOWN_ERROR1;
 				return result2;
 			}
 			result2 = result;
@@ -648,7 +648,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
                     }
                     catch {
-                        return 57;
+                        return Const.Error.CODE_INVALID_PRNDATA;
                     }
 					
 				}
@@ -690,7 +690,7 @@ namespace TELRIVIA.MLV5.Common.Component
 			{
 				if (bPrintQtyCheck)
 				{
-					return 802;
+					return Const.Error.CODE_PRINTQTY_EMPTY;
 				}
 				num = 1;
 				switch (this.ComponentType)
