@@ -493,37 +493,37 @@ namespace TELRIVIA.MLV5.Common.Component
             // -4 both map to 10.
             switch (nCommunicationError)
             {
-                case -99:
-                    return 55;
-                case -1:
-                    return 4;
-                case -2:
-                    return 7;
-                case -20:
-                    return 8;
-                case -3:
-                    return 9;
-                case -18: // MLComponentではタイムアウトと同じ
-                case -4:
-                    return 10;
-                case -5:
-                    return 11;
-                case -21:
-                    return 700;
-                case -22:
-                    return 701;
-                case -23:
-                    return 702;
-                case -24:
-                    return 703;
-                case -25:
-                    return 220;
-                case -26:
-                    return 221;
-                case -27:
-                    return 903;
-                case -28:
-                    return 219;
+                case Communication.Communication_unsupported:
+                    return Const.Error.CODE_DONOT_SUPORT;
+                case Communication.Communication_ErrorOpen:
+                    return Const.Error.COMMUNICATION_OPEN;
+                case Communication.Communication_ErrorSend:
+                    return Const.Error.COMMUNICATION_SEND;
+                case Communication.Communication_ErrorSendTimeOut:
+                    return Const.Error.COMMUNICATION_SENDTIMEOUT;
+                case Communication.Communication_ErrorReceived:
+                    return Const.Error.COMMUNICATION_RECV;
+                case Communication.Communication_ErrorReceiveZero: // MLComponentではタイムアウトと同じ
+                case Communication.Communication_ErrorReceiveTimeOut:
+                    return Const.Error.COMMUNICATION_RECVTIMEOUT;
+                case Communication.Communication_ErrorReceivedNak:
+                    return Const.Error.COMMUNICATION_NAK_RECV;
+                case Communication.Communication_ErrorBTDeviceSearch:
+                    return Const.Error.CODE_BLUETOOTH_AUTH_SEARCH;
+                case Communication.Communication_ErrorBTIgnoreAddress:
+                    return Const.Error.CODE_BLUETOOTH_INVALID_ADDRESS;
+                case Communication.Communication_ErrorBTIncorrectPIN:
+                    return Const.Error.CODE_BLUETOOTH_INVALID_PIN;
+                case Communication.Communication_ErrorBTAuthenticate:
+                    return Const.Error.CODE_BLUETOOTH_AUTH_ERROR;
+                case Communication.Communication_ErrorSASConnected:
+                    return Const.Error.CODE_SAS_ERROR;
+                case Communication.Communication_ErrorSASTimeout:
+                    return Const.Error.CODE_SAS_TIMEOUT;
+                case Communication.Communication_ErrorClpNotFound:
+                    return Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
+                case Communication.Communication_ErrorSASException:
+                    return Const.Error.CODE_SAS_EXCEPTION;
                 default:
                     // An unknown code is thrown and caught at once so that LastError holds a real
                     // exception with a stack trace, it is logged as a warning, and 201 is
@@ -537,7 +537,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         this.LastError = oExpt;
                         MLComponent.EventLog.TryWriteEntry(this.LastError, EventLogEntryType.Warning);
                     }
-                    return 201;
+                    return Const.Error.CODE_UNKNOWN_ERROR1;
             }
         }
 
