@@ -266,7 +266,7 @@ namespace TELRIVIA.MLV5.Common.Component
 		/// </summary>
 		private void ProgressChanged(object sender, ProgressChangedEventArgs e)
 		{
-			if (e.ProgressPercentage == 1)
+			if (e.ProgressPercentage == Const.Event.OutputStatus)
 			{
 				if (this.OutputStatus != null)
 				{
@@ -276,7 +276,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					this.OutputStatus(outputStatusParam.StatusID, outputStatusParam.JobName, outputStatusParam.Result);
 					return;
 				}
-            } else if (e.ProgressPercentage == 2) {
+            } else if (e.ProgressPercentage == Const.Event.ExOutputStatus) {
                 if (ExOutputStatus != null) {
                     // Codes 2, 5 and 6 carry a boxed int result. Any other payload type makes the
                     // unboxing cast throw.
@@ -284,7 +284,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     return;
                 }
             }
-            else if (e.ProgressPercentage == 3)
+            else if (e.ProgressPercentage == Const.Event.SendDataStatus)
 			{
 				if (this.SendDataStatus != null)
 				{
@@ -309,7 +309,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					return;
 				}
 				
-            } else if (e.ProgressPercentage == 4) {
+            } else if (e.ProgressPercentage == Const.Event.RecvStatus) {
                 if (RecvStatus != null) {
                     // UserState must be a RecvStatusParam for code 4.
                     ComponentController.RecvStatusParam recvStatusParam = e.UserState as ComponentController.RecvStatusParam;
@@ -317,13 +317,13 @@ namespace TELRIVIA.MLV5.Common.Component
                     return;
                 }
             }
-            else if (e.ProgressPercentage == 5) {
+            else if (e.ProgressPercentage == Const.Event.CutStatus) {
                 if (CutStatus != null) {
                     this.CutStatus((int) e.UserState);
                     return;
                 }
             }
-            else if (e.ProgressPercentage == 6) {
+            else if (e.ProgressPercentage == Const.Event.CancelStatus) {
                 if (CancelStatus != null) {
                     this.CancelStatus((int) e.UserState);
                 }
