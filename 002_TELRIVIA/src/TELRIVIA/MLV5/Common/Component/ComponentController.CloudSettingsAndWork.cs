@@ -691,10 +691,10 @@ namespace TELRIVIA.MLV5.Common.Component
                     if (oOutputParam.PrnDataList != null && oOutputParam.PrnDataList.Count > 0)
                     {
                         // 印刷文字列が複数設定されたとき
-                        var flag = this.CreatePrintFile(ref memFile, oOutputParam.LayoutFile, oOutputParam.PrnDataList.ToArray(), (PrnDataTypesBase)oOutputParam.PrnDataType, isSheetCountErrorEnable, eOutputType, out nTotalQty);
-                        if (flag != 0)
+                        var nResult = this.CreatePrintFile(ref memFile, oOutputParam.LayoutFile, oOutputParam.PrnDataList.ToArray(), (PrnDataTypesBase)oOutputParam.PrnDataType, isSheetCountErrorEnable, eOutputType, out nTotalQty);
+                        if (nResult != 0)
                         {
-                            return flag;
+                            return nResult;
                         }
                     }
                     else if (oOutputParam.PrnDataArray == null || oOutputParam.PrnDataArray.Length == 0)
@@ -704,18 +704,18 @@ namespace TELRIVIA.MLV5.Common.Component
                         // 旧来印刷文字列が１つの環境では、複数印刷ファイルを未だ利用していないと思われるので、
                         // 旧来通りの実装へ差し戻します。
                         // 影響するのは、RFIDの個別指定R/Wと書込み＆重複印刷、Winfont印刷、MLFile重複印刷となります。
-                        var flag = this.CreatePrintFile(ref memFile, oOutputParam.LayoutFile, oOutputParam.PrnData, (PrnDataTypesBase)oOutputParam.PrnDataType, isSheetCountErrorEnable, out nTotalQty);
-                        if (flag != 0)
+                        var nResult = this.CreatePrintFile(ref memFile, oOutputParam.LayoutFile, oOutputParam.PrnData, (PrnDataTypesBase)oOutputParam.PrnDataType, isSheetCountErrorEnable, out nTotalQty);
+                        if (nResult != 0)
                         {
-                            return flag;
+                            return nResult;
                         }
                     }
                     else
                     {
-                        var flag = this.CreatePrintFile(ref memFile, oOutputParam.LayoutFile, oOutputParam.PrnDataArray, (PrnDataTypesBase)oOutputParam.PrnDataType, isSheetCountErrorEnable, eOutputType, out nTotalQty);
-                        if (flag != 0)
+                        var nResult = this.CreatePrintFile(ref memFile, oOutputParam.LayoutFile, oOutputParam.PrnDataArray, (PrnDataTypesBase)oOutputParam.PrnDataType, isSheetCountErrorEnable, eOutputType, out nTotalQty);
+                        if (nResult != 0)
                         {
-                            return flag;
+                            return nResult;
                         }
                     }
 
@@ -868,7 +868,7 @@ namespace TELRIVIA.MLV5.Common.Component
 
                                     try
                                     {
-                                        int nRoopCount = 0;
+                                        int nFrontAckCount = 0;
                                         // プリンタへ転送
                                         this.m_oCommunication.StartDoc();
                                         foreach (var oInfo in oCreatePrinterCommandProc.MLComponentPrintInfo.CommandInfos)
@@ -878,8 +878,8 @@ namespace TELRIVIA.MLV5.Common.Component
                                                 // This is the fixed byte sequence sent before a
                                                 // command marked FormoverlayClear. It is sent with
                                                 // an ACK count of 1.
-                                                byte[] sCommandClear = new byte[] { 0x02, 0x1B, 0x41, 0x1B, 0x2A, 0x26, 0x1B, 0x5A, 0x03 };
-                                                int nRet = this.m_oCommunication.Output(sCommandClear, 1);
+                                                byte[] abyCommandClear = new byte[] { 0x02, 0x1B, 0x41, 0x1B, 0x2A, 0x26, 0x1B, 0x5A, 0x03 };
+                                                int nRet = this.m_oCommunication.Output(abyCommandClear, 1);
                                                 if (nRet != 0)
                                                 {
                                                     return ConvertCommunicationError(nRet);	// プリンタ転送に失敗
@@ -900,7 +900,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                                     // sides' ACKs together. Example: a front with 1 + 1
                                                     // and a back with 1 + 1 makes the back Output wait
                                                     // for 4.
-                                                    nRoopCount = oInfo.HeaderAckCount + oInfo.FooterAckCount;
+                                                    nFrontAckCount = oInfo.HeaderAckCount + oInfo.FooterAckCount;
                                                     int nRet = this.m_oCommunication.Output(oInfo.GetBytes(), 0);
                                                     if (nRet != 0)
                                                     {
@@ -909,14 +909,14 @@ namespace TELRIVIA.MLV5.Common.Component
                                                 }
                                                 else
                                                 {
-                                                    int nRet = this.m_oCommunication.Output(oInfo.GetBytes(), oInfo.HeaderAckCount + oInfo.FooterAckCount + nRoopCount);
+                                                    int nRet = this.m_oCommunication.Output(oInfo.GetBytes(), oInfo.HeaderAckCount + oInfo.FooterAckCount + nFrontAckCount);
                                                     if (nRet != 0)
                                                     {
                                                         return ConvertCommunicationError(nRet);	// プリンタ転送に失敗
                                                     }
                                                     // The count is cleared after each back side, so the
                                                     // next front/back pair starts from zero.
-                                                    nRoopCount = 0;
+                                                    nFrontAckCount = 0;
                                                 }
                                             }
                                             else
