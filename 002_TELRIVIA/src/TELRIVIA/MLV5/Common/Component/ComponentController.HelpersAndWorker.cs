@@ -47,7 +47,7 @@ namespace TELRIVIA.MLV5.Common.Component
             List<string> infoList = new List<string>(12)
             {
                 GetInputFieldNameInfo(oInput),
-                GetInputFieldHearOrRowInfo(oInput),
+                GetInputFieldHeaderOrRowInfo(oInput),
                 GetInputFieldRectInfo(oInput),
                 GetInputFieldLengthInfo(oInput),
                 GetInputFieldEnableInfo(oInput),
@@ -78,7 +78,7 @@ namespace TELRIVIA.MLV5.Common.Component
         /// </summary>
         /// <param name="oInput">入力情報</param>
         /// <returns>入力項目ヘッダー/行区分の情報</returns>
-        private string GetInputFieldHearOrRowInfo(TELRIVIA.MLV5.Common.Input.Data.Input oInput)
+        private string GetInputFieldHeaderOrRowInfo(TELRIVIA.MLV5.Common.Input.Data.Input oInput)
         {
             return (oInput.IsRow) ? "1" : "0";
         }
@@ -228,10 +228,10 @@ namespace TELRIVIA.MLV5.Common.Component
         private string GetInputFieldFontInfo(TELRIVIA.MLV5.Common.Input.Data.Input oInput)
         {
             String fontSize = oInput.InputFontSettings.FontSize.ToString();
-            String fon = oInput.InputFontSettings.Win32FamilyName;
+            String fontName = oInput.InputFontSettings.Win32FamilyName;
 
             // For example size 12 and family "Arial" give "P12NArial".
-            return string.Format("P{0}N{1}", fontSize, fon);
+            return string.Format("P{0}N{1}", fontSize, fontName);
         }
 
         /// <summary>
