@@ -199,28 +199,28 @@ namespace TELRIVIA.MLV5.Common.Component
                     {
                         if (!string.IsNullOrEmpty(array[i]))
                         {
-                            decimal num = 0m;
+                            decimal dTaxRate = 0m;
                             string text = LibString.SpanIncluding(array[i], "0123456789.");
                             if (array[i] != text)
                             {
                                 throw new ArgumentOutOfRangeException("TaxRate", "The value of TaxRate property is invalid. This property must be within the range from 0 to 99.9.");
                             }
-                            int num2 = text.IndexOf(".");
+                            int nDotIndex = text.IndexOf(".");
                             // Rejects more than one digit after the first dot. "8.25" has the dot
                             // at index 1 and 4 - 2 = 2 digits after it, so it fails. "8.5" passes.
-                            if (num2 > -1 && text.Length - (num2 + 1) > 1)
+                            if (nDotIndex > -1 && text.Length - (nDotIndex + 1) > 1)
                             {
                                 throw new ArgumentOutOfRangeException("TaxRate", "The value of TaxRate property is invalid. This property must be within the range from 0 to 99.9.");
                             }
                             // Text such as "1.2.3" contains only allowed characters but still
                             // fails to parse here.
-                            if (!decimal.TryParse(text, out num))
+                            if (!decimal.TryParse(text, out dTaxRate))
                             {
                                 throw new ArgumentOutOfRangeException("TaxRate", "The value of TaxRate property is invalid. This property must be within the range from 0 to 99.9.");
                             }
                             // The bounds are decimal 0.0 (0 with scale 1) and 99.9 (999 with scale
                             // 1).
-                            if (num < new decimal(0, 0, 0, false, 1) || num > new decimal(999, 0, 0, false, 1))
+                            if (dTaxRate < new decimal(0, 0, 0, false, 1) || dTaxRate > new decimal(999, 0, 0, false, 1))
                             {
                                 throw new ArgumentOutOfRangeException("TaxRate", "The value of TaxRate property is invalid. This property must be within the range from 0 to 99.9.");
                             }
@@ -484,9 +484,9 @@ namespace TELRIVIA.MLV5.Common.Component
 			try
 			{
                 PrintFieldInfos printFieldInfos = PrintFieldInfos.Create(oLayoutFile.InputSettings.InputObjects);
-                int num;
-                int num2;
-                TELRIVIA.MLV5.Common.Input.Library.ParseFieldInfos(TELRIVIA.MLV5.Common.Input.Library.CreateInputDataFieldInfos(oLayoutFile.InputSettings.InputObjects), out num, out num2);
+                int nHeaderCount;
+                int nRowCount;
+                TELRIVIA.MLV5.Common.Input.Library.ParseFieldInfos(TELRIVIA.MLV5.Common.Input.Library.CreateInputDataFieldInfos(oLayoutFile.InputSettings.InputObjects), out nHeaderCount, out nRowCount);
                 TELRIVIA.MLV5.Common.Input.Data.Input printNumberObject = oLayoutFile.InputSettings.InputObjects.GetPrintNumberObject();
                 int printNumberObjectDataIndex = printFieldInfos.Fields[printNumberObject.ObjectID];
                 
@@ -496,21 +496,21 @@ namespace TELRIVIA.MLV5.Common.Component
                     // them. The finally block closes whichever view stream is current at that
                     // point.
                     oWriter = oMemoryMappedFile.CreateViewStream();
-                    if (num > 0 && num2 == 0)
+                    if (nHeaderCount > 0 && nRowCount == 0)
                     {
-                        int num3 = this.WritePrintFile(ref oMemoryMappedFile, ref oWriter, 1, 0, printNumberObjectDataIndex, printFieldInfos, sPrnData, ePrnDataType, bPrintQtyCheck, true, ref nTotalQty);
-                        if (num3 != 0)
+                        int nResult = this.WritePrintFile(ref oMemoryMappedFile, ref oWriter, 1, 0, printNumberObjectDataIndex, printFieldInfos, sPrnData, ePrnDataType, bPrintQtyCheck, true, ref nTotalQty);
+                        if (nResult != 0)
                         {
-                            result2 = num3;
+                            result2 = nResult;
                             return result2;
                         }
                     }
                     else
                     {
-                        int num3 = this.WritePrintFile(ref oMemoryMappedFile, ref oWriter, 1, 1, printNumberObjectDataIndex, printFieldInfos, sPrnData, ePrnDataType, bPrintQtyCheck, true, ref nTotalQty);
-                        if (num3 != 0)
+                        int nResult = this.WritePrintFile(ref oMemoryMappedFile, ref oWriter, 1, 1, printNumberObjectDataIndex, printFieldInfos, sPrnData, ePrnDataType, bPrintQtyCheck, true, ref nTotalQty);
+                        if (nResult != 0)
                         {
-                            result2 = num3;
+                            result2 = nResult;
                             return result2;
                         }
                     }
@@ -546,9 +546,9 @@ namespace TELRIVIA.MLV5.Common.Component
 			try
 			{
                 PrintFieldInfos printFieldInfos = PrintFieldInfos.Create(oLayoutFile.InputSettings.InputObjects);
-                int num;
-                int num2;
-                TELRIVIA.MLV5.Common.Input.Library.ParseFieldInfos(TELRIVIA.MLV5.Common.Input.Library.CreateInputDataFieldInfos(oLayoutFile.InputSettings.InputObjects), out num, out num2);
+                int nHeaderCount;
+                int nRowCount;
+                TELRIVIA.MLV5.Common.Input.Library.ParseFieldInfos(TELRIVIA.MLV5.Common.Input.Library.CreateInputDataFieldInfos(oLayoutFile.InputSettings.InputObjects), out nHeaderCount, out nRowCount);
                 TELRIVIA.MLV5.Common.Input.Data.Input printNumberObject = oLayoutFile.InputSettings.InputObjects.GetPrintNumberObject();
                 int printNumberObjectDataIndex = printFieldInfos.Fields[printNumberObject.ObjectID];
                 
@@ -558,32 +558,32 @@ namespace TELRIVIA.MLV5.Common.Component
                     for (int i = 0; i < sPrnDataArray.Length; i++)
                     {
                         string text = sPrnDataArray[i];
-                        bool flag = true;
+                        bool bWrite = true;
                         if (eOutputType == OutputTypes.Header && i != 0)
                         {
-                            flag = false;
+                            bWrite = false;
                         }
                         else if (eOutputType == OutputTypes.Tail && i != sPrnDataArray.Length - 1)
                         {
-                            flag = false;
+                            bWrite = false;
                         }
                         // Processing stops at the first non-zero code. Rows written before that
                         // stay in the buffer.
-                        if (num > 0 && num2 == 0)
+                        if (nHeaderCount > 0 && nRowCount == 0)
                         {
-                            int num3 = this.WritePrintFile(ref oMemoryMappedFile, ref oWriter, 1, 0, printNumberObjectDataIndex, printFieldInfos, text, ePrnDataType, bPrintQtyCheck, flag, ref nTotalQty);
-                            if (num3 != 0)
+                            int nResult = this.WritePrintFile(ref oMemoryMappedFile, ref oWriter, 1, 0, printNumberObjectDataIndex, printFieldInfos, text, ePrnDataType, bPrintQtyCheck, bWrite, ref nTotalQty);
+                            if (nResult != 0)
                             {
-                                result2 = num3;
+                                result2 = nResult;
                                 return result2;
                             }
                         }
                         else
                         {
-                            int num3 = this.WritePrintFile(ref oMemoryMappedFile, ref oWriter, 1, 1, printNumberObjectDataIndex, printFieldInfos, text, ePrnDataType, bPrintQtyCheck, flag, ref nTotalQty);
-                            if (num3 != 0)
+                            int nResult = this.WritePrintFile(ref oMemoryMappedFile, ref oWriter, 1, 1, printNumberObjectDataIndex, printFieldInfos, text, ePrnDataType, bPrintQtyCheck, bWrite, ref nTotalQty);
+                            if (nResult != 0)
                             {
-                                result2 = num3;
+                                result2 = nResult;
                                 return result2;
                             }
                         }
@@ -679,20 +679,20 @@ namespace TELRIVIA.MLV5.Common.Component
 				}
 			}
 			
-			int num = 0;
-			TELRIVIA.MLV5.Common.Input.Library.TryParsePrintQuantity(list[2], out num);
-			this.LastPrintQty = new int?(num);
-			this.ListDividePrintJobPrintQtys.Add(num);
+			int nPrintQty = 0;
+			TELRIVIA.MLV5.Common.Input.Library.TryParsePrintQuantity(list[2], out nPrintQty);
+			this.LastPrintQty = new int?(nPrintQty);
+			this.ListDividePrintJobPrintQtys.Add(nPrintQty);
 			// A zero quantity returns 802 when the check is on. Otherwise it counts as 1 toward
 			// nTotalQty, but the row stores "0" for every type except the preview component, which
 			// stores "1".
-			if (num == 0)
+			if (nPrintQty == 0)
 			{
 				if (bPrintQtyCheck)
 				{
 					return Const.Error.CODE_PRINTQTY_EMPTY;
 				}
-				num = 1;
+				nPrintQty = 1;
 				switch (this.ComponentType)
 				{
 				case EnumComponentType.MLWatch:
@@ -701,7 +701,7 @@ namespace TELRIVIA.MLV5.Common.Component
 					list[2] = "0";
 					break;
 				case EnumComponentType.MLPreviewComponent:
-					list[2] = num.ToString();
+					list[2] = nPrintQty.ToString();
 					break;
 				default:
 					throw new NotSupportedException();
@@ -709,10 +709,10 @@ namespace TELRIVIA.MLV5.Common.Component
 			}
 			else
 			{
-				list[2] = num.ToString();
+				list[2] = nPrintQty.ToString();
 			}
 			
-			nTotalQty += num;
+			nTotalQty += nPrintQty;
 			
 			// A record that is not written has already been counted and recorded above.
 			if (!bWrite)
@@ -721,8 +721,8 @@ namespace TELRIVIA.MLV5.Common.Component
 			}
 			
 			// The row is always written as one comma-separated line, whatever the input format.
-			string text2 = LibString.MakeSeparatorText(list, ',', '"', true, true);
-			MemoryMappedStreamController.WriteLine(ref oMappedFile, ref oWriter, text2);
+			string sLine = LibString.MakeSeparatorText(list, ',', '"', true, true);
+			MemoryMappedStreamController.WriteLine(ref oMappedFile, ref oWriter, sLine);
 			
 			return 0;
 		}
@@ -761,7 +761,7 @@ namespace TELRIVIA.MLV5.Common.Component
 		{
 			oSplitedData = null;
 			List<string> list = new List<string>();
-			bool flag = false;
+			bool bInQuotes = false;
 			StringBuilder stringBuilder = new StringBuilder();
 			for (int i = 0; i < sTextData.Length; i++)
 			{
@@ -774,33 +774,33 @@ namespace TELRIVIA.MLV5.Common.Component
 						stringBuilder.Append(c);
 						i++;
 					}
-					else if (flag)
+					else if (bInQuotes)
 					{
-						flag = false;
+						bInQuotes = false;
 						stringBuilder.Append(c);
 					}
 					else
 					{
 						string text = stringBuilder.ToString();
-						bool flag2 = false;
+						bool bNotBlank = false;
 						for (int j = 0; j < text.Length; j++)
 						{
 							if (text[j] != ' ' && text[j] != '\t')
 							{
-								flag2 = true;
+								bNotBlank = true;
 								break;
 							}
 						}
-						if (!flag2)
+						if (!bNotBlank)
 						{
-							flag = true;
+							bInQuotes = true;
 						}
 						stringBuilder.Append(c);
 					}
 				}
 				else if (c == ',')
 				{
-					if (!flag)
+					if (!bInQuotes)
 					{
 						list.Add(stringBuilder.ToString());
 						stringBuilder.Clear();
@@ -843,17 +843,17 @@ namespace TELRIVIA.MLV5.Common.Component
 				separator = " ";
 			}
 			StringBuilder stringBuilder = new StringBuilder();
-			bool flag = true;
+			bool bFirst = true;
 			string[] array = oPrnData;
 			foreach (string value in array)
 			{
-				if (!flag)
+				if (!bFirst)
 				{
 					stringBuilder.Append(separator);
 				}
 				else
 				{
-					flag = false;
+					bFirst = false;
 				}
 				stringBuilder.Append(value);
 			}
