@@ -844,8 +844,7 @@ namespace TELRIVIA.MLV5.Common.Component
 			}
 			StringBuilder stringBuilder = new StringBuilder();
 			bool bFirst = true;
-			string[] array = oPrnData;
-			foreach (string value in array)
+			foreach (string value in oPrnData)
 			{
 				if (!bFirst)
 				{
