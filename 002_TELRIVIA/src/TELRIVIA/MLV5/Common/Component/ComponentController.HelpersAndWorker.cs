@@ -47,7 +47,7 @@ namespace TELRIVIA.MLV5.Common.Component
             List<string> infoList = new List<string>(12)
             {
                 GetInputFieldNameInfo(oInput),
-                GetInputFieldHearOrRowInfo(oInput),
+                GetInputFieldHeaderOrRowInfo(oInput),
                 GetInputFieldRectInfo(oInput),
                 GetInputFieldLengthInfo(oInput),
                 GetInputFieldEnableInfo(oInput),
@@ -78,7 +78,7 @@ namespace TELRIVIA.MLV5.Common.Component
         /// </summary>
         /// <param name="oInput">入力情報</param>
         /// <returns>入力項目ヘッダー/行区分の情報</returns>
-        private string GetInputFieldHearOrRowInfo(TELRIVIA.MLV5.Common.Input.Data.Input oInput)
+        private string GetInputFieldHeaderOrRowInfo(TELRIVIA.MLV5.Common.Input.Data.Input oInput)
         {
             return (oInput.IsRow) ? "1" : "0";
         }
@@ -228,10 +228,10 @@ namespace TELRIVIA.MLV5.Common.Component
         private string GetInputFieldFontInfo(TELRIVIA.MLV5.Common.Input.Data.Input oInput)
         {
             String fontSize = oInput.InputFontSettings.FontSize.ToString();
-            String fon = oInput.InputFontSettings.Win32FamilyName;
+            String fontName = oInput.InputFontSettings.Win32FamilyName;
 
             // For example size 12 and family "Arial" give "P12NArial".
-            return string.Format("P{0}N{1}", fontSize, fon);
+            return string.Format("P{0}N{1}", fontSize, fontName);
         }
 
         /// <summary>
@@ -493,37 +493,37 @@ namespace TELRIVIA.MLV5.Common.Component
             // -4 both map to 10.
             switch (nCommunicationError)
             {
-                case -99:
-                    return 55;
-                case -1:
-                    return 4;
-                case -2:
-                    return 7;
-                case -20:
-                    return 8;
-                case -3:
-                    return 9;
-                case -18: // MLComponentではタイムアウトと同じ
-                case -4:
-                    return 10;
-                case -5:
-                    return 11;
-                case -21:
-                    return 700;
-                case -22:
-                    return 701;
-                case -23:
-                    return 702;
-                case -24:
-                    return 703;
-                case -25:
-                    return 220;
-                case -26:
-                    return 221;
-                case -27:
-                    return 903;
-                case -28:
-                    return 219;
+                case Communication.Communication_unsupported:
+                    return Const.Error.CODE_DONOT_SUPORT;
+                case Communication.Communication_ErrorOpen:
+                    return Const.Error.COMMUNICATION_OPEN;
+                case Communication.Communication_ErrorSend:
+                    return Const.Error.COMMUNICATION_SEND;
+                case Communication.Communication_ErrorSendTimeOut:
+                    return Const.Error.COMMUNICATION_SENDTIMEOUT;
+                case Communication.Communication_ErrorReceived:
+                    return Const.Error.COMMUNICATION_RECV;
+                case Communication.Communication_ErrorReceiveZero: // MLComponentではタイムアウトと同じ
+                case Communication.Communication_ErrorReceiveTimeOut:
+                    return Const.Error.COMMUNICATION_RECVTIMEOUT;
+                case Communication.Communication_ErrorReceivedNak:
+                    return Const.Error.COMMUNICATION_NAK_RECV;
+                case Communication.Communication_ErrorBTDeviceSearch:
+                    return Const.Error.CODE_BLUETOOTH_AUTH_SEARCH;
+                case Communication.Communication_ErrorBTIgnoreAddress:
+                    return Const.Error.CODE_BLUETOOTH_INVALID_ADDRESS;
+                case Communication.Communication_ErrorBTIncorrectPIN:
+                    return Const.Error.CODE_BLUETOOTH_INVALID_PIN;
+                case Communication.Communication_ErrorBTAuthenticate:
+                    return Const.Error.CODE_BLUETOOTH_AUTH_ERROR;
+                case Communication.Communication_ErrorSASConnected:
+                    return Const.Error.CODE_SAS_ERROR;
+                case Communication.Communication_ErrorSASTimeout:
+                    return Const.Error.CODE_SAS_TIMEOUT;
+                case Communication.Communication_ErrorClpNotFound:
+                    return Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
+                case Communication.Communication_ErrorSASException:
+                    return Const.Error.CODE_SAS_EXCEPTION;
                 default:
                     // An unknown code is thrown and caught at once so that LastError holds a real
                     // exception with a stack trace, it is logged as a warning, and 201 is
@@ -537,7 +537,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         this.LastError = oExpt;
                         MLComponent.EventLog.TryWriteEntry(this.LastError, EventLogEntryType.Warning);
                     }
-                    return 201;
+                    return Const.Error.CODE_UNKNOWN_ERROR1;
             }
         }
 
@@ -551,21 +551,21 @@ namespace TELRIVIA.MLV5.Common.Component
             // Returns an empty string for any result without a message here, including success.
             switch (nResult)
             {
-                case (int)Const.Error.COMMUNICATION_UNOPEN:
+                case Const.Error.COMMUNICATION_UNOPEN:
                     return "Port is not open.";
-                case (int)Const.Error.COMMUNICATION_SEND:
+                case Const.Error.COMMUNICATION_SEND:
                     return "An error occurred while sending command.";
-                case (int)Const.Error.COMMUNICATION_SENDTIMEOUT:
+                case Const.Error.COMMUNICATION_SENDTIMEOUT:
                     return "An timeout occurred while sending command.";
-                case (int)Const.Error.COMMUNICATION_RECV:
+                case Const.Error.COMMUNICATION_RECV:
                     return "An error occurred while receiving response.";
-                case (int)Const.Error.COMMUNICATION_RECVTIMEOUT:
+                case Const.Error.COMMUNICATION_RECVTIMEOUT:
                     return "An timeout occurred while receiving response.";
-                case (int)Const.Error.CODE_COMMAND_EMPTY:
+                case Const.Error.CODE_COMMAND_EMPTY:
                     return "Command is empty.";
-                case (int)Const.Error.CODE_DONOT_SUPORT:
+                case Const.Error.CODE_DONOT_SUPORT:
                     return "Not Support.";
-                case (int)Const.Error.CODE_INVALID_ARRAY:
+                case Const.Error.CODE_INVALID_ARRAY:
                     return "Command is invalid array.";
             }
 
@@ -684,7 +684,7 @@ namespace TELRIVIA.MLV5.Common.Component
         /// <returns>プリントキュー</returns>
         private PrintQueue GetPrintQueue(string PrinterDriverName, out int nResult)
         {
-            nResult = (int)Const.Error.SUCCEED;
+            nResult = Const.Error.SUCCEED;
             LocalPrintServer oLocalPrinterServer = null;
             oLocalPrinterServer = new LocalPrintServer();
 
@@ -709,12 +709,12 @@ namespace TELRIVIA.MLV5.Common.Component
                     if ((uint)ePr.HResult == 0x80070005)
                     {
                         // アクセス権限エラー
-                        nResult = (int)Const.Error.CODE_PRINTER_ACCESS_FAILED;
+                        nResult = Const.Error.CODE_PRINTER_ACCESS_FAILED;
                     }
                     else
                     {
                         // ドライバ名取得失敗
-                        nResult = (int)Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
+                        nResult = Const.Error.CODE_PRINTER_NOTFOUND_DRIVERNAME;
                     }
                 }
             }
@@ -1064,7 +1064,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     }
 
                     // 実行結果を戻す
-                    oWorker.ReportProgress((int)Const.Event.CancelStatus, nResult);
+                    oWorker.ReportProgress(Const.Event.CancelStatus, nResult);
                 }
 
                 /*******************************
@@ -1120,7 +1120,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // コールバック処理を実行
-                        oWorker.ReportProgress((int)Const.Event.OutputStatus, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID, JobName = oOutParam.OutputParam.JobName, Result = nRs });
+                        oWorker.ReportProgress(Const.Event.OutputStatus, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID, JobName = oOutParam.OutputParam.JobName, Result = nRs });
                     }
                     // ヘッダーファイルの出力処理を行う場合
                     else if (oOutParam.MethodType == MethodTypes.OutputHeader)
@@ -1152,7 +1152,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // コールバック処理実行
-                        oWorker.ReportProgress((int)Const.Event.OutputStatus, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID, JobName = oOutParam.OutputParam.JobName, Result = nRs });
+                        oWorker.ReportProgress(Const.Event.OutputStatus, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID, JobName = oOutParam.OutputParam.JobName, Result = nRs });
                     }
                     // テールファイルの出力処理を行う場合
                     else if (oOutParam.MethodType == MethodTypes.OutputTail)
@@ -1184,7 +1184,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // コールバック処理実行
-                        oWorker.ReportProgress((int)Const.Event.OutputStatus, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID,
+                        oWorker.ReportProgress(Const.Event.OutputStatus, new OutputStatusParam { StatusID = oOutParam.OutputParam.StatusID,
                                                JobName = oOutParam.OutputParam.JobName, Result = nRs });
                     }
                     //拡張コマンド送信処理を実行
@@ -1199,7 +1199,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)Const.Event.ExOutputStatus, nRs);
+                        oWorker.ReportProgress(Const.Event.ExOutputStatus, nRs);
                     }
                     //拡張コマンド送信処理を実行
                     else if (oOutParam.MethodType == MethodTypes.ExOutputB)
@@ -1209,9 +1209,9 @@ namespace TELRIVIA.MLV5.Common.Component
                         // callers.
                         int nRs = this.ExOutputPrc(oOutParam.ByteCommand);
                         //エラー(NoneCommand)のリターンコードをInvalidCommandByteに置き換え
-                        if (nRs == (int)Const.Error.CODE_COMMAND_EMPTY)
+                        if (nRs == Const.Error.CODE_COMMAND_EMPTY)
                         {
-                            nRs = (int)Const.Error.CODE_INVALID_ARRAY;
+                            nRs = Const.Error.CODE_INVALID_ARRAY;
                         }
 
                         //ログファイルを書き出す
@@ -1222,7 +1222,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)Const.Event.ExOutputStatus, nRs);
+                        oWorker.ReportProgress(Const.Event.ExOutputStatus, nRs);
                     }
                     // データ送信処理が有った場合
                     else if (oOutParam.MethodType == MethodTypes.SendStringData)
@@ -1239,7 +1239,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)Const.Event.SendDataStatus, new SendDataStatusParam { Result = nRs, InputDataType = oOutParam.InputDataType, InputData = bSendData });
+                        oWorker.ReportProgress(Const.Event.SendDataStatus, new SendDataStatusParam { Result = nRs, InputDataType = oOutParam.InputDataType, InputData = bSendData });
                     }
                     // データ送信処理が有った場合
                     else if (oOutParam.MethodType == MethodTypes.SendRawData)
@@ -1250,9 +1250,9 @@ namespace TELRIVIA.MLV5.Common.Component
                         // raw byte sends.
                         int nRs = this.SendDataPrc(oOutParam.ByteCommand, oOutParam.Length, oOutParam.EndChar, out bSendData);
                         //エラー(NoneCommand)のリターンコードをInvalidCommandByteに置き換え
-                        if (nRs == (int)Const.Error.CODE_COMMAND_EMPTY)
+                        if (nRs == Const.Error.CODE_COMMAND_EMPTY)
                         {
-                            nRs = (int)Const.Error.CODE_INVALID_ARRAY;
+                            nRs = Const.Error.CODE_INVALID_ARRAY;
                         }
 
                         //ログファイルを書き出す
@@ -1263,7 +1263,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)Const.Event.SendDataStatus, new SendDataStatusParam { Result = nRs, InputDataType = oOutParam.InputDataType, InputData = bSendData });
+                        oWorker.ReportProgress(Const.Event.SendDataStatus, new SendDataStatusParam { Result = nRs, InputDataType = oOutParam.InputDataType, InputData = bSendData });
                     }
                     // ステータス取得が有った場合
                     else if (oOutParam.MethodType == MethodTypes.GetStatus)
@@ -1282,7 +1282,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)Const.Event.RecvStatus, new RecvStatusParam { Status = sStatus, Result = nRs });
+                        oWorker.ReportProgress(Const.Event.RecvStatus, new RecvStatusParam { Status = sStatus, Result = nRs });
                     }
                     // カット処理が有った場合
                     else if (oOutParam.MethodType == MethodTypes.Cut)
@@ -1297,7 +1297,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         }
 
                         // 実行結果を戻す
-                        oWorker.ReportProgress((int)Const.Event.CutStatus, nRs);
+                        oWorker.ReportProgress(Const.Event.CutStatus, nRs);
                     }
                 }
 

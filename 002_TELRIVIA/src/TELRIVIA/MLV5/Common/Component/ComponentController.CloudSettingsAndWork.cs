@@ -46,11 +46,11 @@ namespace TELRIVIA.MLV5.Common.Component
         /// <summary>
         ///  SodaクラウドAPIのサインイン時に指定する企業ID、ログインID、パスワードの各情報か分析します。
         /// </summary>
-        /// <param name="m_sCloudAuthSettings">企業ID、ログインID、パスワードの各情報を格納した文字列のアドレス。</param>
+        /// <param name="sCloudAuthSettings">企業ID、ログインID、パスワードの各情報を格納した文字列のアドレス。</param>
         /// <returns>true:サインイン時に指定する企業ID、ログインID、パスワードの各情報の分析に成功しました。/ false:サインイン時に指定する企業ID、ログインID、パスワードの各情報の分析に失敗しました。</returns>
-        private bool AnalyzeCloudAuthSettings(string m_sCloudAuthSettings)
+        private bool AnalyzeCloudAuthSettings(string sCloudAuthSettings)
         {
-            string s = m_sCloudAuthSettings;
+            string s = sCloudAuthSettings;
             if (string.IsNullOrEmpty(s)) { return false; }		// 未定義
 
             // 文字列後方の不要文字列を除去
@@ -104,20 +104,20 @@ namespace TELRIVIA.MLV5.Common.Component
                 }
                 catch (Exception) { }
 
-                string m_sUserSoftwareName = string.Empty; // ユーザーソフトウェア名
-                string m_sUserSoftwareVersion = string.Empty; // ユーザーソフトウェアバージョン
+                string sUserSoftwareName = string.Empty; // ユーザーソフトウェア名
+                string sUserSoftwareVersion = string.Empty; // ユーザーソフトウェアバージョン
                 if (ssSplit.Length > 3)
                 {
                     if (!string.IsNullOrWhiteSpace(ssSplit[3]))
                     {
-                        m_sUserSoftwareName = ssSplit[3];  // ユーザーソフトウェア名
+                        sUserSoftwareName = ssSplit[3];  // ユーザーソフトウェア名
                     }
                 }
                 if (ssSplit.Length > 4)
                 {
                     if (!string.IsNullOrWhiteSpace(ssSplit[4]))
                     {
-                        m_sUserSoftwareVersion = ssSplit[4];  // ユーザーソフトウェアバージョン
+                        sUserSoftwareVersion = ssSplit[4];  // ユーザーソフトウェアバージョン
                     }
                 }
 
@@ -134,8 +134,8 @@ namespace TELRIVIA.MLV5.Common.Component
                 m_sCloudCompanyId = companyId;
                 m_sCloudLoginId = loginId;
                 m_sCloudPassword = passwd;
-                m_sCloudUserSoftwareName = m_sUserSoftwareName;
-                m_sCloudUserSoftwareVersion = m_sUserSoftwareVersion;
+                m_sCloudUserSoftwareName = sUserSoftwareName;
+                m_sCloudUserSoftwareVersion = sUserSoftwareVersion;
 
             }
             else
@@ -469,7 +469,7 @@ namespace TELRIVIA.MLV5.Common.Component
             {
                 this.LastError = oEx;
                 EventLog.TryWriteEntry(this.LastError, EventLogEntryType.Warning);
-                oArg.Result = 201;			// プリンタ転送に失敗 内部エラー
+                oArg.Result = Const.Error.CODE_UNKNOWN_ERROR1;			// プリンタ転送に失敗 内部エラー
             }
         }
 
@@ -484,11 +484,11 @@ namespace TELRIVIA.MLV5.Common.Component
             // 印刷
             if (this.m_oCommunication == null)
             {
-                return 5;
+                return Const.Error.COMMUNICATION_UNOPEN;
             }
             if (!System.IO.File.Exists(oOutputParam.LayoutPath) || oOutputParam.LayoutFile == null)
             {
-                return 51;			// レイアウトファイルが不正
+                return Const.Error.CODE_LOAD_LAYOUT;			// レイアウトファイルが不正
             }
 
             // ML*文書作成アプリケーションとメジャーバージョンが同じだったらMLFileの最大値を使用する
@@ -509,12 +509,12 @@ namespace TELRIVIA.MLV5.Common.Component
             // IsFileForwardCompatibleError is set. Otherwise printing continues.
             if (nMLFileVersion < nFileVersion && this.m_oMLComponentSettings.IsFileForwardCompatibleError)
             {
-                return 61;
+                return Const.Error.CODE_INVALID_FILEVER;
             }
 
             if (!MLV5.Common.Design.Library.CheckCreateSymbolObject() && this.m_oCommunication is CommunicationDocument)
             {
-                return 150;			// オブジェクト作成に失敗
+                return Const.Error.CODE_CANNOT_USE_BDC32;			// オブジェクト作成に失敗
             }
 
             // Color layouts must go through document printing, and label layouts through command
@@ -532,15 +532,15 @@ namespace TELRIVIA.MLV5.Common.Component
             {
                 if (eOutputType == OutputTypes.Layout)
                 {
-                    return 151;			// 印刷データ種別がレイアウト以外
+                    return Const.Error.CODE_MISMATCH_SETTINGS_LAYOUT;			// 印刷データ種別がレイアウト以外
                 }
                 else if (eOutputType == OutputTypes.Header)
                 {
-                    return 152;			// 印刷データ種別がヘッダー以外
+                    return Const.Error.CODE_MISMATCH_SETTINGS_HEADER;			// 印刷データ種別がヘッダー以外
                 }
                 else if (eOutputType == OutputTypes.Tail)
                 {
-                    return 153;			// 印刷データ種別がテール以外
+                    return Const.Error.CODE_MISMATCH_SETTINGS_TAIL;			// 印刷データ種別がテール以外
                 }
                 else
                 {
@@ -555,7 +555,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         this.LastError = oEx;
                         EventLog.TryWriteEntry(this.LastError, EventLogEntryType.Warning);
                     }
-                    return 201;
+                    return Const.Error.CODE_UNKNOWN_ERROR1;
                 }
             }
 
@@ -565,13 +565,13 @@ namespace TELRIVIA.MLV5.Common.Component
                 bool bResult = oOutputParam.LayoutFile.InputSettings.PrintOperationSettings.HeaderTailSettings.HasHeaderOutput;
                 if (!bResult)
                 {
-                    return 820;
+                    return Const.Error.CODE_EMPTY_HEAD;
                 }
 
                 string headerName = oOutputParam.LayoutFile.InputSettings.PrintOperationSettings.HeaderTailSettings.HeaderFileName;
                 if (string.IsNullOrEmpty(headerName))
                 {
-                    return 820;
+                    return Const.Error.CODE_EMPTY_HEAD;
                 }
 
                 // RootedPathに変換
@@ -581,7 +581,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 }
                 if (!System.IO.File.Exists(headerName))
                 {
-                    return 101;			// 挿入Header指定ファイルが見つからない				
+                    return Const.Error.CODE_LOAD_HEAD;			// 挿入Header指定ファイルが見つからない				
                 }
             }        
 
@@ -591,13 +591,13 @@ namespace TELRIVIA.MLV5.Common.Component
                 bool bResult = oOutputParam.LayoutFile.InputSettings.PrintOperationSettings.HeaderTailSettings.HasTailOutput;
                 if (!bResult)
                 {
-                    return 821;
+                    return Const.Error.CODE_EMPTY_TAIL;
                 }
 
                 string tailName = oOutputParam.LayoutFile.InputSettings.PrintOperationSettings.HeaderTailSettings.TailFileName;
                 if (string.IsNullOrEmpty(tailName))
                 {
-                    return 821;
+                    return Const.Error.CODE_EMPTY_TAIL;
                 }
 
                 // RootedPathに変換
@@ -607,7 +607,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 }
                 if (!System.IO.File.Exists(tailName))
                 {
-                    return 102;			// 挿入Tail指定ファイルが見つからない					
+                    return Const.Error.CODE_LOAD_TAIL;			// 挿入Tail指定ファイルが見つからない					
                 }
             }
 
@@ -619,11 +619,11 @@ namespace TELRIVIA.MLV5.Common.Component
                 {
                     if (oOutputParam.LayoutFile.DesignSettings.PrinterBothSide)
                     {
-                        return 803;		// 制約事項に違反
+                        return Const.Error.CODE_FORMOVERLAY_TYPE;		// 制約事項に違反
                     }
                     else if (oOutputParam.LayoutFile.DesignSettings.MultipleSettings.IsMultiple)
                     {
-                        return 803;		// 制約事項に違反
+                        return Const.Error.CODE_FORMOVERLAY_TYPE;		// 制約事項に違反
                     }
                 }
 
@@ -637,7 +637,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         {
                             if (!oOutputParam.LayoutFile.DesignSettings.MultipleSettings.IsMultiple)
                             {
-                                return 804;		// 制約事項に違反
+                                return Const.Error.CODE_INVALID_PRNDATAARRAY;		// 制約事項に違反
                             }
                         }
                     }
@@ -667,7 +667,7 @@ namespace TELRIVIA.MLV5.Common.Component
                 }
                 if (oPrinter == null)
                 {
-                    return 52;			// プリンタ情報の取得に失敗
+                    return Const.Error.CODE_LOAD_PRINTER;			// プリンタ情報の取得に失敗
                 }
 
                 // PrintDocument()を利用する項目とコマンド生成の共用項目は外部から情報を付加する
@@ -691,10 +691,10 @@ namespace TELRIVIA.MLV5.Common.Component
                     if (oOutputParam.PrnDataList != null && oOutputParam.PrnDataList.Count > 0)
                     {
                         // 印刷文字列が複数設定されたとき
-                        var flag = this.CreatePrintFile(ref memFile, oOutputParam.LayoutFile, oOutputParam.PrnDataList.ToArray(), (PrnDataTypesBase)oOutputParam.PrnDataType, isSheetCountErrorEnable, eOutputType, out nTotalQty);
-                        if (flag != 0)
+                        var nResult = this.CreatePrintFile(ref memFile, oOutputParam.LayoutFile, oOutputParam.PrnDataList.ToArray(), (PrnDataTypesBase)oOutputParam.PrnDataType, isSheetCountErrorEnable, eOutputType, out nTotalQty);
+                        if (nResult != 0)
                         {
-                            return flag;
+                            return nResult;
                         }
                     }
                     else if (oOutputParam.PrnDataArray == null || oOutputParam.PrnDataArray.Length == 0)
@@ -704,18 +704,18 @@ namespace TELRIVIA.MLV5.Common.Component
                         // 旧来印刷文字列が１つの環境では、複数印刷ファイルを未だ利用していないと思われるので、
                         // 旧来通りの実装へ差し戻します。
                         // 影響するのは、RFIDの個別指定R/Wと書込み＆重複印刷、Winfont印刷、MLFile重複印刷となります。
-                        var flag = this.CreatePrintFile(ref memFile, oOutputParam.LayoutFile, oOutputParam.PrnData, (PrnDataTypesBase)oOutputParam.PrnDataType, isSheetCountErrorEnable, out nTotalQty);
-                        if (flag != 0)
+                        var nResult = this.CreatePrintFile(ref memFile, oOutputParam.LayoutFile, oOutputParam.PrnData, (PrnDataTypesBase)oOutputParam.PrnDataType, isSheetCountErrorEnable, out nTotalQty);
+                        if (nResult != 0)
                         {
-                            return flag;
+                            return nResult;
                         }
                     }
                     else
                     {
-                        var flag = this.CreatePrintFile(ref memFile, oOutputParam.LayoutFile, oOutputParam.PrnDataArray, (PrnDataTypesBase)oOutputParam.PrnDataType, isSheetCountErrorEnable, eOutputType, out nTotalQty);
-                        if (flag != 0)
+                        var nResult = this.CreatePrintFile(ref memFile, oOutputParam.LayoutFile, oOutputParam.PrnDataArray, (PrnDataTypesBase)oOutputParam.PrnDataType, isSheetCountErrorEnable, eOutputType, out nTotalQty);
+                        if (nResult != 0)
                         {
-                            return flag;
+                            return nResult;
                         }
                     }
 
@@ -809,7 +809,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                 {
                                     var sLastPrintErrorCorection = oCreatePrinterCommandProc.PrintErrorCorection[oCreatePrinterCommandProc.PrintErrorCorection.Count - 1];
                                     int nErrorCode = MLComponentErrorConverter.ConvertPrintError(sLastPrintErrorCorection);
-                                    if (nErrorCode == 201 || nErrorCode == 202)
+                                    if (nErrorCode == Const.Error.CODE_UNKNOWN_ERROR1 || nErrorCode == Const.Error.CODE_UNKNOWN_ERROR2)
                                     {
                                         try
                                         {
@@ -834,7 +834,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                         this.LastError = oEx;
                                         EventLog.TryWriteEntry(this.LastError, EventLogEntryType.Warning);
                                     }    
-                                    return 202;
+                                    return Const.Error.CODE_UNKNOWN_ERROR2;
                                 }
 
                             case EnumResult.OK:
@@ -868,7 +868,7 @@ namespace TELRIVIA.MLV5.Common.Component
 
                                     try
                                     {
-                                        int nRoopCount = 0;
+                                        int nFrontAckCount = 0;
                                         // プリンタへ転送
                                         this.m_oCommunication.StartDoc();
                                         foreach (var oInfo in oCreatePrinterCommandProc.MLComponentPrintInfo.CommandInfos)
@@ -878,8 +878,8 @@ namespace TELRIVIA.MLV5.Common.Component
                                                 // This is the fixed byte sequence sent before a
                                                 // command marked FormoverlayClear. It is sent with
                                                 // an ACK count of 1.
-                                                byte[] sCommandClear = new byte[] { 0x02, 0x1B, 0x41, 0x1B, 0x2A, 0x26, 0x1B, 0x5A, 0x03 };
-                                                int nRet = this.m_oCommunication.Output(sCommandClear, 1);
+                                                byte[] abyCommandClear = new byte[] { 0x02, 0x1B, 0x41, 0x1B, 0x2A, 0x26, 0x1B, 0x5A, 0x03 };
+                                                int nRet = this.m_oCommunication.Output(abyCommandClear, 1);
                                                 if (nRet != 0)
                                                 {
                                                     return ConvertCommunicationError(nRet);	// プリンタ転送に失敗
@@ -900,7 +900,7 @@ namespace TELRIVIA.MLV5.Common.Component
                                                     // sides' ACKs together. Example: a front with 1 + 1
                                                     // and a back with 1 + 1 makes the back Output wait
                                                     // for 4.
-                                                    nRoopCount = oInfo.HeaderAckCount + oInfo.FooterAckCount;
+                                                    nFrontAckCount = oInfo.HeaderAckCount + oInfo.FooterAckCount;
                                                     int nRet = this.m_oCommunication.Output(oInfo.GetBytes(), 0);
                                                     if (nRet != 0)
                                                     {
@@ -909,14 +909,14 @@ namespace TELRIVIA.MLV5.Common.Component
                                                 }
                                                 else
                                                 {
-                                                    int nRet = this.m_oCommunication.Output(oInfo.GetBytes(), oInfo.HeaderAckCount + oInfo.FooterAckCount + nRoopCount);
+                                                    int nRet = this.m_oCommunication.Output(oInfo.GetBytes(), oInfo.HeaderAckCount + oInfo.FooterAckCount + nFrontAckCount);
                                                     if (nRet != 0)
                                                     {
                                                         return ConvertCommunicationError(nRet);	// プリンタ転送に失敗
                                                     }
                                                     // The count is cleared after each back side, so the
                                                     // next front/back pair starts from zero.
-                                                    nRoopCount = 0;
+                                                    nFrontAckCount = 0;
                                                 }
                                             }
                                             else
@@ -942,7 +942,7 @@ namespace TELRIVIA.MLV5.Common.Component
                     {
                         this.LastError = oEx;
                         EventLog.TryWriteEntry(this.LastError, EventLogEntryType.Warning);
-                        return 202;			// 印刷処理が正しく動作してない。内部エラー
+                        return Const.Error.CODE_UNKNOWN_ERROR2;			// 印刷処理が正しく動作してない。内部エラー
                     }
                 }
                 finally
@@ -1017,7 +1017,7 @@ namespace TELRIVIA.MLV5.Common.Component
             {
                 this.LastError = oEx;
                 EventLog.TryWriteEntry(this.LastError, EventLogEntryType.Warning);
-                return 201;			// プリンタ転送に失敗 内部エラー
+                return Const.Error.CODE_UNKNOWN_ERROR1;			// プリンタ転送に失敗 内部エラー
             }
         }
 
@@ -1031,11 +1031,11 @@ namespace TELRIVIA.MLV5.Common.Component
         {
             if (this.m_oCommunication == null)
             {
-                return 5;   // コマンド転送に失敗
+                return Const.Error.COMMUNICATION_UNOPEN;   // コマンド転送に失敗
             }
             if (this.m_oCommunication is CommunicationDocument)
             {
-                return 55;  // 制約事項
+                return Const.Error.CODE_DONOT_SUPORT;  // 制約事項
             }
 
             byte[] buffer = null;
@@ -1051,7 +1051,7 @@ namespace TELRIVIA.MLV5.Common.Component
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return 54;  // Commandの指定が不正
+                return Const.Error.CODE_COMMAND_EMPTY;  // Commandの指定が不正
             }
 
             if (this.m_oCommunication is CommunicationUsb)
@@ -1102,11 +1102,11 @@ namespace TELRIVIA.MLV5.Common.Component
             // 判定
             if (this.m_oCommunication == null)
             {
-                return 5;
+                return Const.Error.COMMUNICATION_UNOPEN;
             }
             if (this.m_oCommunication is CommunicationDocument)
             {
-                return 55;
+                return Const.Error.CODE_DONOT_SUPORT;
             }
 
             byte[] buffer = null;
@@ -1120,7 +1120,7 @@ namespace TELRIVIA.MLV5.Common.Component
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return 54;
+                return Const.Error.CODE_COMMAND_EMPTY;
             }
 
             // returnで抜ける時にタイムアウト値を戻してくれる如意棒
@@ -1253,7 +1253,7 @@ namespace TELRIVIA.MLV5.Common.Component
                             if (checkMaxMilliseconds < checkMilliseconds)
                             {
                                 // タイムアウト
-                                return 10;
+                                return Const.Error.COMMUNICATION_RECVTIMEOUT;
                             }
 
                             // データがまだ到着していないのでスレッドのスケジュールに余裕を与えて受信を待つ
@@ -1289,7 +1289,7 @@ namespace TELRIVIA.MLV5.Common.Component
             // communication return 55.
             if (this.m_oCommunication is CommunicationDriver || this.m_oCommunication is CommunicationDocument || this.m_oCommunication is CommunicationFile)
             {
-                return 55;	// 制約事項
+                return Const.Error.CODE_DONOT_SUPORT;	// 制約事項
             }
 
             byte[] abyStatus;
@@ -1329,11 +1329,11 @@ namespace TELRIVIA.MLV5.Common.Component
         {
             if (this.m_oCommunication == null)
             {
-                return 5;   //	カットコマンド転送に失敗
+                return Const.Error.COMMUNICATION_UNOPEN;   //	カットコマンド転送に失敗
             }
             if (this.m_oCommunication is CommunicationDocument)
             {
-                return 55;	// 制約事項
+                return Const.Error.CODE_DONOT_SUPORT;	// 制約事項
             }
 
             TELRIVIA.MLV5.Common.Printer.Printer oPrinter = null;
@@ -1354,13 +1354,13 @@ namespace TELRIVIA.MLV5.Common.Component
 
                 if (nMLFileVersion < nFileVersion && this.m_oMLComponentSettings.IsFileForwardCompatibleError)
                 {
-                    return 61;
+                    return Const.Error.CODE_INVALID_FILEVER;
                 }
 
                 // Color-printer layouts have no cut command and return 55.
                 if (oOutputParam.LayoutFile.DesignSettings.DeviceType == EnumDeviceType.ColorPrinter)
                 {
-                    return 55;
+                    return Const.Error.CODE_DONOT_SUPORT;
                 }
 
                 this.m_oPrinterManager.EnablePrinterDriver = false;
@@ -1374,12 +1374,12 @@ namespace TELRIVIA.MLV5.Common.Component
             if (oPrinter == null)
             {
                 // プリンタ情報の取得に失敗
-                return 53;
+                return Const.Error.CODE_FIND_CUT_COMMAND;
             }
             sCutCommand = oPrinter.PrinterInfo.MLComponent.CutCommand;
             if (string.IsNullOrEmpty(sCutCommand))
             {
-                return 53;  // プリンタ情報の取得に失敗
+                return Const.Error.CODE_FIND_CUT_COMMAND;  // プリンタ情報の取得に失敗
             }
 
             // In the stored cut command, '^', '{' and '}' are placeholders for ESC (27), STX (2)
@@ -1441,13 +1441,13 @@ namespace TELRIVIA.MLV5.Common.Component
             // プリンタへ転送
             if (this.m_oCommunication == null)
             {
-                return 5;   // コマンド転送に失敗
+                return Const.Error.COMMUNICATION_UNOPEN;   // コマンド転送に失敗
             }
             // Driver communication is allowed for cancel, but document and file communication are
             // not.
             if (this.m_oCommunication is CommunicationDocument || this.m_oCommunication is CommunicationFile)
             {
-                return 55;  // 制約事項
+                return Const.Error.CODE_DONOT_SUPORT;  // 制約事項
             }
 
             // Cancel is the single byte 0x18. Unlike the other sends, USB is not special-cased
