@@ -46,11 +46,11 @@ namespace TELRIVIA.MLV5.Common.Component
         /// <summary>
         ///  SodaクラウドAPIのサインイン時に指定する企業ID、ログインID、パスワードの各情報か分析します。
         /// </summary>
-        /// <param name="sCloudAuthSettings">企業ID、ログインID、パスワードの各情報を格納した文字列のアドレス。</param>
+        /// <param name="m_sCloudAuthSettings">企業ID、ログインID、パスワードの各情報を格納した文字列のアドレス。</param>
         /// <returns>true:サインイン時に指定する企業ID、ログインID、パスワードの各情報の分析に成功しました。/ false:サインイン時に指定する企業ID、ログインID、パスワードの各情報の分析に失敗しました。</returns>
-        private bool AnalyzeCloudAuthSettings(string sCloudAuthSettings)
+        private bool AnalyzeCloudAuthSettings(string m_sCloudAuthSettings)
         {
-            string s = sCloudAuthSettings;
+            string s = m_sCloudAuthSettings;
             if (string.IsNullOrEmpty(s)) { return false; }		// 未定義
 
             // 文字列後方の不要文字列を除去
@@ -104,20 +104,20 @@ namespace TELRIVIA.MLV5.Common.Component
                 }
                 catch (Exception) { }
 
-                string sUserSoftwareName = string.Empty; // ユーザーソフトウェア名
-                string sUserSoftwareVersion = string.Empty; // ユーザーソフトウェアバージョン
+                string m_sUserSoftwareName = string.Empty; // ユーザーソフトウェア名
+                string m_sUserSoftwareVersion = string.Empty; // ユーザーソフトウェアバージョン
                 if (ssSplit.Length > 3)
                 {
                     if (!string.IsNullOrWhiteSpace(ssSplit[3]))
                     {
-                        sUserSoftwareName = ssSplit[3];  // ユーザーソフトウェア名
+                        m_sUserSoftwareName = ssSplit[3];  // ユーザーソフトウェア名
                     }
                 }
                 if (ssSplit.Length > 4)
                 {
                     if (!string.IsNullOrWhiteSpace(ssSplit[4]))
                     {
-                        sUserSoftwareVersion = ssSplit[4];  // ユーザーソフトウェアバージョン
+                        m_sUserSoftwareVersion = ssSplit[4];  // ユーザーソフトウェアバージョン
                     }
                 }
 
@@ -134,8 +134,8 @@ namespace TELRIVIA.MLV5.Common.Component
                 m_sCloudCompanyId = companyId;
                 m_sCloudLoginId = loginId;
                 m_sCloudPassword = passwd;
-                m_sCloudUserSoftwareName = sUserSoftwareName;
-                m_sCloudUserSoftwareVersion = sUserSoftwareVersion;
+                m_sCloudUserSoftwareName = m_sUserSoftwareName;
+                m_sCloudUserSoftwareVersion = m_sUserSoftwareVersion;
 
             }
             else
