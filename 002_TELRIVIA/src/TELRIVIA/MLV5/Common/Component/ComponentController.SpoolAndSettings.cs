@@ -792,7 +792,7 @@ namespace TELRIVIA.MLV5.Common.Component
         /// <summary>
         /// 接続設定解析
         /// </summary>
-        /// <param name="sConnectionSetting">
+        /// <param name="m_sSetting">
         /// <para>取得可能な引数は以下</para>
         /// <para>COMポート	COM[１～32767]:[4800|9600|19200|38400|57600|115200] , [N|E|O] , [7|8] , [1|1.5|2]</para>
         /// <para>LAN接続	LAN:[0～255].[0～255].[0～255].[0～255] , [リモートソケットポート番号[1～65535] , 印刷ポート番号[1～65535]</para>
@@ -804,12 +804,12 @@ namespace TELRIVIA.MLV5.Common.Component
         /// <para>USB	USB:[DeviceName,SN] ※V4.55.0以降の対応。物理デバイス名＋Serial No</para>
         /// <para>BT		BT:[デバイスアドレス]</para></param>
         /// <returns>解析の結果、成否</returns>
-        private bool AnalyzeSetting(string sConnectionSetting)
+        private bool AnalyzeSetting(string m_sSetting)
         {
             // Parses a connection string by its prefix and, on success, stores the parsed values
             // in member fields. On failure it returns false, and fields written by earlier calls
             // are left as they were.
-            string sSetting = sConnectionSetting;
+            string sSetting = m_sSetting;
             if (string.IsNullOrEmpty(sSetting))
             {
                 //文字がなかったらfalseを返す
