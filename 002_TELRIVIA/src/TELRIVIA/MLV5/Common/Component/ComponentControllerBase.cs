@@ -480,7 +480,6 @@ namespace TELRIVIA.MLV5.Common.Component
 			int result = 0;
 			nTotalQty = 0;
 			this.ListDividePrintJobPrintQtys = new List<int>();
-			int result2;
 			try
 			{
                 PrintFieldInfos printFieldInfos = PrintFieldInfos.Create(oLayoutFile.InputSettings.InputObjects);
@@ -501,8 +500,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         int nResult = this.WritePrintFile(ref oMemoryMappedFile, ref oWriter, 1, 0, printNumberObjectDataIndex, printFieldInfos, sPrnData, ePrnDataType, bPrintQtyCheck, true, ref nTotalQty);
                         if (nResult != 0)
                         {
-                            result2 = nResult;
-                            return result2;
+                            return nResult;
                         }
                     }
                     else
@@ -510,8 +508,7 @@ namespace TELRIVIA.MLV5.Common.Component
                         int nResult = this.WritePrintFile(ref oMemoryMappedFile, ref oWriter, 1, 1, printNumberObjectDataIndex, printFieldInfos, sPrnData, ePrnDataType, bPrintQtyCheck, true, ref nTotalQty);
                         if (nResult != 0)
                         {
-                            result2 = nResult;
-                            return result2;
+                            return nResult;
                         }
                     }
                 }
@@ -525,11 +522,9 @@ namespace TELRIVIA.MLV5.Common.Component
 			{
 				this.LastError = lastError;
                 EventLog.TryWriteEntry(this.LastError, System.Diagnostics.EventLogEntryType.Warning);
-                result2 = Const.Error.CODE_UNKNOWN_ERROR1;
-				return result2;
+                return Const.Error.CODE_UNKNOWN_ERROR1;
 			}
-			result2 = result;
-			return result2;
+			return result;
 		}
 		
 		/// <summary>
@@ -542,7 +537,6 @@ namespace TELRIVIA.MLV5.Common.Component
 			int result = 0;
 			nTotalQty = 0;
 			this.ListDividePrintJobPrintQtys = new List<int>();
-			int result2;
 			try
 			{
                 PrintFieldInfos printFieldInfos = PrintFieldInfos.Create(oLayoutFile.InputSettings.InputObjects);
@@ -574,8 +568,7 @@ namespace TELRIVIA.MLV5.Common.Component
                             int nResult = this.WritePrintFile(ref oMemoryMappedFile, ref oWriter, 1, 0, printNumberObjectDataIndex, printFieldInfos, text, ePrnDataType, bPrintQtyCheck, bWrite, ref nTotalQty);
                             if (nResult != 0)
                             {
-                                result2 = nResult;
-                                return result2;
+                                return nResult;
                             }
                         }
                         else
@@ -583,8 +576,7 @@ namespace TELRIVIA.MLV5.Common.Component
                             int nResult = this.WritePrintFile(ref oMemoryMappedFile, ref oWriter, 1, 1, printNumberObjectDataIndex, printFieldInfos, text, ePrnDataType, bPrintQtyCheck, bWrite, ref nTotalQty);
                             if (nResult != 0)
                             {
-                                result2 = nResult;
-                                return result2;
+                                return nResult;
                             }
                         }
                     }
@@ -599,11 +591,9 @@ namespace TELRIVIA.MLV5.Common.Component
 			{
 				this.LastError = lastError;
                 EventLog.TryWriteEntry(this.LastError, System.Diagnostics.EventLogEntryType.Warning);
-                result2 = Const.Error.CODE_UNKNOWN_ERROR1;
-				return result2;
+                return Const.Error.CODE_UNKNOWN_ERROR1;
 			}
-			result2 = result;
-			return result2;
+			return result;
 		}
 		
 		/// <summary>
